@@ -1,0 +1,248 @@
+using Alnedex.DNS.Server.Common;
+using Alnedex.DNS.Server.DNSQuerys;
+using Alnedex.MyData;
+using Alnedex.MyAlnedex;
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Alnedex.DNS.Server.Network
+{
+    public class TcpSocket : IRunningAble, IDisposable
+    {
+        GBC g;
+        public TcpSocket(GBC g)
+        {
+            this.g = g;
+        }
+        Socket socketv4 = null;
+        Socket socketv6 = null;
+
+
+
+        void startsocket()
+        {
+            if (!g.configure.server_net_tcp.StringToBool())
+            {
+                g.onOutputText("[tcp] dns tcp socket disabled...", 2);
+                return;
+            }
+            socketv4 = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+
+            IPEndPoint IPEP = new IPEndPoint(IPAddress.Any, 53);
+            g.onOutputText("[tcp] tcp socket bind endpoint:" + IPEP.ToString(), 1);
+            try
+            {
+                socketv4.Bind(IPEP);
+            }
+            catch (Exception e)
+            {
+                g.onOutputText("[tcp] tcp socket bind error..." + "(" + e.Message + ")", -1);
+                return;
+            }
+
+            socketv6 = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
+
+            IPEndPoint IPEP6 = new IPEndPoint(IPAddress.IPv6Any, 53);
+            g.onOutputText("[tcp] tcp socket bind endpoint:" + IPEP6.ToString(), 1);
+            try
+            {
+                socketv6.Bind(IPEP6);
+            }
+            catch (Exception e)
+            {
+                g.onOutputText("[tcp] tcp socket bind error..." + "(" + e.Message + ")", -1);
+                return;
+            }
+
+            try
+            {
+                socketv4.Listen(100);
+                startSocketSyncAccept(socketv4);
+                g.onOutputText("[tcp] tcp socket listen up..." + IPEP.ToString(), 1);
+            }
+            catch (Exception e)
+            {
+                g.onOutputText("[tcp] tcp socket(" + IPEP.ToString() + ") listen error..." + e.Message, -1);
+            }
+            try
+            {
+                socketv6.Listen(100);
+                startSocketSyncAccept(socketv6);
+                g.onOutputText("[tcp] tcp socket listen up..." + IPEP6.ToString(), 1);
+            }
+            catch (Exception e)
+            {
+                g.onOutputText("[tcp] tcp socket(" + IPEP6.ToString() + ") listen error..." + e.Message, -1);
+            }
+        }
+        void startSocketSyncAccept(Socket socket)
+        {
+            try
+            {
+                socket.BeginAccept(acceptAsyncCallBack, socket);
+            }
+            catch { }
+        }
+
+        void acceptAsyncCallBack(IAsyncResult ia)
+        {
+            try
+            {
+                Socket acceptSocket = ia.AsyncState as Socket;
+                startSocketSyncAccept(acceptSocket);
+
+                try
+                {
+                    Socket clientSocket = acceptSocket.EndAccept(ia);
+                    SocketObject clientSocketObj = new SocketObject(new byte[512], acceptSocket.AddressFamily);
+                    clientSocketObj.Socket = clientSocket;
+
+                    clientSocket.BeginReceive(clientSocketObj.Buffer, 0, clientSocketObj.Buffer.Length, SocketFlags.None, recvAsyncCallBack, clientSocketObj);
+                }
+                catch { }
+            }
+            catch { }
+        }
+        void recvAsyncCallBack(IAsyncResult ia)
+        {
+            SocketObject socketObj = ia.AsyncState as SocketObject;
+            try
+            {
+                int bytesExpected = socketObj.Socket.EndReceive(ia);
+                int bytes = 0;
+                bytes += bytesExpected;
+
+                if (bytesExpected < 2)
+                {
+                    socketObj.Socket.Close();
+                    return;
+                }
+                if (socketObj.NeedRecv == 0)
+                {
+                    socketObj.NeedRecv = BitConverter.ToInt16(new byte[] { socketObj.Buffer[1], socketObj.Buffer[0] }, 0);
+                    if (socketObj.NeedRecv <= 0)
+                    {
+                        socketObj.Socket.Close();
+                        return;
+                    }
+                }
+                Memory.Memory.MemCat(ref socketObj.ReceivedData, ref socketObj.Buffer, 0, bytesExpected);
+
+                if (socketObj.ReceivedData.Count < socketObj.NeedRecv)
+                {
+                    socketObj.Socket.BeginReceive(socketObj.Buffer, 0, socketObj.Buffer.Length, SocketFlags.None, recvAsyncCallBack, socketObj);
+                    return;
+                }
+                socketObj.Buffer = socketObj.ReceivedData.ToArray();
+
+                byte[] answerData = null;
+                if (bytesExpected != 0)
+                {
+                    try
+                    {
+                        answerData = g.query.DoQuery(socketObj.Buffer, false, false, false, ((IPEndPoint)socketObj.Socket.RemoteEndPoint).Address);
+                    }
+                    catch (Exception e)
+                    {
+                        g.onOutputText(e.ToString(), -1);
+                    }
+                    if (answerData != null && answerData.Length != 0)
+                    {
+                        try
+                        {
+                            socketObj.Socket.Send(answerData, SocketFlags.None);
+                        }
+                        catch (Exception e) { g.onOutputText(e.ToString(), -1); }
+                    }
+                }
+                socketObj.Socket.Close();
+            }
+            catch { }
+        }
+
+        void sendAsyncCallBack(IAsyncResult ia)
+        {
+
+        }
+
+        void shutdownsocket()
+        {
+            try
+            {
+                if (socketv4 != null)
+                {
+                    g.onOutputText("shutdown TCP socket over IPv4...", 1);
+                    socketv4.Close();
+                    socketv4 = null;
+                }
+            }
+            catch { }
+            try
+            {
+                if (socketv6 != null)
+                {
+                    g.onOutputText("shutdown TCP socket over IPv6...", 1);
+                    socketv6.Close();
+                    socketv6 = null;
+                }
+            }
+            catch { }
+        }
+        void setoptsocket(ref Socket socket)
+        {
+            try
+            {
+                socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.KeepAlive, 5000);
+            }
+            catch { }
+        }
+        RunningState _runningState = RunningState.Stoped;
+        public bool Resume()
+        {
+            return false;
+        }
+
+        public RunningState RunningState
+        {
+            get { return this._runningState; }
+            private set { this._runningState = value; }
+        }
+
+        public bool Start()
+        {
+            if (RunningState == RunningState.Running) return false;
+            RunningState = RunningState.Running;
+
+            startsocket();
+
+            return true;
+        }
+
+        public void StartA()
+        {
+            this.Start();
+        }
+
+        public bool Stop()
+        {
+            if (RunningState == RunningState.Stoped) return false;
+            RunningState = RunningState.Stoped;
+
+            shutdownsocket();
+            return true;
+        }
+
+        public bool Suspend()
+        {
+            return false;
+        }
+
+        public void Dispose()
+        {
+            this.Stop();
+            this.socketv4 = null;
+        }
+    }
+}
