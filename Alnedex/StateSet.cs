@@ -1,0 +1,6 @@
+namespace Alnedex
+{
+    public class StateSet
+    {
+    }
+}
