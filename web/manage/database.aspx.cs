@@ -48,11 +48,11 @@ public partial class manage_database : System.Web.UI.Page, Alnedex.Web.ISmPage
                 collection.Drop();
 
             using (StreamReader file = new StreamReader(jsonNetmarkFile))
-            using (BsonReader reader = BsonReader.Create(file))
+            using (BsonReader reader = new JsonReader(file))
             {
                 while (reader.CurrentBsonType != MongoDB.Bson.BsonType.EndOfDocument)
                 {
-                    BsonDocument document = BsonDocument.ReadFrom(reader);
+                    BsonDocument document = BsonSerializer.Deserialize<BsonDocument>(reader);
                     collection.Insert(document);
                 }
             }
@@ -62,11 +62,11 @@ public partial class manage_database : System.Web.UI.Page, Alnedex.Web.ISmPage
                 collection.Drop();
 
             using (StreamReader file = new StreamReader(jsonTldFile))
-            using (BsonReader reader = BsonReader.Create(file))
+            using (BsonReader reader = new JsonReader(file))
             {
                 while (reader.CurrentBsonType != MongoDB.Bson.BsonType.EndOfDocument)
                 {
-                    BsonDocument document = BsonDocument.ReadFrom(reader);
+                    BsonDocument document = BsonSerializer.Deserialize<BsonDocument>(reader);
                     collection.Insert(document);
                 }
             }

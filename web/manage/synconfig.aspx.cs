@@ -1,5 +1,6 @@
 using System;
 using Alnedex.DNS.ControlCore;
+using Alnedex.DNS.ControlCore.Data;
 using Alnedex.DNS.Web;
 using Alnedex.Web;
 using Alnedex.Web.Controls;

@@ -6,7 +6,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using Alnedex.DNS.ControlCore.Helper;
+using static Alnedex.DNS.ControlCore.Helper;
 using Alnedex.DNS.ControlCore.Data;
 using Alnedex.DNS.Web;
 using Alnedex.Data.SqlClient;
