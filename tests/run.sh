@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")/.."
 dotnet build AlnedexDNS.sln -nologo -v q
-XUNIT=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+XUNIT=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 DLLS=$(ls tests/*/bin/Debug/net48/*.Tests.dll)
 set +e
 mono "$XUNIT" $DLLS -noshadow -parallel none | tee /tmp/xunit-out.txt
