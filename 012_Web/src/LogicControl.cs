@@ -2,7 +2,7 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using Alnedex.DNS.ControlCore;
 using Alnedex.DNS.ControlCore.Data;
-using Alnedex.DNS.Web.PermissionList;
+using static Alnedex.DNS.Web.PermissionList;
 
 /// <summary>
 /// SybetorDNS核心逻辑控制库
@@ -37,7 +37,7 @@ public class LogicControl : Alnedex.DNS.ControlCore.LogicControl
     /// <returns>状态码</returns>
     public STATECODE CreateRecord(string host, string domain, DNS_TYPE type, string netmark, string value, int ttl, RECORD_STATE_TYPE state, BsonDocument domainParams, BsonValue flag)
     {
-        if (!LimitRecordQuantity()) return STATECODE.EXCEED_LIMIT_QUANTITY;
+        if (!LimitRecordQuantity()) return STATECODE.SOFT_LIMIT;
         return base.CreateRecord(host, domain, type, netmark, value, ttl, state, domainParams, flag);
     }
     /// <summary>
@@ -58,7 +58,7 @@ public class LogicControl : Alnedex.DNS.ControlCore.LogicControl
     /// <returns>状态码</returns>
     public STATECODE CreateDomain(string domain, string username, string[] axfrIPs)
     {
-        if (!LimitDomainQuantity()) return STATECODE.EXCEED_LIMIT_QUANTITY;
+        if (!LimitDomainQuantity()) return STATECODE.SOFT_LIMIT;
         return base.CreateDomain(domain, username, axfrIPs);
     }
 
@@ -78,7 +78,7 @@ public class LogicControl : Alnedex.DNS.ControlCore.LogicControl
     /// <returns>状态码</returns>
     public STATECODE CreateUser(string username, string password, string realname, string email, string homepage, string idinfo, string status, int grade, int userlevel)
     {
-        if (!LimitUserQuantity()) return STATECODE.EXCEED_LIMIT_QUANTITY;
+        if (!LimitUserQuantity()) return STATECODE.SOFT_LIMIT;
         return base.CreateUser(username, password, realname, email, homepage, idinfo, status, grade, userlevel);
     }
 

@@ -1,5 +1,3 @@
-using Alnedex.Data.SqlClient;
-
 namespace Alnedex.DNS.ControlCore
 {
     public delegate void GeneralDomainHandler(object sender, string domain);

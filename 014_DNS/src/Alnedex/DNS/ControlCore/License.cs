@@ -4,7 +4,6 @@ using System.Text;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Alnedex.Security;
-using Alnedex.Extension;
 using System.Xml;
 using Alnedex.DNS.ControlCore.Data;
 

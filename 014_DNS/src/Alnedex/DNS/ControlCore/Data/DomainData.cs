@@ -6,8 +6,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Web.Configuration;
 
-using Alnedex.Core;
-using Alnedex.Secure;
 using Alnedex.Data.SqlClient;
 
 using MongoDB.Bson;

@@ -1,6 +1,5 @@
 using MongoDB.Bson;
 using MongoDB.Driver;
-using Alnedex.Data.SqlClient;
 
 namespace Alnedex.DNS.ControlCore.Data
 {

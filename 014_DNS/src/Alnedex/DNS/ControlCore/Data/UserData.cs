@@ -22,7 +22,7 @@ namespace Alnedex.DNS.ControlCore.Data
         public bool ValidateUserPassword(string username, string password)
         {
             int result = base.GetRecordCount("SELECT * FROM `users` WHERE username = '" + base.InjectFieldReplace(username) + "' AND password = '"
-                + base.InjectFieldReplace(Alnedex.Helper.Encrypt(password)) + "'");
+                + base.InjectFieldReplace(Helper.Encrypt(password)) + "'");
             if (result == 0) return false;
             else return true;
         }
@@ -71,7 +71,7 @@ namespace Alnedex.DNS.ControlCore.Data
 
             int result = base.ExecNonQuery("INSERT INTO `users` (username, password, realname, email, homepage, idinfo, status, grade, userlevel, domains, created_on) VALUES (" +
                     "'" + base.InjectFieldReplace(username) + "', " +
-                    "'" + base.InjectFieldReplace(Alnedex.Helper.Encrypt(password)) + "', " +
+                    "'" + base.InjectFieldReplace(Helper.Encrypt(password)) + "', " +
                     "'" + base.InjectFieldReplace(realname) + "', " +
                     "'" + base.InjectFieldReplace(email) + "'," +
                     "'" + base.InjectFieldReplace(homepage) + "', " +
@@ -80,7 +80,7 @@ namespace Alnedex.DNS.ControlCore.Data
                     "'" + grade +  "'," +
                     "'" + userlevel +  "'," +
                     "'0'," +
-                    "'" + Alnedex.Helper.GetMySqlDateTime(DateTime.Now) + "'" +
+                    "'" + Helper.GetMySqlDateTime(DateTime.Now) + "'" +
                     ")");
             if (result == 1) return STATECODE.SUCCESS;
             else return STATECODE.ERROR;
@@ -117,12 +117,12 @@ namespace Alnedex.DNS.ControlCore.Data
         /// </summary>
         public bool ChangeUserPassword(string username, string oldPassword, string newPassword)
         {
-            int result = base.ExecNonQuery("UPDATE `users` SET `password`='" + Alnedex.Helper.Encrypt(newPassword) + "' WHERE username = '" + base.InjectFieldReplace(username) + "' AND password = '" + Alnedex.Helper.Encrypt(oldPassword) + "'");
+            int result = base.ExecNonQuery("UPDATE `users` SET `password`='" + Helper.Encrypt(newPassword) + "' WHERE username = '" + base.InjectFieldReplace(username) + "' AND password = '" + Helper.Encrypt(oldPassword) + "'");
             return result == 1;
         }
         public bool ChangeUserPassword(string username, string newPassword)
         {
-            int result = base.ExecNonQuery("UPDATE `users` SET `password`='" + Alnedex.Helper.Encrypt(newPassword) + "' WHERE username = '" + base.InjectFieldReplace(username) + "'");
+            int result = base.ExecNonQuery("UPDATE `users` SET `password`='" + Helper.Encrypt(newPassword) + "' WHERE username = '" + base.InjectFieldReplace(username) + "'");
             return result == 1;
         }
 

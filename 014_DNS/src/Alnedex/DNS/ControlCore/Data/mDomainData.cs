@@ -5,7 +5,6 @@ using System.Web;
 using Alnedex;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using Alnedex.Extension;
 
 namespace Alnedex.DNS.ControlCore.Data
 {

@@ -18,6 +18,20 @@ namespace Alnedex.DNS.ControlCore.Data
             this.mongo = mongo;
         }
 
+        /// <summary>
+        /// 存储的状态文字（"ok"、"disable"、"undefined"）；枚举另有同值的名称，故按值取。
+        /// </summary>
+        static string StateText(RECORD_STATE_TYPE state)
+        {
+            switch (state)
+            {
+                case RECORD_STATE_TYPE.OK: return "ok";
+                case RECORD_STATE_TYPE.DISABLE: return "disable";
+                case RECORD_STATE_TYPE.UNDEFINED: return "undefined";
+            }
+            return state.ToString().ToLower();
+        }
+
         public bool AddRecord(string host,string domain,DNS_TYPE type,string netmark, string value, int ttl, RECORD_STATE_TYPE state, BsonDocument domainParams,BsonValue flag)
         {
             MongoDatabase md = mongo.GetDatabase();
@@ -30,7 +44,7 @@ namespace Alnedex.DNS.ControlCore.Data
             bdoc["value"] = value;
             bdoc["netmark"] = netmark;
             bdoc["ttl"] = ttl;
-            bdoc["state"] = state.ToString().ToLower();
+            bdoc["state"] = StateText(state);
             bdoc["flag"] = flag;
 
             if (domainParams != null)
@@ -59,7 +73,7 @@ namespace Alnedex.DNS.ControlCore.Data
             bdoc["value"] = value;
             bdoc["netmark"] = netmark;
             bdoc["ttl"] = ttl;
-            if(state!=RECORD_STATE_TYPE.UNDEFINED) bdoc["state"] = state.ToString().ToLower();
+            if(state!=RECORD_STATE_TYPE.UNDEFINED) bdoc["state"] = StateText(state);
 
             if (domainParams != null)
             {
@@ -87,7 +101,7 @@ namespace Alnedex.DNS.ControlCore.Data
             MongoDatabase md = mongo.GetDatabase();
             MongoCollection mc = md.GetCollection("records");
             QueryDocument qd = new QueryDocument("_id",_id);
-            UpdateDocument ud = new UpdateDocument("$set", new BsonDocument("state", state.ToString().ToLower()));
+            UpdateDocument ud = new UpdateDocument("$set", new BsonDocument("state", StateText(state)));
             SafeModeResult smr = mc.Update(qd,ud, SafeMode.True);
             return !(smr.DocumentsAffected == 0);
         }

@@ -1,0 +1,54 @@
+CREATE TABLE IF NOT EXISTS `users` (
+  `id` INT NOT NULL AUTO_INCREMENT,
+  `username` VARCHAR(64) NOT NULL,
+  `password` VARCHAR(255) NOT NULL,
+  `realname` VARCHAR(64) NOT NULL DEFAULT '',
+  `email` VARCHAR(128) NOT NULL,
+  `homepage` VARCHAR(255) NOT NULL DEFAULT '',
+  `idinfo` VARCHAR(64) NOT NULL DEFAULT '',
+  `status` VARCHAR(16) NOT NULL DEFAULT 'ok',
+  `grade` INT NOT NULL DEFAULT 0,
+  `userlevel` INT NOT NULL DEFAULT 1,
+  `domains` INT NOT NULL DEFAULT 0,
+  `created_on` DATETIME NOT NULL,
+  PRIMARY KEY (`id`),
+  UNIQUE KEY (`username`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `domains` (
+  `domain` VARCHAR(255) NOT NULL,
+  `username` VARCHAR(64) NOT NULL,
+  `records` INT NOT NULL DEFAULT 0,
+  `state` INT NOT NULL DEFAULT 1,
+  `grade` INT NOT NULL DEFAULT 1,
+  `created_on` DATETIME NOT NULL,
+  PRIMARY KEY (`domain`),
+  KEY (`username`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `netmarks` (
+  `id` INT NOT NULL AUTO_INCREMENT,
+  `netmark` VARCHAR(64) NOT NULL,
+  `notename` VARCHAR(255) NOT NULL,
+  `grade` INT NOT NULL DEFAULT 1,
+  `state` INT NOT NULL DEFAULT 1,
+  PRIMARY KEY (`id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `messages` (
+  `id` INT NOT NULL AUTO_INCREMENT,
+  `type` VARCHAR(64) NOT NULL,
+  `from` VARCHAR(255) NOT NULL,
+  `title` VARCHAR(255) NOT NULL,
+  `subtype` VARCHAR(64) NOT NULL,
+  `content` TEXT NOT NULL,
+  `level` INT NOT NULL DEFAULT 0,
+  `date` DATETIME NOT NULL,
+  PRIMARY KEY (`id`)
+) DEFAULT CHARSET=utf8;
+
+CREATE TABLE IF NOT EXISTS `config` (
+  `key` VARCHAR(64) NOT NULL,
+  `value` TEXT NOT NULL,
+  PRIMARY KEY (`key`)
+) DEFAULT CHARSET=utf8;
