@@ -150,9 +150,9 @@ namespace Alnedex.DNS.ControlCore.Data
         {
             BsonDocument rdata = new BsonDocument();
             rdata.Add("action", action);
-            rdata.Add("rid", _rID);
-            rdata.Add("fqdn",fqdn);
-            rdata.Add("domain",domain);
+            rdata.Add("rid", _rID, _rID != null);
+            rdata.Add("fqdn", fqdn, fqdn != null);
+            rdata.Add("domain", domain, domain != null);
             MongoCollection mc = mongo.GetDatabase(DataAccessInfo.MongoDB_monitor_database).GetCollection("syncqueue");
             SafeModeResult result = mc.Insert(rdata,SafeMode.True);
             return result.Ok;
