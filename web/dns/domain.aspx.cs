@@ -11,9 +11,9 @@ using System.Web.UI.WebControls.WebParts;
 using Alnedex.DNS.ControlCore;
 using Alnedex.DNS.Web;
 using Alnedex.DNS.ControlCore.Data;
-using Alnedex.DNS.ControlCore.Helper;
-using Alnedex.Web.UI.WebForms;
-using Alnedex.DNS.Web.SysHelper;
+using static Alnedex.DNS.ControlCore.Helper;
+using static Alnedex.Web.UI.WebForms;
+using static Alnedex.DNS.Web.SysHelper;
 
 public partial class dns_domain : System.Web.UI.Page, Alnedex.Web.ISmPage
 {

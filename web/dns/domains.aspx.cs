@@ -135,17 +135,17 @@ public partial class dns_domains : System.Web.UI.Page, Alnedex.Web.ISmPage
         {
             if (e.CommandName == "deletedomain")
             {
-                if (control.DeleteDomain(domain) == Alnedex.DNS.ControlCore.STATECODE.Successful)
+                if (control.DeleteDomain(domain) == STATECODE.Successful)
                     BindData();
             }
             else if (e.CommandName == "enabledomain")
             {
-                if (control.EnableDomain(domain) == Alnedex.DNS.ControlCore.STATECODE.Successful)
+                if (control.EnableDomain(domain) == STATECODE.Successful)
                     BindData();
             }
             else if (e.CommandName == "disabledomain")
             {
-                if (control.DisableDomain(domain) == Alnedex.DNS.ControlCore.STATECODE.Successful)
+                if (control.DisableDomain(domain) == STATECODE.Successful)
                     BindData();
             }
         }

@@ -10,13 +10,13 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using Alnedex.DNS.ControlCore;
 using Alnedex.DNS.ControlCore.Data;
-using Alnedex.DNS.ControlCore.Helper;
+using static Alnedex.DNS.ControlCore.Helper;
 using Alnedex.DNS.Web;
 using Alnedex.Text;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using Alnedex.Web.UI.WebForms;
-using Alnedex.DNS.Web.SysHelper;
+using static Alnedex.Web.UI.WebForms;
+using static Alnedex.DNS.Web.SysHelper;
 
 public partial class dns_record : System.Web.UI.Page, Alnedex.Web.ISmPage
 {
@@ -210,7 +210,7 @@ public partial class dns_record : System.Web.UI.Page, Alnedex.Web.ISmPage
             if (add == true)
             {
                 // int.Parse on the TTL is not guarded, so a blank or non-numeric TTL throws.
-                var res = dc.CreateRecord(Punycode.EncodingDomain(this.ctlHostTextBox.Text), domain, (DNS_TYPE)int.Parse(this.ctlTypeDropDownList.Text), this.ctlNetMarkDropDownList.Text, this.ctlValueTextBox.Text, int.Parse(this.ctlTTLTextBox.Text), rsType);
+                var res = dc.CreateRecord(Punycode.EncodingDomain(this.ctlHostTextBox.Text), domain, (DNS_TYPE)int.Parse(this.ctlTypeDropDownList.Text), this.ctlNetMarkDropDownList.Text, this.ctlValueTextBox.Text, int.Parse(this.ctlTTLTextBox.Text), rsType, null);
                 if (res == STATECODE.SUCCESS)
                 {
                     Alnedex.Web.UI.WebForms.MessageBox("添加记录成功！");
@@ -223,7 +223,7 @@ public partial class dns_record : System.Web.UI.Page, Alnedex.Web.ISmPage
             }
             else
             {
-                var res = dc.UpdateRecord(BsonObjectId.Create(Request.QueryString["_id"]), Punycode.EncodingDomain(this.ctlHostTextBox.Text), domain, (DNS_TYPE)int.Parse(this.ctlTypeDropDownList.Text), this.ctlNetMarkDropDownList.Text, this.ctlValueTextBox.Text, int.Parse(this.ctlTTLTextBox.Text), rsType);
+                var res = dc.UpdateRecord(BsonObjectId.Create(Request.QueryString["_id"]), Punycode.EncodingDomain(this.ctlHostTextBox.Text), domain, (DNS_TYPE)int.Parse(this.ctlTypeDropDownList.Text), this.ctlNetMarkDropDownList.Text, this.ctlValueTextBox.Text, int.Parse(this.ctlTTLTextBox.Text), rsType, null);
                 if (res == STATECODE.SUCCESS)
                 {
                     Alnedex.Web.UI.WebForms.MessageBox("修改记录成功！");

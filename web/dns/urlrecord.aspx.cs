@@ -11,10 +11,10 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using Alnedex.DNS.ControlCore.Data;
 using Alnedex.DNS.ControlCore;
-using Alnedex.DNS.ControlCore.Helper;
+using static Alnedex.DNS.ControlCore.Helper;
 using Alnedex.DNS.Web;
-using Alnedex.Web.UI.WebForms;
-using Alnedex.DNS.Web.SysHelper;
+using static Alnedex.Web.UI.WebForms;
+using static Alnedex.DNS.Web.SysHelper;
 
 public partial class dns_urlrecord : System.Web.UI.Page
 {

@@ -14,7 +14,7 @@ namespace ASP
     using Alnedex.Web;
     using Alnedex.Text;
     using Alnedex.DNS.ControlCore;
-    using Alnedex.DNS.ControlCore.Helper;
+    using static Alnedex.DNS.ControlCore.Helper;
     using MongoDB.Bson;
     using MongoDB.Driver;
     using Alnedex.DNS.ControlCore.Data;
@@ -81,7 +81,7 @@ namespace ASP
                             // before the bold markup is added, so only the markup reaches the page
                             // as raw HTML.
                             ctlFullDomainlabel.Text = HttpUtility.HtmlEncode(Punycode.DecodingDomain(record["host"].ToString())) + ".<b>" + HttpUtility.HtmlEncode(Punycode.DecodingDomain(record["domain"].ToString())) + "</b>";
-                            ctlDomainInfoLabel.Text = "<b>" + TextAndField.DOMAIN_TYPE_TO_STRING((Alnedex.DNS.ControlCore.DNS_TYPE)record["type"].AsInt32);
+                            ctlDomainInfoLabel.Text = "<b>" + TextAndField.DOMAIN_TYPE_TO_STRING((DNS_TYPE)record["type"].AsInt32);
                             ctlDomainInfoLabel.Text += "</b> 类型的 <b>" + HttpUtility.HtmlEncode(logicControl.GetNetmarkNoteName(record["netmark"].ToString())) + "</b> 线路 -> <b>" + HttpUtility.HtmlEncode(record["value"].ToString()) + "</b>";
                             // "#" is the fallback when the record has no monitorstate field, so
                             // seeing "#" means there is no monitoring data yet.

@@ -14,7 +14,7 @@ using System.Web.UI.WebControls.WebParts;
 using Alnedex.Web;
 using Alnedex.Text;
 using Alnedex.DNS.ControlCore;
-using Alnedex.DNS.ControlCore.Helper;
+using static Alnedex.DNS.ControlCore.Helper;
 using System.Net;
 using MongoDB.Bson;
 using MongoDB.Driver;
@@ -101,7 +101,7 @@ using Alnedex.DNS.ControlCore.Data;
                             ctlFQDNLabel.Text = HttpUtility.HtmlEncode(Punycode.DecodingDomain(record["fqdn"].ToString()));
                             ctlHostHideField.Value = record["host"].ToString();
 
-                            ctlInfoLabel.Text = "<b>" + TextAndField.DOMAIN_TYPE_TO_STRING((Alnedex.DNS.ControlCore.DNS_TYPE)record["type"].AsInt32);
+                            ctlInfoLabel.Text = "<b>" + TextAndField.DOMAIN_TYPE_TO_STRING((DNS_TYPE)record["type"].AsInt32);
                             ctlInfoLabel.Text += "</b> 类型的 <b>" + HttpUtility.HtmlEncode(logicControl.GetNetmarkNoteName(record["netmark"].ToString())) + "</b> 线路 -> <b>" + HttpUtility.HtmlEncode(record["value"].ToString()) + "</b>";
                             ctlValueTextBox.Text = record["value"].ToString();
                         }

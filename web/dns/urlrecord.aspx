@@ -1,0 +1,26 @@
+<%@ Page Language="C#" MasterPageFile="~/Templates/v1masterpage.master" AutoEventWireup="true" CodeFile="urlrecord.aspx.cs" Inherits="dns_urlrecord" Title="URL转发记录" %>
+<asp:Content ID="Content1" ContentPlaceHolderID="head" runat="server">
+    <style type="text/css">.button_red { color: #FFFFFF; background-color: #CC0000; }</style>
+</asp:Content>
+<asp:Content ID="Content2" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
+    <script type="text/javascript">
+        function valuechange() {
+            var h = document.getElementById('<%= ctlHostTextBox.ClientID %>').value;
+            var d = document.getElementById('<%= ctlDomainHideField.ClientID %>').value;
+            document.getElementById('<%= ctlFQDNLabel.ClientID %>').innerHTML = (h == '' || h == '@') ? d : h + '.' + d;
+            return true;
+        }
+    </script>
+    <h2>URL转发记录：<asp:Label ID="ctlFQDNLabel" runat="server" /></h2>
+    <asp:HiddenField ID="ctlDomainHideField" runat="server" />
+    <table>
+        <tr><td>主机</td><td><asp:TextBox ID="ctlHostTextBox" runat="server" /></td></tr>
+        <tr><td>类型</td><td><asp:DropDownList ID="ctlTypeDropDownList" runat="server" /></td></tr>
+        <tr><td>URL</td><td><asp:TextBox ID="ctlUrlTextBox" runat="server" Text="http://" /></td></tr>
+        <tr><td></td><td><asp:CheckBox ID="ctlAccuRedirectCheckBox" runat="server" Text="精确转向" /></td></tr>
+        <tr><td>线路</td><td><asp:DropDownList ID="ctlNetMarkDropDownList" runat="server" /></td></tr>
+        <tr><td>TTL</td><td><asp:TextBox ID="ctlTTLTextBox" runat="server" Text="3600" /></td></tr>
+        <tr><td></td><td><asp:CheckBox ID="ctlStateCheckBox" runat="server" Text="启用" Checked="true" /></td></tr>
+        <tr><td></td><td><asp:Button ID="ctlSubmitButton" runat="server" Text="保存" OnClick="ctlSubmitButton_Click" /></td></tr>
+    </table>
+</asp:Content>
