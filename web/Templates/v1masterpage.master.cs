@@ -19,7 +19,7 @@ public class Templates_v1masterpage : System.Web.UI.MasterPage, Alnedex.Web.ISmP
     protected ContentPlaceHolder head;
     protected Label ctlUserStateLabel;
     protected LinkButton ctlLogoutLinkButton;
-    protected controls_v1menu UserStatusMenu1;
+    protected UserControl UserStatusMenu1;
     protected ContentPlaceHolder ContentPlaceHolder1;
     protected Label ctlSoftInfoLabel;
     protected Label ctlNewVersionPopLabel;

@@ -11,7 +11,7 @@ public partial class controls_usermenu : System.Web.UI.UserControl
     protected void Page_Load(object sender, EventArgs e)
     {
         us.ReadSession();
-        if (us.State == Alnedex.Web.Controls.LoginState.LoginSuccess)
+        if (us.State == Alnedex.Web.Controls.LoginState.Logined)
         {
             Panel1.Visible = true;
             // The admin link only ever shows when the member panel is visible; it is never hidden

@@ -12,7 +12,7 @@ public partial class controls_userstatusmenu : System.Web.UI.UserControl
         // Session is read on every request, so the label and links always reflect the current
         // login state.
         us.ReadSession();
-        if (us.State == Alnedex.Web.Controls.LoginState.LoginSuccess)
+        if (us.State == Alnedex.Web.Controls.LoginState.Logined)
         {
             // Text is inserted as raw HTML with non-breaking spaces, so the user name goes into
             // markup unencoded.

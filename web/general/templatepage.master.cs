@@ -17,8 +17,8 @@ public class general_templatepage : System.Web.UI.MasterPage, Alnedex.Web.ISmPag
 {
     protected ContentPlaceHolder head;
     protected HtmlHead Head1;
-    protected controls_userstatusmenu UserStatusMenu1;
-    protected controls_usermenu UserMenu1;
+    protected UserControl UserStatusMenu1;
+    protected UserControl UserMenu1;
     protected ContentPlaceHolder ContentPlaceHolder1;
     protected Label ctlSoftInfoLabel;
     protected Label ctlNewVersionPopLabel;
