@@ -30,14 +30,14 @@ static class Program
             rest.Add(a);
             if (!a.StartsWith("--")) continue;
             int eq = a.IndexOf('=');
-            if (eq > 0) { name = a.Substring(0, eq); value = a.Substring(eq + 1).Trim('"'); }
+            if (eq > 0) { name = a.Substring(0, eq); value = a.Substring(eq + 1); }
             else if (i + 1 < args.Length && !args[i + 1].StartsWith("--")) { value = args[++i]; rest.Add(value); }
-            options[name] = value ?? "";
+            options[name] = (value ?? "").Trim('"');
         }
         if (args.Contains("--install")) return Install(options, rest);
         string v;
         int port = options.TryGetValue("--port", out v) ? int.Parse(v) : 27017;
-        var ip = IPAddress.Parse(options.TryGetValue("--bind_ip", out v) ? v : "127.0.0.1");
+        var ip = IPAddress.Parse(options.TryGetValue("--bind_ip", out v) ? v.Split(',')[0] : "127.0.0.1");
         if (options.TryGetValue("--dbpath", out v)) dbpath = v;
         auth = options.ContainsKey("--auth");
         Load();
