@@ -46,7 +46,7 @@ namespace Alnedex.DNS.Server
             // other message is ignored.
             g.OnInputTextMessage += new Alnedex.MyAlnedex.OutputTextMessageHandler(g_OnInputTextMessage);
 
-            EnableForward = SmString.StringToBool(SmString.FixNullString(g.configure.server_setting_forwarding));
+            EnableForward = g.configure.server_setting_forwarding;
             switchForward(EnableForward);
         }
 
@@ -71,12 +71,12 @@ namespace Alnedex.DNS.Server
             if (enable)
             {
                 g.onOutputText("forward enable...", 1);
-                EnableForward = true;
+                EnableForward = g.configure.server_setting_forwarding = true;
             }
             else
             {
                 g.onOutputText("forward disable...", 1);
-                EnableForward = false;
+                EnableForward = g.configure.server_setting_forwarding = false;
             }
         }
         #endregion

@@ -1,6 +1,5 @@
 using MongoDB.Bson;
 using MongoDB.Driver;
-using Alnedex.Arithmetic.String;
 using Alnedex.DNS.Server.Common;
 using System;
 using System.Collections.Generic;
@@ -31,7 +30,7 @@ namespace Alnedex.DNS.Server
                 if (!collectionNetmark.IndexExists("level"))
                 {
                     collectionNetmark.CreateIndex("level");
-                    g.onInputText("create netmarks collection index.");
+                    g.onOutputText("create netmarks collection index.", 1);
                 }
                 MongoCursor<BsonDocument> query = collectionNetmark.FindAllAs<BsonDocument>().SetSortOrder("level");
                 List<Netmark> netmarksListBuffer = new List<Netmark> { };

@@ -1,15 +1,9 @@
 using Alnedex.Data;
-using Alnedex.Data.Elements;
-using Alnedex.Data.InDataPackage;
-using Alnedex.Data.Memory.StructHelper;
 using Alnedex.DNS.Server.Common;
 using Alnedex.DNS.Server.Core;
 using Alnedex.DNS.Server.Data.ZoneData;
 using Alnedex.DNS.Server.Memory;
 using Alnedex.DNS.Server.Network;
-using Alnedex.Exception;
-using Alnedex.Log;
-using Alnedex.MyData;
 using Alnedex.MyAlnedex;
 using System.Net.Sockets;
 using System.Xml.Serialization;

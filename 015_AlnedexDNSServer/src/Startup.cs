@@ -7,6 +7,7 @@ namespace Alnedex.DNS.Server
     public class Startup
     {
         public GBC g;
+        public GBC Product { get { return g; } }
         public Startup()
         {
             g = new GBC();

@@ -1,8 +1,4 @@
-using Alnedex.Converter;
 using Alnedex.Data;
-using Alnedex.Data.Elements;
-using Alnedex.Data.InDataPackage;
-using Alnedex.Data.Memory.StructHelper;
 using Alnedex.DNS.Server.Common;
 using Alnedex.DNS.Server.Data.ZoneData;
 

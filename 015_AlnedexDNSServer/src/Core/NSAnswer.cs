@@ -1,6 +1,4 @@
-using Alnedex.Converter;
 using Alnedex.Data;
-using Alnedex.Data.Elements;
 using Alnedex.DNS.Server.Common;
 using Alnedex.DNS.Server.Data.ZoneData;
 

@@ -1,7 +1,6 @@
 using Alnedex.DNS.Server.Common;
 using Alnedex.DNS.Server.Core;
 using Alnedex.DNS.Server.Data.ZoneData;
-using Alnedex.MyData;
 using System.Net;
 
 namespace Alnedex.DNS.Server.DNSQuerys

@@ -1,6 +1,5 @@
 using Alnedex.DNS.Server.Common;
 using Alnedex.DNS.Server.DNSQuerys;
-using Alnedex.MyData;
 using Alnedex.MyAlnedex;
 using System;
 using System.Linq;

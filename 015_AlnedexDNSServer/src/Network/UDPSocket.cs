@@ -92,6 +92,7 @@ namespace Alnedex.DNS.Server.Network
             {
                 try
                 {
+                    Array.Resize(ref so.Buffer, count);
                     respData = g.query.DoQuery(so.Buffer, false, false, true, ((IPEndPoint)so.EndPoint).Address);
                 }
                 catch (Exception ex)
