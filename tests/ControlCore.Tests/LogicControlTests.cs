@@ -184,6 +184,9 @@ namespace ControlCore.Tests
                 Assert.DoesNotContain("ctold.", logic.GetTopLevelDomains());
                 Assert.Contains("ctnew.", logic.GetTopLevelDomains());
                 Assert.Equal(STATECODE.ERROR, logic.UpdateTopLevelDomain("ctold", "ctother"));
+                Assert.Equal(STATECODE.ERROR, logic.UpdateTopLevelDomain("ctnew", " "));
+                logic.AddTopLevelDomain(" ");
+                Assert.Equal(new[] { "cttest.", "ctnew." }.OrderBy(t => t), logic.GetTopLevelDomains());
                 Assert.Equal(STATECODE.SUCCESS, logic.DeleteTopLevelDomain("ctnew."));
                 Assert.DoesNotContain("ctnew.", logic.GetTopLevelDomains());
                 Assert.Equal(STATECODE.ERROR, logic.DeleteTopLevelDomain("ctnew."));

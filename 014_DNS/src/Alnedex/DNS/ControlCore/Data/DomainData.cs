@@ -81,8 +81,9 @@ namespace Alnedex.DNS.ControlCore.Data
         }
         public void AddTopLevelDomain(string tld)
         {
-            tld = Helper.FQDNFormat(tld.Trim());
+            tld = tld.Trim();
             if (string.IsNullOrEmpty(tld)) return;
+            tld = Helper.FQDNFormat(tld);
             MongoDatabase db = mongo.GetDatabase();
             MongoCollection collection = db.GetCollection("tlds");
             BsonDocument doc = new BsonDocument();
@@ -92,8 +93,9 @@ namespace Alnedex.DNS.ControlCore.Data
         }
         public bool UpdateTopLevelDomain(string tld, string newTld)
         {
-            newTld = Helper.FQDNFormat(newTld.Trim());
+            newTld = newTld.Trim();
             if (string.IsNullOrEmpty(newTld)) return false;
+            newTld = Helper.FQDNFormat(newTld);
             tld = Helper.FQDNFormat(tld.Trim());
             MongoDatabase db = mongo.GetDatabase();
             MongoCollection collection = db.GetCollection("tlds");
