@@ -72,14 +72,24 @@ namespace ControlCore.Tests
 
                 Assert.Equal(STATECODE.SUCCESS, logic.DisableDomain(domain));
                 Assert.Equal((int)DOMAIN_STATE.DISABLED, logic.GetDomainState(domain));
+                Assert.Equal(STATECODE.SUCCESS, logic.AdminDisableDomain(domain));
+                Assert.Equal((int)DOMAIN_STATE.ADMIN_DISABLE, logic.GetDomainState(domain));
                 Assert.Equal(STATECODE.SUCCESS, logic.EnableDomain(domain));
                 Assert.Equal((int)DOMAIN_STATE.ENABLED, logic.GetDomainState(domain));
+                Assert.Equal(STATECODE.SUCCESS, logic.UpdateDomain(domain, "ct_owner", new[] { "127.0.0.7" }));
+                using (Mongo mongo = new Mongo())
+                    Assert.Equal("127.0.0.7", mongo.GetDatabase().GetCollection("domains").FindOneAs<BsonDocument>(new QueryDocument("domain", domain))["axfrips"][0].AsString);
 
                 Assert.Equal(STATECODE.SUCCESS, logic.CreateUser("ct_buyer", "pw", "", "b@mail.cttest", "", "", "ok", 1, 1));
                 Assert.Equal(STATECODE.SUCCESS, logic.ChangeDomainOwner(domain, "ct_buyer"));
                 Assert.Equal("ct_buyer", logic.GetDomainUsername(domain));
                 Assert.Equal(STATECODE.SUCCESS, logic.ValidateDomainForUser(domain, "ct_buyer"));
                 Assert.Equal(STATECODE.ERROR, logic.ValidateDomainForUser(domain, "ct_owner"));
+                Assert.Equal(STATECODE.ERROR, logic.ChangeDomainOwner(domain, "ct_owner", "ct_owner"));
+                Assert.Equal(STATECODE.SUCCESS, logic.ChangeDomainOwner(domain, "ct_owner", "ct_buyer"));
+                Assert.Equal(STATECODE.SUCCESS, logic.ChangeDomainOwner(domain, "ct_buyer"));
+                using (MySQL mysql = new MySQL())
+                    Assert.Equal("1 0", string.Join(" ", mysql.DataSource.GetDataTable("SELECT domains FROM `users` WHERE username IN ('ct_buyer', 'ct_owner') ORDER BY username").Rows.Cast<System.Data.DataRow>().Select(r => r[0].ToString())));
 
                 Assert.Equal(STATECODE.SUCCESS, logic.DeleteDomain(domain));
                 Assert.Equal((int)DOMAIN_STATE.NOT_EXIST, logic.GetDomainState(domain));
