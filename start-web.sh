@@ -6,16 +6,21 @@
 ACTION=${1:-start}
 PORT=${2:-${WEB_PORT:-8080}}
 FCGI_PORT=${3:-${FASTCGI_PORT:-9001}}
-WEB_ROOT=$(cd "${WEB_ROOT:-$(dirname "$0")/web}" && pwd)
 RUN_DIR=${RUN_DIR:-/tmp/alnedexdns-web-$PORT}
 
 if [ "$ACTION" = stop ]; then
-    [ -f "$RUN_DIR/nginx.pid" ] && kill "$(cat "$RUN_DIR/nginx.pid")" 2>/dev/null
-    [ -f "$RUN_DIR/fastcgi.pid" ] && kill "$(cat "$RUN_DIR/fastcgi.pid")" 2>/dev/null
+    for f in nginx fastcgi; do
+        [ -f "$RUN_DIR/$f.pid" ] || continue
+        PID=$(cat "$RUN_DIR/$f.pid")
+        kill "$PID" 2>/dev/null
+        for i in $(seq 20); do kill -0 "$PID" 2>/dev/null || break; sleep 0.5; done
+        kill -9 "$PID" 2>/dev/null
+    done
     rm -f "$RUN_DIR/nginx.pid" "$RUN_DIR/fastcgi.pid"
     exit 0
 fi
 
+WEB_ROOT=$(cd "${WEB_ROOT:-$(dirname "$0")/web}" && pwd)
 mkdir -p "$RUN_DIR/tmp"
 cat > "$RUN_DIR/nginx.conf" <<CONF
 daemon on;
@@ -34,9 +39,11 @@ http {
         root $WEB_ROOT;
         location / {
             fastcgi_pass 127.0.0.1:$FCGI_PORT;
+            fastcgi_read_timeout 600s;
             include /etc/nginx/fastcgi_params;
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
             fastcgi_param PATH_INFO "";
+            fastcgi_param HTTP_HOST \$http_host;
         }
     }
 }
@@ -48,4 +55,5 @@ nohup fastcgi-mono-server4 /applications=/:"$WEB_ROOT" /socket=tcp:127.0.0.1:$FC
     > "$RUN_DIR/fastcgi.log" 2>&1 &
 echo $! > "$RUN_DIR/fastcgi.pid"
 nginx -p "$RUN_DIR" -c "$RUN_DIR/nginx.conf" || exit 1
+for i in $(seq 60); do (exec 3<>/dev/tcp/127.0.0.1/$FCGI_PORT) 2>/dev/null && break; sleep 1; done
 echo "web manager: http://127.0.0.1:$PORT/ (logs in $RUN_DIR)"

@@ -3,8 +3,6 @@ using System.Web.SessionState;
 using Alnedex.DNS.ControlCore;
 using Alnedex.DNS.ControlCore.Data;
 using System.Web.Services;
-using Alnedex.Network.NSLookup.Dns.Records;
-using Alnedex.Network.NSLookup;
 using Alnedex.Web;
 
 /// <summary>

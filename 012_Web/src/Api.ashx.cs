@@ -13,7 +13,7 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using Alnedex.Data.SqlClient;
 using System.Data;
-using Alnedex.DNS.Web.SysHelper;
+using static Alnedex.DNS.Web.SysHelper;
 using System.Net;
 using Alnedex.Web;
 

@@ -13,8 +13,8 @@ using Alnedex.Text;
 using Alnedex.Security;
 using Alnedex.DNS.ControlCore.Data;
 using Alnedex.DNS.ControlCore;
-using Alnedex.DNS.ControlCore.Helper;
-using Alnedex.DNS.ControlCore.Helper.TextAndField;
+using static Alnedex.DNS.ControlCore.Helper;
+using static Alnedex.DNS.ControlCore.Helper.TextAndField;
 using Alnedex.Web;
 
 public partial class User_PasswordRecovery : System.Web.UI.Page, ISmPage

@@ -101,11 +101,11 @@ public partial class setup_install : System.Web.UI.Page, Alnedex.Web.ISmPage
                 if (col.Exists()) col.Drop();
                 using (StreamReader reader = new StreamReader(netmarks))
                 {
-                    using (MongoDB.Bson.IO.BsonReader bsonReader = MongoDB.Bson.IO.BsonReader.Create(reader))
+                    using (MongoDB.Bson.IO.BsonReader bsonReader = new MongoDB.Bson.IO.JsonReader(reader))
                     {
-                        while (bsonReader.CurrentBsonType != MongoDB.Bson.BsonType.EndOfDocument)
+                        while (!bsonReader.IsAtEndOfFile())
                         {
-                            MongoDB.Bson.BsonDocument document = MongoDB.Bson.BsonDocument.ReadFrom(bsonReader);
+                            MongoDB.Bson.BsonDocument document = MongoDB.Bson.Serialization.BsonSerializer.Deserialize<MongoDB.Bson.BsonDocument>(bsonReader);
                             col.Insert(document);
                         }
                     }
@@ -115,11 +115,11 @@ public partial class setup_install : System.Web.UI.Page, Alnedex.Web.ISmPage
                 if (col.Exists()) col.Drop();
                 using (StreamReader reader = new StreamReader(tlds))
                 {
-                    using (MongoDB.Bson.IO.BsonReader bsonReader = MongoDB.Bson.IO.BsonReader.Create(reader))
+                    using (MongoDB.Bson.IO.BsonReader bsonReader = new MongoDB.Bson.IO.JsonReader(reader))
                     {
-                        while (bsonReader.CurrentBsonType != MongoDB.Bson.BsonType.EndOfDocument)
+                        while (!bsonReader.IsAtEndOfFile())
                         {
-                            MongoDB.Bson.BsonDocument document = MongoDB.Bson.BsonDocument.ReadFrom(bsonReader);
+                            MongoDB.Bson.BsonDocument document = MongoDB.Bson.Serialization.BsonSerializer.Deserialize<MongoDB.Bson.BsonDocument>(bsonReader);
                             col.Insert(document);
                         }
                     }
@@ -145,6 +145,7 @@ public partial class setup_install : System.Web.UI.Page, Alnedex.Web.ISmPage
         try
         {
             MySqlConnectionStringBuilder msb = new MySqlConnectionStringBuilder();
+            msb.Server = "localhost";
             msb.Database = ctldbnametextbox.Text;
             msb.UserID = ctldbusernametextbox.Text;
             msb.Password = ctldbpasswordtextbox.Text;
@@ -169,6 +170,7 @@ public partial class setup_install : System.Web.UI.Page, Alnedex.Web.ISmPage
         try
         {
             MySqlConnectionStringBuilder msb = new MySqlConnectionStringBuilder();
+            msb.Server = "localhost";
             msb.Database = ctldbnametextbox.Text;
             msb.UserID = ctldbusernametextbox.Text;
             msb.Password = ctldbpasswordtextbox.Text;
@@ -195,6 +197,7 @@ public partial class setup_install : System.Web.UI.Page, Alnedex.Web.ISmPage
         try
         {
             MySqlConnectionStringBuilder msb = new MySqlConnectionStringBuilder();
+            msb.Server = "localhost";
             msb.Database = ctldbnametextbox.Text;
             msb.UserID = ctldbusernametextbox.Text;
             msb.Password = ctldbpasswordtextbox.Text;
@@ -221,7 +224,7 @@ public partial class setup_install : System.Web.UI.Page, Alnedex.Web.ISmPage
     }
     protected void Wizard1_FinishButtonClick(object sender, WizardNavigationEventArgs e)
     {
-        File.WriteAllText(Server.MapPath("") + "/install.lock", "installed");
+        File.WriteAllText(Server.MapPath(".") + "/install.lock", "installed");
 
 
         Alnedex.DNS.Web.Configure.loadConfigureFile();
@@ -251,8 +254,8 @@ public partial class setup_install : System.Web.UI.Page, Alnedex.Web.ISmPage
 
             try
             {
-                File.WriteAllText(Server.MapPath("") + "/check.check", "installed");
-                File.Delete(Server.MapPath("") + "/check.check");
+                File.WriteAllText(Server.MapPath(".") + "/check.check", "installed");
+                File.Delete(Server.MapPath(".") + "/check.check");
             }
             catch
             {

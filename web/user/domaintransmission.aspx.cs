@@ -8,7 +8,7 @@ using System.Web.UI.HtmlControls;
 
 using Alnedex.DNS.Web;
 using Alnedex.DNS.ControlCore;
-using Alnedex.DNS.ControlCore.Helper;
+using static Alnedex.DNS.ControlCore.Helper;
 using Alnedex.Web;
 
 public partial class user_domaintransmission : System.Web.UI.Page, ISmPage

@@ -7,9 +7,9 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 
 using Alnedex.DNS.Web;
-using Alnedex.Web.UI.WebForms;
+using WebForms = Alnedex.Web.UI.WebForms;
 using Alnedex.DNS.ControlCore;
-using Alnedex.DNS.ControlCore.Helper;
+using static Alnedex.DNS.ControlCore.Helper;
 
 public partial class user_signup : System.Web.UI.Page
 {
@@ -47,7 +47,7 @@ public partial class user_signup : System.Web.UI.Page
             if (_code == STATECODE.OK)
             {
                 WebForms.MessageBox("注册成功！");
-                WebForms.ScriptRedirect("Login.aspx?ref=regok");
+                WebForms.ScriptRedirect("signin.aspx?ref=regok");
             }
             else
                 WebForms.MessageBox("注册失败，错误（"+TextAndField.STATECODE_TO_STRING(_code)+"）");

@@ -8,7 +8,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 
 using Alnedex.DNS.ControlCore.Data;
-using Alnedex.Web.UI.WebForms;
+using WebForms = Alnedex.Web.UI.WebForms;
 using Alnedex.DNS.Web;
 using Alnedex.DNS.ControlCore;
 using Alnedex.Web;
