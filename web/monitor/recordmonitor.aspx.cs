@@ -11,6 +11,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
+using Alnedex;
 using Alnedex.Web;
 using Alnedex.Text;
 using Alnedex.DNS.ControlCore;
