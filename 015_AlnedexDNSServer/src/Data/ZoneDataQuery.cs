@@ -40,12 +40,18 @@ namespace Alnedex.DNS.Server.Data
         }
 
         /// <summary>
-        /// Every enabled record of the zone whose apex is fqdn.
+        /// Every enabled record of the zone whose apex is fqdn, between two copies of its SOA, as a
+        /// zone transfer must be; null or empty when the zone has no SOA.
         /// </summary>
         public RawDataUnit[] QueryAXFRRawData(string fqdn)
         {
             List<BsonDocument> found = findRecords(new QueryDocument { { "domain", fqdn }, { "state", "ok" } });
             if (found == null) return null;
+            BsonDocument soa = found.Find(doc => doc["type"].ToInt32() == (int)DNS_TYPE.TYPE_SOA && doc["fqdn"].ToString() == fqdn);
+            if (soa == null) return new RawDataUnit[0];
+            found.Remove(soa);
+            found.Insert(0, soa);
+            found.Add(soa);
             return found.ConvertAll(toRawDataUnit).ToArray();
         }
 

@@ -42,6 +42,8 @@ namespace Alnedex.DNS.Server.Network
             }
 
             socketv6 = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
+            // IPv6 only, as on Windows: on Linux a dual-stack [::]:53 clashes with 0.0.0.0:53.
+            socketv6.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.IPv6Only, true);
 
             IPEndPoint IPEP6 = new IPEndPoint(IPAddress.IPv6Any, 53);
             g.onOutputText("[tcp] tcp socket bind endpoint:" + IPEP6.ToString(), 1);
