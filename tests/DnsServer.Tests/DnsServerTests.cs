@@ -29,14 +29,14 @@ namespace DnsServer.Tests
         {
             Reply reply = Udp(name, type);
             Assert.Equal(0, reply.RCode);
-            Record answer = Assert.Single(reply.Answers);
+            var answer = Assert.Single(reply.Answers);
             Assert.Equal(new object[] { name, type, data }, new object[] { answer.Name, answer.Type, answer.Data });
         }
 
         [Fact]
         public void CnameAnswersANameWithoutTheAskedType()
         {
-            Record answer = Assert.Single(Udp("alias.alpha.test.", A).Answers);
+            var answer = Assert.Single(Udp("alias.alpha.test.", A).Answers);
             Assert.Equal(CNAME, answer.Type);
             Assert.Equal("www.alpha.test.", answer.Data);
         }
@@ -47,7 +47,7 @@ namespace DnsServer.Tests
             Reply reply = Udp("www.alpha.test.", MX);
             Assert.Equal(0, reply.RCode);
             Assert.Empty(reply.Answers);
-            Record soa = Assert.Single(reply.Authority);
+            var soa = Assert.Single(reply.Authority);
             Assert.Equal("alpha.test.", soa.Name);
             Assert.StartsWith("ns1.alpha.test. admin.alpha.test. ", soa.Data);
         }
@@ -55,9 +55,9 @@ namespace DnsServer.Tests
         [Fact]
         public void WildcardAndHijackRecordsAnswerUnderTheAskedName()
         {
-            Record wildcard = Assert.Single(Udp("x.wild.alpha.test.", A).Answers);
+            var wildcard = Assert.Single(Udp("x.wild.alpha.test.", A).Answers);
             Assert.Equal(new[] { "x.wild.alpha.test.", "192.0.2.20" }, new[] { wildcard.Name, wildcard.Data });
-            Record hijack = Assert.Single(Udp("nothere.beta.test.", A).Answers);
+            var hijack = Assert.Single(Udp("nothere.beta.test.", A).Answers);
             Assert.Equal(new[] { "nothere.beta.test.", "192.0.2.40" }, new[] { hijack.Name, hijack.Data });
         }
 
@@ -198,7 +198,7 @@ namespace DnsServer.Tests
             {
                 web.Prefixes.Add("http://127.0.0.1:18103/");
                 web.Start();
-                f.SendCommand("collectip alpha.test 10 2", "[cmd]");
+                f.SendCommand("collectip alpha.test 10 2", "collect ip of alpha.test.");
                 Udp("www.alpha.test.", A, "127.0.0.1");
                 Udp("www.alpha.test.", A, "127.0.0.2");
                 Udp("www.gamma.test.", A, "127.0.0.3");

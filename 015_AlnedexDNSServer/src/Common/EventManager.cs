@@ -58,6 +58,7 @@ namespace Alnedex.DNS.Server.Common
                 }
             };
             g.query.QueryStartEvent += collector;
+            g.onOutputText("collect ip of " + fqdn + " for " + seconds + " seconds...", 3);
             Threads.ExecAsync(new ThreadStart(delegate
             {
                 Thread.Sleep(seconds * 1000);
