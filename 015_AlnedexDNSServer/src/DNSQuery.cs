@@ -130,10 +130,14 @@ namespace Alnedex.DNS.Server
             string topDomain = getTopLevelDomain(g.memoryData.TopLevel, questions.Questions[0].DomainName);
             bool existedTopDomain = checkDomain(ref questions.Questions[0].DomainName, ref topDomain);
 
-            // Forwarding applies only to domains with no zone here, and the raw packet (including
-            // any TCP length prefix) is passed through unchanged.
+            // Forwarding applies only to domains with no zone here. The request goes upstream by
+            // UDP without the TCP length prefix, and a TCP reply gets the prefix back.
             if (!existedTopDomain && g.configure.server_setting_forwarding)
-                return g.recursion.RecursionQuery(rawData);
+            {
+                if (isUDP) return g.recursion.RecursionQuery(rawData);
+                byte[] reply = g.recursion.RecursionQuery(rawData.Skip(2).ToArray());
+                return PacketMaker.makeInt16Data((ushort)reply.Length).Concat(reply).ToArray();
+            }
 
             // A zone transfer takes its own path only when no authority section is requested;
             // otherwise it is handled as an ordinary query.

@@ -155,19 +155,23 @@ namespace DnsServer.Tests
                 resolver.Bind(new IPEndPoint(IPAddress.Parse("127.0.0.77"), 53));
                 new Thread(() =>
                 {
-                    // Answers one query with A 198.51.100.1 (the name by a pointer to the question).
-                    byte[] buffer = new byte[512];
-                    EndPoint client = new IPEndPoint(IPAddress.Any, 0);
-                    int n = resolver.ReceiveFrom(buffer, ref client);
-                    byte[] answer = { 0xC0, 12, 0, 1, 0, 1, 0, 0, 0, 60, 0, 4, 198, 51, 100, 1 };
-                    byte[] reply = buffer.Take(n).Concat(answer).ToArray();
-                    reply[2] = 0x81; reply[3] = 0x80; reply[7] = 1;
-                    resolver.SendTo(reply, client);
+                    // Answers two queries with A 198.51.100.1 (the name by a pointer to the question).
+                    for (int i = 0; i < 2; i++)
+                    {
+                        byte[] buffer = new byte[512];
+                        EndPoint client = new IPEndPoint(IPAddress.Any, 0);
+                        int n = resolver.ReceiveFrom(buffer, ref client);
+                        byte[] answer = { 0xC0, 12, 0, 1, 0, 1, 0, 0, 0, 60, 0, 4, 198, 51, 100, 1 };
+                        byte[] reply = buffer.Take(n).Concat(answer).ToArray();
+                        reply[2] = 0x81; reply[3] = 0x80; reply[7] = 1;
+                        resolver.SendTo(reply, client);
+                    }
                 }).Start();
                 f.Server.Product.onInputText("start forward");
                 try
                 {
                     Assert.Equal("198.51.100.1", Assert.Single(Udp("www.example.org.", A).Answers).Data);
+                    Assert.Equal("198.51.100.1", Assert.Single(Assert.Single(Tcp("www.example.org.", A)).Answers).Data);
                 }
                 finally
                 {
