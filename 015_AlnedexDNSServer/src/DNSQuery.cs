@@ -46,7 +46,7 @@ namespace Alnedex.DNS.Server
             // other message is ignored.
             g.OnInputTextMessage += new Alnedex.MyAlnedex.OutputTextMessageHandler(g_OnInputTextMessage);
 
-            EnableForward = SmString.StringToBool(SmString.FixNullString(g.configure.server_setting_forwarding));
+            EnableForward = g.configure.server_setting_forwarding;
             switchForward(EnableForward);
         }
 
@@ -71,12 +71,12 @@ namespace Alnedex.DNS.Server
             if (enable)
             {
                 g.onOutputText("forward enable...", 1);
-                EnableForward = true;
+                EnableForward = g.configure.server_setting_forwarding = true;
             }
             else
             {
                 g.onOutputText("forward disable...", 1);
-                EnableForward = false;
+                EnableForward = g.configure.server_setting_forwarding = false;
             }
         }
         #endregion
@@ -130,10 +130,14 @@ namespace Alnedex.DNS.Server
             string topDomain = getTopLevelDomain(g.memoryData.TopLevel, questions.Questions[0].DomainName);
             bool existedTopDomain = checkDomain(ref questions.Questions[0].DomainName, ref topDomain);
 
-            // Forwarding applies only to domains with no zone here, and the raw packet (including
-            // any TCP length prefix) is passed through unchanged.
+            // Forwarding applies only to domains with no zone here. The request goes upstream by
+            // UDP without the TCP length prefix, and a TCP reply gets the prefix back.
             if (!existedTopDomain && g.configure.server_setting_forwarding)
-                return g.recursion.RecursionQuery(rawData);
+            {
+                if (isUDP) return g.recursion.RecursionQuery(rawData);
+                byte[] reply = g.recursion.RecursionQuery(rawData.Skip(2).ToArray());
+                return PacketMaker.makeInt16Data((ushort)reply.Length).Concat(reply).ToArray();
+            }
 
             // A zone transfer takes its own path only when no authority section is requested;
             // otherwise it is handled as an ordinary query.
