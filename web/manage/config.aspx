@@ -1,7 +1,4 @@
 <%@ Page Title="系统设置" Language="C#" MasterPageFile="~/Manage/MasterPage.master" AutoEventWireup="true" CodeFile="config.aspx.cs" Inherits="manage_config" %>
-<asp:Content ID="Content1" ContentPlaceHolderID="head" runat="server">
-    <script type="text/javascript">function get(id) { return document.getElementById(id); }</script>
-</asp:Content>
 <asp:Content ID="Content2" ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
     <h2>系统设置</h2>
     <table>

@@ -50,7 +50,7 @@ public partial class manage_database : System.Web.UI.Page, Alnedex.Web.ISmPage
             using (StreamReader file = new StreamReader(jsonNetmarkFile))
             using (BsonReader reader = new JsonReader(file))
             {
-                while (reader.CurrentBsonType != MongoDB.Bson.BsonType.EndOfDocument)
+                while (!reader.IsAtEndOfFile())
                 {
                     BsonDocument document = BsonSerializer.Deserialize<BsonDocument>(reader);
                     collection.Insert(document);
@@ -64,7 +64,7 @@ public partial class manage_database : System.Web.UI.Page, Alnedex.Web.ISmPage
             using (StreamReader file = new StreamReader(jsonTldFile))
             using (BsonReader reader = new JsonReader(file))
             {
-                while (reader.CurrentBsonType != MongoDB.Bson.BsonType.EndOfDocument)
+                while (!reader.IsAtEndOfFile())
                 {
                     BsonDocument document = BsonSerializer.Deserialize<BsonDocument>(reader);
                     collection.Insert(document);
