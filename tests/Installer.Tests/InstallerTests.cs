@@ -13,14 +13,14 @@ using Xunit;
 namespace SybetorDNS.Tests
 {
     // Each test runs its job in a child process, `mono Installer.Tests.dll <job>`, started in new
-    // network and pid namespaces under its own Xvfb: the installer's folder (Application.StartupPath)
-    // is then this one, the mongod it starts has 127.0.0.1:27017 to itself beside the shared
-    // stand-in, and the service it leaves running ends with the child.
+    // network, pid and mount namespaces (with its own /tmp) under its own Xvfb: the installer's
+    // folder (Application.StartupPath) is then this one, the mongod it starts has 127.0.0.1:27017
+    // to itself beside the shared stand-in, and what it leaves running or in /tmp ends with it.
     public class InstallerTests
     {
         static void Run(string job)
         {
-            var start = new ProcessStartInfo("unshare", "-fpn --mount-proc sh -c \"ip link set lo up && xvfb-run -a env MONO_IOMAP=all mono Installer.Tests.dll " + job + " 2>&1\"");
+            var start = new ProcessStartInfo("unshare", "-fpnm --mount-proc sh -c \"mount -t tmpfs tmpfs /tmp && ip link set lo up && xvfb-run env MONO_IOMAP=all mono Installer.Tests.dll " + job + " 2>&1\"");
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             start.WorkingDirectory = Jobs.Dir;
