@@ -69,7 +69,7 @@ public partial class dns_mxrecord : System.Web.UI.Page
             ctlHostTextBox.Enabled = !Alnedex.SmString.StringToBool(parameter["lockhosttextbox"]);
         }
 
-        if (!(Request.QueryString["host"] is null))
+        if (Request.QueryString["host"] != null)
             ctlHostTextBox.Text = Request.QueryString["host"];
 
 
