@@ -29,14 +29,14 @@ namespace DnsServer.Tests
         {
             Reply reply = Udp(name, type);
             Assert.Equal(0, reply.RCode);
-            Record answer = Assert.Single(reply.Answers);
+            var answer = Assert.Single(reply.Answers);
             Assert.Equal(new object[] { name, type, data }, new object[] { answer.Name, answer.Type, answer.Data });
         }
 
         [Fact]
         public void CnameAnswersANameWithoutTheAskedType()
         {
-            Record answer = Assert.Single(Udp("alias.alpha.test.", A).Answers);
+            var answer = Assert.Single(Udp("alias.alpha.test.", A).Answers);
             Assert.Equal(CNAME, answer.Type);
             Assert.Equal("www.alpha.test.", answer.Data);
         }
@@ -47,7 +47,7 @@ namespace DnsServer.Tests
             Reply reply = Udp("www.alpha.test.", MX);
             Assert.Equal(0, reply.RCode);
             Assert.Empty(reply.Answers);
-            Record soa = Assert.Single(reply.Authority);
+            var soa = Assert.Single(reply.Authority);
             Assert.Equal("alpha.test.", soa.Name);
             Assert.StartsWith("ns1.alpha.test. admin.alpha.test. ", soa.Data);
         }
@@ -55,9 +55,9 @@ namespace DnsServer.Tests
         [Fact]
         public void WildcardAndHijackRecordsAnswerUnderTheAskedName()
         {
-            Record wildcard = Assert.Single(Udp("x.wild.alpha.test.", A).Answers);
+            var wildcard = Assert.Single(Udp("x.wild.alpha.test.", A).Answers);
             Assert.Equal(new[] { "x.wild.alpha.test.", "192.0.2.20" }, new[] { wildcard.Name, wildcard.Data });
-            Record hijack = Assert.Single(Udp("nothere.beta.test.", A).Answers);
+            var hijack = Assert.Single(Udp("nothere.beta.test.", A).Answers);
             Assert.Equal(new[] { "nothere.beta.test.", "192.0.2.40" }, new[] { hijack.Name, hijack.Data });
         }
 
@@ -155,19 +155,23 @@ namespace DnsServer.Tests
                 resolver.Bind(new IPEndPoint(IPAddress.Parse("127.0.0.77"), 53));
                 new Thread(() =>
                 {
-                    // Answers one query with A 198.51.100.1 (the name by a pointer to the question).
-                    byte[] buffer = new byte[512];
-                    EndPoint client = new IPEndPoint(IPAddress.Any, 0);
-                    int n = resolver.ReceiveFrom(buffer, ref client);
-                    byte[] answer = { 0xC0, 12, 0, 1, 0, 1, 0, 0, 0, 60, 0, 4, 198, 51, 100, 1 };
-                    byte[] reply = buffer.Take(n).Concat(answer).ToArray();
-                    reply[2] = 0x81; reply[3] = 0x80; reply[7] = 1;
-                    resolver.SendTo(reply, client);
+                    // Answers two queries with A 198.51.100.1 (the name by a pointer to the question).
+                    for (int i = 0; i < 2; i++)
+                    {
+                        byte[] buffer = new byte[512];
+                        EndPoint client = new IPEndPoint(IPAddress.Any, 0);
+                        int n = resolver.ReceiveFrom(buffer, ref client);
+                        byte[] answer = { 0xC0, 12, 0, 1, 0, 1, 0, 0, 0, 60, 0, 4, 198, 51, 100, 1 };
+                        byte[] reply = buffer.Take(n).Concat(answer).ToArray();
+                        reply[2] = 0x81; reply[3] = 0x80; reply[7] = 1;
+                        resolver.SendTo(reply, client);
+                    }
                 }).Start();
                 f.Server.Product.onInputText("start forward");
                 try
                 {
                     Assert.Equal("198.51.100.1", Assert.Single(Udp("www.example.org.", A).Answers).Data);
+                    Assert.Equal("198.51.100.1", Assert.Single(Assert.Single(Tcp("www.example.org.", A)).Answers).Data);
                 }
                 finally
                 {
@@ -198,7 +202,7 @@ namespace DnsServer.Tests
             {
                 web.Prefixes.Add("http://127.0.0.1:18103/");
                 web.Start();
-                f.SendCommand("collectip alpha.test 10 2", "[cmd]");
+                f.SendCommand("collectip alpha.test 10 2", "collect ip of alpha.test.");
                 Udp("www.alpha.test.", A, "127.0.0.1");
                 Udp("www.alpha.test.", A, "127.0.0.2");
                 Udp("www.gamma.test.", A, "127.0.0.3");
