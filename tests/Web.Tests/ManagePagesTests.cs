@@ -34,7 +34,7 @@ namespace Web.Tests
         static string RowButton(Browser b, string text, string id)
         {
             string html = WebUtility.HtmlDecode(b.Html);
-            return new Regex(@"__doPostBack\('[^']*\$(\w+\$" + id + @")'").Match(html, html.IndexOf(text)).Groups[1].Value;
+            return new Regex(@"__doPostBack\('[^']*\$(\w+\$" + id + @")'").Match(html, html.IndexOf(">" + text + "<")).Groups[1].Value;
         }
 
         /// <summary>One command as a DNS server gets it: three zero bytes, then the text.</summary>
@@ -58,8 +58,8 @@ namespace Web.Tests
         public void AdminPages_NeedLevel10_SettingsLicenceDatabaseNeedLevel100()
         {
             Assert.Contains("../manage/users.aspx", Admin().Get("/Manage/Default.aspx"));
-            CoreUser("level10", 10);
-            Browser b = site.SignIn("level10", "pw");
+            CoreUser("w3level10", 10);
+            Browser b = site.SignIn("w3level10", "pw");
             b.Get("/manage/users.aspx");
             Assert.EndsWith("/manage/users.aspx", b.Url);
             foreach (string page in new[] { "config", "license", "database" })
@@ -67,8 +67,8 @@ namespace Web.Tests
                 b.Get("/manage/" + page + ".aspx");
                 Assert.Contains("/user/signin.aspx?message=", b.Url);
             }
-            CoreUser("level1", 1);
-            b = site.SignIn("level1", "pw");
+            CoreUser("w3level1", 1);
+            b = site.SignIn("w3level1", "pw");
             b.Get("/Manage/Default.aspx");
             Assert.Contains("/user/signin.aspx?message=", b.Url);
         }
@@ -223,43 +223,43 @@ namespace Web.Tests
         [Fact]
         public void Users_ListedProfileEditedPasswordSetAndDeleted()
         {
-            CoreUser("carol", 1);
+            CoreUser("w3carol", 1);
             Browser b = Admin();
             b.Get("/manage/users.aspx");
-            Assert.Contains("user.aspx?username=carol", b.Html);
-            b.Get("/manage/user.aspx?username=carol");
-            b.Post("ctlSubmitButton", "ctlRealNameTextBox", "李四", "ctlEmailTextBox", "carol@example.test");
+            Assert.Contains("user.aspx?username=w3carol", b.Html);
+            b.Get("/manage/user.aspx?username=w3carol");
+            b.Post("ctlSubmitButton", "ctlRealNameTextBox", "李四", "ctlEmailTextBox", "w3carol@example.test");
             Assert.Contains("用户信息修改成功", b.Html);
-            Assert.Equal("carol@example.test", Sql("SELECT email FROM `users` WHERE username = 'carol'"));
+            Assert.Equal("w3carol@example.test", Sql("SELECT email FROM `users` WHERE username = 'w3carol'"));
             b.Post("ctlSubmitChangePasswordButton", "ctlNewPasswordTextBox", "new1", "ctlRepasswordTextBox", "new2");
             Assert.Contains("密码确认失败", b.Html);
             b.Post("ctlSubmitChangePasswordButton", "ctlNewPasswordTextBox", "new1", "ctlRepasswordTextBox", "new1");
             Assert.Contains("密码修改成功", b.Html);
-            Assert.EndsWith("/dns/domains.aspx", site.SignIn("carol", "new1").Url);
+            Assert.EndsWith("/dns/domains.aspx", site.SignIn("w3carol", "new1").Url);
 
             b.Get("/manage/users.aspx");
-            b.Post(RowButton(b, "carol", "ctlDeleteUserLinkButton"));
+            b.Post(RowButton(b, "w3carol", "ctlDeleteUserLinkButton"));
             Assert.Contains("删除用户成功", b.Html);
-            Assert.Equal(0L, Sql("SELECT COUNT(*) FROM `users` WHERE username = 'carol'"));
+            Assert.Equal(0L, Sql("SELECT COUNT(*) FROM `users` WHERE username = 'w3carol'"));
         }
 
         [Fact]
         public void Permission_UserLevelAfterConfirm_UserGrade_DomainGradeAndState()
         {
-            CoreUser("dave", 1);
-            using (var core = new Core()) core.CreateDomain("permission.com", "dave");
+            CoreUser("w3dave", 1);
+            using (var core = new Core()) core.CreateDomain("permission.com", "w3dave");
             Browser b = Admin();
             b.Get("/manage/permission.aspx");
-            b.Post("ctlp1EnterButton", "ctlUsernameTextbox", "dave");
+            b.Post("ctlp1EnterButton", "ctlUsernameTextbox", "w3dave");
             Assert.Equal("1", b.Text("ctlUserlevelTextBox"));
             b.Post("ctlSubmitUserlevelButton", "ctlUserlevelTextBox", "10");
-            Assert.Equal(1, Sql("SELECT userlevel FROM `users` WHERE username = 'dave'"));
+            Assert.Equal(1, Sql("SELECT userlevel FROM `users` WHERE username = 'w3dave'"));
             b.Post("ctlConfirmUserlevelButton");
             Assert.Contains("权限修改成功", b.Html);
-            Assert.Equal(10, Sql("SELECT userlevel FROM `users` WHERE username = 'dave'"));
+            Assert.Equal(10, Sql("SELECT userlevel FROM `users` WHERE username = 'w3dave'"));
             b.Post("ctlSubmitUserGradeButton", "ctlUserGradeTextBox", "3");
             Assert.Contains("等级修改成功", b.Html);
-            Assert.Equal(3, Sql("SELECT grade FROM `users` WHERE username = 'dave'"));
+            Assert.Equal(3, Sql("SELECT grade FROM `users` WHERE username = 'w3dave'"));
 
             b.Post("ctlEnterDomainButton", "ctlDomainTextBox", "permission.com");
             Assert.Equal("1", b.Text("ctlDomainGradeTextBox"));
@@ -274,8 +274,8 @@ namespace Web.Tests
         [Fact]
         public void Domains_AllListed_DisabledEnabledDeleted()
         {
-            CoreUser("erin", 1);
-            using (var core = new Core()) core.CreateDomain("alldomains.com", "erin");
+            CoreUser("w3erin", 1);
+            using (var core = new Core()) core.CreateDomain("alldomains.com", "w3erin");
             Browser b = Admin();
             foreach (string done in new[] { "禁用成功", "启用成功" })
             {
