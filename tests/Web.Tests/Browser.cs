@@ -38,6 +38,7 @@ namespace Web.Tests
             var req = (HttpWebRequest)WebRequest.Create(url);
             req.CookieContainer = Cookies;
             req.Proxy = null;
+            req.UserAgent = "Mozilla/5.0";
             req.Timeout = req.ReadWriteTimeout = Timeout;
             if (From != null) req.ServicePoint.BindIPEndPointDelegate = (sp, ep, n) => new IPEndPoint(From, 0);
             if (body != null)
