@@ -90,36 +90,36 @@ namespace Web.Tests
         public void DomainsList_Mine_AnotherUsers_All_ForAdminsOnly()
         {
             using (var core = new Core())
-                if (!core.UserIsExist("w2bob")) core.CreateUser("w2bob", "bobpw", "", "bob@localhost", "", "", "ok", 1, 1);
+                if (!core.UserIsExist("w2u1")) core.CreateUser("w2u1", "u1pw", "", "u1@localhost", "", "", "ok", 1, 1);
             CoreDomain("w2mine.com.");
-            CoreDomain("w2bobs.com.", "w2bob");
+            CoreDomain("w2u1s.com.", "w2u1");
             Browser b = Admin();
             b.Get("/dns/domains.aspx");
             Assert.Contains("w2mine.com.", b.Html);
-            Assert.DoesNotContain("w2bobs.com.", b.Html);
-            b.Get("/dns/domains.aspx?username=w2bob");
-            Assert.Contains("w2bobs.com.", b.Html);
+            Assert.DoesNotContain("w2u1s.com.", b.Html);
+            b.Get("/dns/domains.aspx?username=w2u1");
+            Assert.Contains("w2u1s.com.", b.Html);
             Assert.DoesNotContain("w2mine.com.", b.Html);
             b.Get("/dns/domains.aspx?listtype=adminall");
-            Assert.Contains("w2bobs.com.", b.Html);
+            Assert.Contains("w2u1s.com.", b.Html);
             Assert.Contains("w2mine.com.", b.Html);
 
-            Browser bob = site.SignIn("w2bob", "bobpw");
-            bob.Get("/dns/domains.aspx?listtype=adminall");
-            Assert.Contains("w2bobs.com.", bob.Html);
-            Assert.DoesNotContain("w2mine.com.", bob.Html);
+            Browser other = site.SignIn("w2u1", "u1pw");
+            other.Get("/dns/domains.aspx?listtype=adminall");
+            Assert.Contains("w2u1s.com.", other.Html);
+            Assert.DoesNotContain("w2mine.com.", other.Html);
             Remove("w2mine.com.");
-            Remove("w2bobs.com.");
+            Remove("w2u1s.com.");
         }
 
         [Fact]
         public void DomainsList_DisablesEnablesAndDeletesADomain()
         {
             using (var core = new Core())
-                if (!core.UserIsExist("w2carol")) core.CreateUser("w2carol", "carolpw", "", "carol@localhost", "", "", "ok", 1, 1);
-            CoreDomain("w2state.com.", "w2carol");
+                if (!core.UserIsExist("w2u2")) core.CreateUser("w2u2", "u2pw", "", "u2@localhost", "", "", "ok", 1, 1);
+            CoreDomain("w2state.com.", "w2u2");
             Browser b = Admin();
-            b.Get("/dns/domains.aspx?username=w2carol");
+            b.Get("/dns/domains.aspx?username=w2u2");
             Assert.Equal("禁用", b.Text("ctlChangStateLinkButton_0"));
             b.Post("ctlChangStateLinkButton");
             Assert.Equal(0, Find("domains", "domain", "w2state.com.")["state"].ToInt32());
