@@ -16,14 +16,27 @@ namespace Web.Tests
         public readonly CookieContainer Cookies = new CookieContainer();
         public string Html, Url;
         public HttpStatusCode Status;
-        /// <summary>Local address the requests come from (default 127.0.0.1).</summary>
-        public IPAddress From;
         public int Timeout = 300000;
         readonly string root;
 
         public Browser(string root) { this.root = root; }
 
         public string Get(string path) { return Send(new Uri(new Uri(root), path), null); }
+
+        /// <summary>A GET sent from another local address; the reply's body.</summary>
+        public string GetFrom(IPAddress from, string path)
+        {
+            var url = new Uri(new Uri(root), path);
+            using (var client = new System.Net.Sockets.TcpClient(new IPEndPoint(from, 0)))
+            {
+                client.Connect(url.Host, url.Port);
+                var stream = client.GetStream();
+                byte[] request = Encoding.ASCII.GetBytes("GET " + url.PathAndQuery + " HTTP/1.0\r\nHost: " + url.Authority + "\r\n\r\n");
+                stream.Write(request, 0, request.Length);
+                string reply = new StreamReader(stream, Encoding.UTF8).ReadToEnd();
+                return reply.Substring(reply.IndexOf("\r\n\r\n") + 4);
+            }
+        }
 
         public string Send(Uri url, string body)
         {
@@ -39,7 +52,6 @@ namespace Web.Tests
             req.CookieContainer = Cookies;
             req.Proxy = null;
             req.Timeout = req.ReadWriteTimeout = Timeout;
-            if (From != null) req.ServicePoint.BindIPEndPointDelegate = (sp, ep, n) => new IPEndPoint(From, 0);
             if (body != null)
             {
                 req.Method = "POST";

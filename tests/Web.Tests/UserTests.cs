@@ -119,6 +119,8 @@ namespace Web.Tests
         {
             CoreUser("touser", "pw", "to@localhost");
             using (var core = new Core()) core.CreateDomain("transfer.com.", SiteFixture.Admin);
+            try
+            {
             Browser b = site.SignIn(SiteFixture.Admin, SiteFixture.AdminPassword);
             b.Get("user/domaintransmission.aspx?domain=transfer.com.");
             b.Post("ctlSubmitButton", "ctlToUsernameTextBox", "nobody");
@@ -129,6 +131,8 @@ namespace Web.Tests
             b.Post("ctlSubmitButton", "ctlPasswordTextBox", SiteFixture.AdminPassword);
             Assert.Contains("转移成功", b.Text("ctlMsgLabel"));
             Assert.Equal("touser", SiteFixture.Sql("SELECT username FROM `domains` WHERE domain = 'transfer.com.'", SiteFixture.Database));
+            }
+            finally { using (var core = new Core()) core.DeleteDomain("transfer.com."); }
         }
     }
 }

@@ -252,9 +252,7 @@ namespace Alnedex.DNS.Web
                                 result.StringFlag = null;
                                 result.Message = "specified record does not exist."; return result;
                             }
-                            // Checks the domain passed in by the caller, not the one read from the
-                            // record.
-                            if(!md.DomainExist( domain))
+                            if(!md.DomainExist( result.StringFlag))
                             { 
                                 result.StringFlag = null;
                                 result.Message = "specified domain does not exist."; return result;
