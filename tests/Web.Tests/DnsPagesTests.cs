@@ -236,6 +236,21 @@ namespace Web.Tests
         }
 
         [Fact]
+        public void RecordPages_RefuseAUserOnAnotherUsersDomainAndRecord()
+        {
+            using (var core = new Core())
+                if (!core.UserIsExist("w2u3")) core.CreateUser("w2u3", "u3pw", "", "u3@localhost", "", "", "ok", 1, 1);
+            CoreDomain("w2own.com.");
+            using (var core = new Core()) core.CreateRecord("www", "w2own.com.", DNS_TYPE.A, "default", "192.0.2.7", 3600, RECORD_STATE_TYPE.OK, null);
+            Browser b = site.SignIn("w2u3", "u3pw");
+            b.Get("/dns/records.aspx?domain=w2own.com.");
+            Assert.StartsWith("ERR:Domain name owner verification failed.", b.Html);
+            b.Get("/dns/record.aspx?_id=" + Record("www.w2own.com.", 1)["_id"]);
+            Assert.StartsWith("ERR:Domain name owner verification failed.", b.Html);
+            Remove("w2own.com.");
+        }
+
+        [Fact]
         public void UrlRecordPage_Unregistered_Refuses_AndTheCorePastItNeedsGradeThree()
         {
             CoreDomain("w2url.com.");
