@@ -15,8 +15,9 @@ namespace Web.Tests
     [Collection("site")]
     public class ManagePagesTests
     {
-        /// <summary>The DNS server that maintain and diagnostic send to: a listener of the test's own.</summary>
-        const string DnsIP = "127.0.0.57";
+        /// <summary>The DNS server that maintain and diagnostic send to: a listener of the test's own,
+        /// on an address of its own for each site port, so that test runs beside each other don't mix.</summary>
+        static readonly string DnsIP = "127.0.0." + (SiteFixture.Port % 200 + 20);
         readonly SiteFixture site;
         public ManagePagesTests(SiteFixture site) { this.site = site; }
 
