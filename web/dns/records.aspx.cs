@@ -282,7 +282,7 @@ public class dns_records : System.Web.UI.Page, System.Web.SessionState.IRequires
             string host = DataBinder.Eval(e.Item.DataItem, "host").ToString();
             host = Punycode.DecodingDomain(host);
             string cdomain = Punycode.DecodingDomain(domain);
-            string text = "<b>" + host + "</b>." + domain;
+            string text = "<b>" + host + "</b>." + cdomain;
             if (text.Contains("$") && text.Contains("$hijack")) text = "域劫持记录";
             ctlFQDNLabel.Text = text;
             ctlFQDNLabel.ToolTip = "完整的名字：" + fqdn;
