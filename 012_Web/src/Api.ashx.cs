@@ -451,7 +451,7 @@ using Alnedex.Web;
 
                     using (Alnedex.DNS.ControlCore.LogicControl logic = new Alnedex.DNS.ControlCore.LogicControl())
                     {
-                        STATECODE state = logic.CreateRecord(host, domain, type, netmark, value, ttl, RECORD_STATE_TYPE.NORMAL, paramDocument);
+                        STATECODE state = logic.CreateRecord(host, domain, type, netmark, value, ttl, RECORD_STATE_TYPE.OK, paramDocument);
                         if (state == STATECODE.SUCCESS)
                         {
                             Message = "add record success.";
@@ -661,7 +661,7 @@ using Alnedex.Web;
             {
                 using (LogicControl logic = new LogicControl())
                 {
-                    STATECODE state = logic.SetRecordState(id, RECORD_STATE_TYPE.NORMAL);
+                    STATECODE state = logic.SetRecordState(id, RECORD_STATE_TYPE.OK);
                     if (state == STATECODE.SUCCESS)
                         Message = "set record state success.";
                     else
@@ -734,8 +734,8 @@ using Alnedex.Web;
                         Message = "add domain success.";
                     else
                     {
-                        if (state == STATECODE.FAILED_TLD_EXISTS) Message = "domain existed.";
-                        else if (state == STATECODE.FAILED_TYPE_NOT_ALLOW) Message = "adding a domain name type not allowed.";
+                        if (state == STATECODE.CONFLICT) Message = "domain existed.";
+                        else if (state == STATECODE.PARAM_ERROR) Message = "adding a domain name type not allowed.";
                         else Message = "add domain failed.";
                         StateCode = -4;
                         Success = false;
@@ -811,7 +811,7 @@ using Alnedex.Web;
 
         bool checkData(ref string value, DNS_TYPE type)
         {
-            if (type == DNS_TYPE.A || type == DNS_TYPE.AAAA)
+            if (type == DNS_TYPE.TYPE_A || type == DNS_TYPE.TYPE_AAAA)
             {
                 IPAddress ipaddress = null;
                 if (!IPAddress.TryParse(value, out ipaddress))
@@ -825,7 +825,7 @@ using Alnedex.Web;
                 else
                 {
                     value = ipaddress.ToString();
-                    if (type == DNS_TYPE.A && ipaddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
+                    if (type == DNS_TYPE.TYPE_A && ipaddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
                     {
                         Message = "ip address family is IPv6, but type is IPv4.";
                         Success = false;
@@ -833,7 +833,7 @@ using Alnedex.Web;
                         StateCode = -2;
                         return false;
                     }
-                    if (type == DNS_TYPE.AAAA && ipaddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                    if (type == DNS_TYPE.TYPE_AAAA && ipaddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                     {
                         Message = "ip address family is IPv4, but type is IPv6.";
                         Success = false;
@@ -851,10 +851,10 @@ using Alnedex.Web;
         {
             switch (type)
             {
-                case DNS_TYPE.MX:
+                case DNS_TYPE.TYPE_MX:
                     document["mxlevel"] = int.Parse(Request["mxlevel"]);
                     break;
-                case DNS_TYPE.SOA:
+                case DNS_TYPE.TYPE_SOA:
                     document["primary"] = BsonString.Create(Request["primary"]);
                     document["authority"] = BsonString.Create(Request["authority"]);
                     document["sn"] = BsonInt32.Create((object)Request["sn"]);

@@ -128,7 +128,7 @@ public class SystemApis : IHttpHandler
 
             using (LogicControl lc = new LogicControl())
             {
-                b = lc.UpdateMonitorState(id_mongo, state, statecode) == STATECODE.OK;
+                b = lc.UpdateMonitorState(id_mongo, state, statecode) == STATECODE.SUCCESS;
             }
 
             if (b)

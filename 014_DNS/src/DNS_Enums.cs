@@ -23,12 +23,7 @@ public enum DOMAIN_STATE : int
     /// <summary>
     /// 启用
     /// </summary>
-    ENABLED = 1,
-    // 页面使用的其他名称
-    Enabled = ENABLED,
-    Realnamed = DISABLED,
-    STOP = DISABLED,
-    NoValidate = ADMIN_DISABLE
+    ENABLED = 1
 }
 
 
@@ -76,15 +71,7 @@ public enum STATECODE : int
     /// <summary>
     /// 多个项目成功，无法具体到某个项目
     /// </summary>
-    MULTI_SUCCESS = 2,
-    // 页面使用的其他名称
-    OK = SUCCESS,
-    Successful = SUCCESS,
-    succeed = SUCCESS,
-    LIMIT_OUT = SOFT_LIMIT,
-    license_not_allow = SOFT_LIMIT,
-    FAILED_TLD_EXISTS = CONFLICT,
-    FAILED_TYPE_NOT_ALLOW = PARAM_ERROR
+    MULTI_SUCCESS = 2
 
 }
 #endregion
@@ -256,17 +243,7 @@ public enum DNS_TYPE : int
     /// </summary>
     TYPE_MAILA = 254,
     TYPE_ANY = 255,
-    TYPE_DLV = 32769,
-    // 页面使用的其他名称
-    None = TYPE_UNDEFINED,
-    A = TYPE_A,
-    NS = TYPE_NS,
-    CNAME = TYPE_CNAME,
-    SOA = TYPE_SOA,
-    MX = TYPE_MX,
-    TXT = TYPE_TXT,
-    AAAA = TYPE_AAAA,
-    URL = TYPE_URL
+    TYPE_DLV = 32769
 }
 /// <summary>
 /// 监测类型枚举
@@ -277,7 +254,6 @@ public enum MONITOR_TYPE : int
     DISABLED=-1,
     CLOSED = 0,
     HTTPGET = 1,
-    HTTP = HTTPGET,
     TCPCONNECT = 2,
     TCPRECV = 3,
     TCPSENDRECV = 4
@@ -299,14 +275,8 @@ public enum RECORD_STATE_TYPE : int
     /// <summary>
     /// 正常
     /// </summary>
-    OK = 1,
-    // 页面使用的其他名称（存储的文字见 mRecordData.StateText）
-    NORMAL = OK,
-    normal = OK,
-    Ok = OK,
-    STOP = DISABLE,
-    Pause = DISABLE,
-    disabled = DISABLE
+    OK = 1
+
 }
 /// <summary>
 /// 非监测IP行为枚举

@@ -106,50 +106,50 @@ namespace ControlCore.Tests
                 string domain = NewDomain(logic, "ct_records", "records.cttest");
                 var soa = new BsonDocument { { "primary", "ns1.records.cttest." }, { "authority", "admin.records.cttest." },
                     { "sn", 1 }, { "refresh", 3600 }, { "retry", 600 }, { "expire", 86400 }, { "minttl", 300 } };
-                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("@", domain, DNS_TYPE.SOA, "default", "ns1.records.cttest.", 3600, RECORD_STATE_TYPE.OK, soa));
-                Assert.Equal(1, Record(domain, "@", DNS_TYPE.SOA)["sn"].AsInt32);
+                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("@", domain, DNS_TYPE.TYPE_SOA, "default", "ns1.records.cttest.", 3600, RECORD_STATE_TYPE.OK, soa));
+                Assert.Equal(1, Record(domain, "@", DNS_TYPE.TYPE_SOA)["sn"].AsInt32);
 
-                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("www", domain, DNS_TYPE.A, "default", "127.0.0.10", 600, RECORD_STATE_TYPE.normal, null));
-                Assert.Equal(STATECODE.CONFLICT, logic.CreateRecord("www", domain, DNS_TYPE.A, "default", "127.0.0.10", 600, RECORD_STATE_TYPE.normal, null));
-                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("ftp", domain, DNS_TYPE.CNAME, "default", "www.records.cttest.", 600, RECORD_STATE_TYPE.normal, null));
-                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("@", domain, DNS_TYPE.MX, "default", "mail.records.cttest.", 600, RECORD_STATE_TYPE.Ok, new BsonDocument("mxlevel", 10)));
-                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("@", domain, DNS_TYPE.TXT, "default", "v=spf1 -all", 600, RECORD_STATE_TYPE.disabled, null));
-                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("@", domain, DNS_TYPE.NS, "default", "ns1.records.cttest.", 600, RECORD_STATE_TYPE.NORMAL, null));
-                Assert.Equal(STATECODE.PERMISSION_REJECT, logic.CreateRecord("url", domain, DNS_TYPE.CNAME, "default", "u.records.cttest.", 600, RECORD_STATE_TYPE.normal, new BsonDocument("additiontype", -2)));
+                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("www", domain, DNS_TYPE.TYPE_A, "default", "127.0.0.10", 600, RECORD_STATE_TYPE.OK, null));
+                Assert.Equal(STATECODE.CONFLICT, logic.CreateRecord("www", domain, DNS_TYPE.TYPE_A, "default", "127.0.0.10", 600, RECORD_STATE_TYPE.OK, null));
+                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("ftp", domain, DNS_TYPE.TYPE_CNAME, "default", "www.records.cttest.", 600, RECORD_STATE_TYPE.OK, null));
+                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("@", domain, DNS_TYPE.TYPE_MX, "default", "mail.records.cttest.", 600, RECORD_STATE_TYPE.OK, new BsonDocument("mxlevel", 10)));
+                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("@", domain, DNS_TYPE.TYPE_TXT, "default", "v=spf1 -all", 600, RECORD_STATE_TYPE.DISABLE, null));
+                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("@", domain, DNS_TYPE.TYPE_NS, "default", "ns1.records.cttest.", 600, RECORD_STATE_TYPE.OK, null));
+                Assert.Equal(STATECODE.PERMISSION_REJECT, logic.CreateRecord("url", domain, DNS_TYPE.TYPE_CNAME, "default", "u.records.cttest.", 600, RECORD_STATE_TYPE.OK, new BsonDocument("additiontype", -2)));
 
                 // Every record but the SOA bumps the serial.
-                Assert.Equal(6, Record(domain, "@", DNS_TYPE.SOA)["sn"].AsInt32);
-                BsonDocument www = Record(domain, "www", DNS_TYPE.A);
+                Assert.Equal(6, Record(domain, "@", DNS_TYPE.TYPE_SOA)["sn"].AsInt32);
+                BsonDocument www = Record(domain, "www", DNS_TYPE.TYPE_A);
                 Assert.Equal("www.records.cttest.", www["fqdn"].AsString);
                 Assert.Equal("ok", www["state"].AsString);
-                Assert.Equal("disable", Record(domain, "@", DNS_TYPE.TXT)["state"].AsString);
-                Assert.Equal(10, Record(domain, "@", DNS_TYPE.MX)["mxlevel"].AsInt32);
-                Assert.Equal("mail.records.cttest.", Record(domain, "@", DNS_TYPE.MX)["value"].AsString);
-                Assert.True(logic.ExistRecord("www", domain, DNS_TYPE.A, "default", "127.0.0.10"));
+                Assert.Equal("disable", Record(domain, "@", DNS_TYPE.TYPE_TXT)["state"].AsString);
+                Assert.Equal(10, Record(domain, "@", DNS_TYPE.TYPE_MX)["mxlevel"].AsInt32);
+                Assert.Equal("mail.records.cttest.", Record(domain, "@", DNS_TYPE.TYPE_MX)["value"].AsString);
+                Assert.True(logic.ExistRecord("www", domain, DNS_TYPE.TYPE_A, "default", "127.0.0.10"));
 
                 var id = (BsonObjectId)www["_id"];
-                Assert.False(logic.ExistRecord("www", domain, DNS_TYPE.A, "default", "127.0.0.10", id));
-                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("www2", domain, DNS_TYPE.A, "default", "127.0.0.11", 600, RECORD_STATE_TYPE.normal, null));
-                Assert.Equal(STATECODE.CONFLICT, logic.UpdateRecord(id, "www2", domain, DNS_TYPE.A, "default", "127.0.0.11", 60, RECORD_STATE_TYPE.STOP, null));
-                Assert.Equal(STATECODE.SUCCESS, logic.UpdateRecord(id, "www", domain, DNS_TYPE.A, "default", "127.0.0.12", 60, RECORD_STATE_TYPE.STOP, null));
-                www = Record(domain, "www", DNS_TYPE.A);
+                Assert.False(logic.ExistRecord("www", domain, DNS_TYPE.TYPE_A, "default", "127.0.0.10", id));
+                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("www2", domain, DNS_TYPE.TYPE_A, "default", "127.0.0.11", 600, RECORD_STATE_TYPE.OK, null));
+                Assert.Equal(STATECODE.CONFLICT, logic.UpdateRecord(id, "www2", domain, DNS_TYPE.TYPE_A, "default", "127.0.0.11", 60, RECORD_STATE_TYPE.DISABLE, null));
+                Assert.Equal(STATECODE.SUCCESS, logic.UpdateRecord(id, "www", domain, DNS_TYPE.TYPE_A, "default", "127.0.0.12", 60, RECORD_STATE_TYPE.DISABLE, null));
+                www = Record(domain, "www", DNS_TYPE.TYPE_A);
                 Assert.Equal("127.0.0.12", www["value"].AsString);
                 Assert.Equal(60, www["ttl"].AsInt32);
                 Assert.Equal("disable", www["state"].AsString);
-                Assert.Equal(STATECODE.SUCCESS, logic.UpdateRecord(id, "www", domain, DNS_TYPE.A, "default", "127.0.0.12", 60, default(RECORD_STATE_TYPE), null));
-                Assert.Equal("disable", Record(domain, "www", DNS_TYPE.A)["state"].AsString);
-                Assert.Equal(STATECODE.SUCCESS, logic.SetRecordState(id, RECORD_STATE_TYPE.NORMAL));
-                Assert.Equal("ok", Record(domain, "www", DNS_TYPE.A)["state"].AsString);
+                Assert.Equal(STATECODE.SUCCESS, logic.UpdateRecord(id, "www", domain, DNS_TYPE.TYPE_A, "default", "127.0.0.12", 60, default(RECORD_STATE_TYPE), null));
+                Assert.Equal("disable", Record(domain, "www", DNS_TYPE.TYPE_A)["state"].AsString);
+                Assert.Equal(STATECODE.SUCCESS, logic.SetRecordState(id, RECORD_STATE_TYPE.OK));
+                Assert.Equal("ok", Record(domain, "www", DNS_TYPE.TYPE_A)["state"].AsString);
 
                 Assert.Equal(STATECODE.SUCCESS, logic.RemoveRecord(id, domain));
-                Assert.Null(Record(domain, "www", DNS_TYPE.A));
+                Assert.Null(Record(domain, "www", DNS_TYPE.TYPE_A));
                 Assert.Equal(STATECODE.ERROR, logic.RemoveRecord(id, domain));
-                Assert.Equal(10, Record(domain, "@", DNS_TYPE.SOA)["sn"].AsInt32);
+                Assert.Equal(10, Record(domain, "@", DNS_TYPE.TYPE_SOA)["sn"].AsInt32);
                 using (MySQL mysql = new MySQL())
                     Assert.Equal("6", mysql.DataSource.GetDataTable("SELECT records FROM `domains` WHERE domain = '" + domain + "'").Rows[0][0].ToString());
 
                 Assert.Equal(STATECODE.SUCCESS, logic.DeleteDomain(domain));
-                Assert.Null(Record(domain, "@", DNS_TYPE.SOA));
+                Assert.Null(Record(domain, "@", DNS_TYPE.TYPE_SOA));
             }
         }
 
@@ -256,23 +256,23 @@ namespace ControlCore.Tests
             using (Mongo mongo = new Mongo())
             {
                 string domain = NewDomain(logic, "ct_monitor", "monitor.cttest");
-                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("web", domain, DNS_TYPE.A, "default", "127.0.0.20", 600, RECORD_STATE_TYPE.normal, null));
-                var id = (BsonObjectId)Record(domain, "web", DNS_TYPE.A)["_id"];
+                Assert.Equal(STATECODE.SUCCESS, logic.CreateRecord("web", domain, DNS_TYPE.TYPE_A, "default", "127.0.0.20", 600, RECORD_STATE_TYPE.OK, null));
+                var id = (BsonObjectId)Record(domain, "web", DNS_TYPE.TYPE_A)["_id"];
                 var ip = IPAddress.Parse("127.0.0.20");
-                Assert.Equal(STATECODE.PERMISSION_REJECT, logic.CreateMonitor(domain, "web", "web.monitor.cttest.", ip, 80, id, "/", MONITOR_TYPE.HTTP, "200", new[] { "127.0.0.21" }, ""));
+                Assert.Equal(STATECODE.PERMISSION_REJECT, logic.CreateMonitor(domain, "web", "web.monitor.cttest.", ip, 80, id, "/", MONITOR_TYPE.HTTPGET, "200", new[] { "127.0.0.21" }, ""));
                 Assert.Equal(STATECODE.SUCCESS, logic.ChangeDomainGrade(domain, 5));
-                Assert.Equal(STATECODE.PARAM_ERROR, logic.CreateMonitor(domain, "web", "web.monitor.cttest.", ip, 80, id, "/", MONITOR_TYPE.HTTP, "same", new[] { "same" }, ""));
+                Assert.Equal(STATECODE.PARAM_ERROR, logic.CreateMonitor(domain, "web", "web.monitor.cttest.", ip, 80, id, "/", MONITOR_TYPE.HTTPGET, "same", new[] { "same" }, ""));
 
                 Assert.Equal(STATECODE.SUCCESS, logic.UpdateSharedParam("monitorsync", true));
                 SharedConfig.LoadConfig();
-                Assert.Equal(STATECODE.SUCCESS, logic.CreateMonitor(domain, "web", "web.monitor.cttest.", ip, 80, id, "/", MONITOR_TYPE.HTTP, "200", new[] { "127.0.0.21" }, ""));
+                Assert.Equal(STATECODE.SUCCESS, logic.CreateMonitor(domain, "web", "web.monitor.cttest.", ip, 80, id, "/", MONITOR_TYPE.HTTPGET, "200", new[] { "127.0.0.21" }, ""));
                 Assert.True(logic.ExistMonitor(id));
-                Assert.Equal(STATECODE.ERROR, logic.CreateMonitor(domain, "web", "web.monitor.cttest.", ip, 80, id, "/", MONITOR_TYPE.HTTP, "200", new[] { "127.0.0.21" }, ""));
-                Assert.Equal(-999, Record(domain, "web", DNS_TYPE.A)["monitorstatecode"].AsInt32);
+                Assert.Equal(STATECODE.ERROR, logic.CreateMonitor(domain, "web", "web.monitor.cttest.", ip, 80, id, "/", MONITOR_TYPE.HTTPGET, "200", new[] { "127.0.0.21" }, ""));
+                Assert.Equal(-999, Record(domain, "web", DNS_TYPE.TYPE_A)["monitorstatecode"].AsInt32);
 
                 Assert.Equal(STATECODE.SUCCESS, logic.UpdateMonitor(id, "web.monitor.cttest.", domain, 8080, "/health", MONITOR_TYPE.TCPCONNECT, new[] { "127.0.0.22" }, ""));
                 Assert.Equal(STATECODE.SUCCESS, logic.UpdateMonitorState(id, "正常", 200));
-                Assert.Equal("正常", Record(domain, "web", DNS_TYPE.A)["monitorstate"].AsString);
+                Assert.Equal("正常", Record(domain, "web", DNS_TYPE.TYPE_A)["monitorstate"].AsString);
                 Assert.Equal(STATECODE.SUCCESS, logic.DisableMonitor(id));
                 var monitors = mongo.GetDatabase(DataAccessInfo.MongoDB_monitor_database).GetCollection("monitorlist");
                 BsonDocument monitor = monitors.FindOneAs<BsonDocument>(new QueryDocument("recordoid", id));
@@ -281,7 +281,7 @@ namespace ControlCore.Tests
                 Assert.Equal(STATECODE.SUCCESS, logic.EnableMonitor(id));
                 Assert.Equal(STATECODE.SUCCESS, logic.RemoveMonitor(id));
                 Assert.False(logic.ExistMonitor(id));
-                Assert.False(Record(domain, "web", DNS_TYPE.A).Contains("monitorstate"));
+                Assert.False(Record(domain, "web", DNS_TYPE.TYPE_A).Contains("monitorstate"));
                 Assert.Equal(STATECODE.ERROR, logic.RemoveMonitor(id));
 
                 var queue = mongo.GetDatabase(DataAccessInfo.MongoDB_monitor_database).GetCollection("syncqueue");

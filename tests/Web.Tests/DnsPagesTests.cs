@@ -213,8 +213,8 @@ namespace Web.Tests
             CoreDomain("w2list.com.");
             using (var core = new Core())
             {
-                core.CreateRecord("a", "w2list.com.", DNS_TYPE.TXT, "default", "text", 3600, RECORD_STATE_TYPE.OK, null);
-                core.CreateRecord("b", "w2list.com.", DNS_TYPE.A, "default", "192.0.2.9", 3600, RECORD_STATE_TYPE.OK, null);
+                core.CreateRecord("a", "w2list.com.", DNS_TYPE.TYPE_TXT, "default", "text", 3600, RECORD_STATE_TYPE.OK, null);
+                core.CreateRecord("b", "w2list.com.", DNS_TYPE.TYPE_A, "default", "192.0.2.9", 3600, RECORD_STATE_TYPE.OK, null);
             }
             Browser b = Admin();
             b.Get("/dns/records.aspx?domain=w2list.com.");
@@ -241,7 +241,7 @@ namespace Web.Tests
             using (var core = new Core())
                 if (!core.UserIsExist("w2u3")) core.CreateUser("w2u3", "u3pw", "", "u3@localhost", "", "", "ok", 1, 1);
             CoreDomain("w2own.com.");
-            using (var core = new Core()) core.CreateRecord("www", "w2own.com.", DNS_TYPE.A, "default", "192.0.2.7", 3600, RECORD_STATE_TYPE.OK, null);
+            using (var core = new Core()) core.CreateRecord("www", "w2own.com.", DNS_TYPE.TYPE_A, "default", "192.0.2.7", 3600, RECORD_STATE_TYPE.OK, null);
             Browser b = site.SignIn("w2u3", "u3pw");
             b.Get("/dns/records.aspx?domain=w2own.com.");
             Assert.StartsWith("ERR:Domain name owner verification failed.", b.Html);
@@ -256,15 +256,15 @@ namespace Web.Tests
             CoreDomain("w2url.com.");
             Browser b = Admin();
             b.Get("/dns/urlrecord.aspx?domain=w2url.com.");
-            Assert.Equal(Helper.TextAndField.STATECODE_TO_STRING(STATECODE.LIMIT_OUT), b.Html);
+            Assert.Equal(Helper.TextAndField.STATECODE_TO_STRING(STATECODE.SOFT_LIMIT), b.Html);
 
             // What the page does past its licence check: a CNAME to the URL server carrying the URL.
             var options = new BsonDocument { { "url", "http://example.com/" }, { "accuredirect", false }, { "additionvalue", "http://example.com/" }, { "additiontype", -2 } };
             using (var core = new Core())
             {
-                Assert.Equal(STATECODE.PERMISSION_REJECT, core.CreateRecord("go", "w2url.com.", DNS_TYPE.CNAME, "default", "localhost.", 3600, RECORD_STATE_TYPE.OK, options));
+                Assert.Equal(STATECODE.PERMISSION_REJECT, core.CreateRecord("go", "w2url.com.", DNS_TYPE.TYPE_CNAME, "default", "localhost.", 3600, RECORD_STATE_TYPE.OK, options));
                 Grade("w2url.com.", 3);
-                Assert.Equal(STATECODE.SUCCESS, core.CreateRecord("go", "w2url.com.", DNS_TYPE.CNAME, "default", "localhost.", 3600, RECORD_STATE_TYPE.OK, options));
+                Assert.Equal(STATECODE.SUCCESS, core.CreateRecord("go", "w2url.com.", DNS_TYPE.TYPE_CNAME, "default", "localhost.", 3600, RECORD_STATE_TYPE.OK, options));
             }
             BsonDocument url = Record("go.w2url.com.", 5);
             b.Get("/dns/records.aspx?domain=w2url.com.");
@@ -281,12 +281,12 @@ namespace Web.Tests
             BsonObjectId id;
             using (var core = new Core())
             {
-                core.CreateRecord("www", "w2mon.com.", DNS_TYPE.A, "default", "127.0.0.1", 3600, RECORD_STATE_TYPE.OK, null);
+                core.CreateRecord("www", "w2mon.com.", DNS_TYPE.TYPE_A, "default", "127.0.0.1", 3600, RECORD_STATE_TYPE.OK, null);
                 id = Record("www.w2mon.com.", 1)["_id"].AsObjectId;
             }
             Browser b = Admin();
             b.Get("/monitor/recordmonitor.aspx?_id=" + id);
-            Assert.Equal(Helper.TextAndField.STATECODE_TO_STRING(STATECODE.license_not_allow), b.Html);
+            Assert.Equal(Helper.TextAndField.STATECODE_TO_STRING(STATECODE.SOFT_LIMIT), b.Html);
             b.Get("/dns/records.aspx?domain=w2mon.com.");
             Assert.DoesNotContain("RecordMonitor.aspx", b.Html);
 
@@ -294,9 +294,9 @@ namespace Web.Tests
             using (var core = new Core())
             {
                 var ip = IPAddress.Parse("127.0.0.1");
-                Assert.Equal(STATECODE.PERMISSION_REJECT, core.CreateMonitor("w2mon.com.", "www", "www.w2mon.com.", ip, 80, id, "/", MONITOR_TYPE.HTTP, "127.0.0.1", new[] { "200" }, ""));
+                Assert.Equal(STATECODE.PERMISSION_REJECT, core.CreateMonitor("w2mon.com.", "www", "www.w2mon.com.", ip, 80, id, "/", MONITOR_TYPE.HTTPGET, "127.0.0.1", new[] { "200" }, ""));
                 Grade("w2mon.com.", 5);
-                Assert.Equal(STATECODE.SUCCESS, core.CreateMonitor("w2mon.com.", "www", "www.w2mon.com.", ip, 80, id, "/", MONITOR_TYPE.HTTP, "127.0.0.1", new[] { "200" }, ""));
+                Assert.Equal(STATECODE.SUCCESS, core.CreateMonitor("w2mon.com.", "www", "www.w2mon.com.", ip, 80, id, "/", MONITOR_TYPE.HTTPGET, "127.0.0.1", new[] { "200" }, ""));
                 Assert.Equal(STATECODE.SUCCESS, core.UpdateMonitorState(id, "OK", 200));
             }
 

@@ -109,7 +109,7 @@ public partial class User_PasswordRecovery : System.Web.UI.Page, ISmPage
                                     using (LogicControl logic = new LogicControl())
                                     {
                                         STATECODE code =  logic.ChangeUserPassword(username, ctlPasswordTextBox.Text);
-                                        if (code == STATECODE.OK)
+                                        if (code == STATECODE.SUCCESS)
                                         {
                                             ctlUpdateMsgLabel.Text = "修改成功！";
                                             this.ctlUpdatePasswordButton.Enabled = false;

@@ -101,14 +101,14 @@ public partial class dns_domains : System.Web.UI.Page, Alnedex.Web.ISmPage
             DOMAIN_STATE state = (DOMAIN_STATE)int.Parse(DataBinder.Eval(e.Item.DataItem, "state").ToString());
 
             ctlStateLabel.Text = Alnedex.DNS.ControlCore.Helper.TextAndField.DOMAIN_STATE_TO_TEXT(state);
-            if (state == DOMAIN_STATE.Realnamed)
+            if (state == DOMAIN_STATE.DISABLED)
             {
                 ctlChangStateLinkButton.Text = "启用";
                 ctlChangStateLinkButton.CommandArgument = domain;
                 ctlChangStateLinkButton.CommandName = "enabledomain";
                 ctlChangStateLinkButton.OnClientClick = "return confirm('要启用这个域名吗(" + domain + ")？');";
             }
-            else if (state == DOMAIN_STATE.Enabled)
+            else if (state == DOMAIN_STATE.ENABLED)
             {
                 ctlChangStateLinkButton.Text = "禁用";
                 ctlChangStateLinkButton.CommandArgument = domain;
@@ -135,17 +135,17 @@ public partial class dns_domains : System.Web.UI.Page, Alnedex.Web.ISmPage
         {
             if (e.CommandName == "deletedomain")
             {
-                if (control.DeleteDomain(domain) == STATECODE.Successful)
+                if (control.DeleteDomain(domain) == STATECODE.SUCCESS)
                     BindData();
             }
             else if (e.CommandName == "enabledomain")
             {
-                if (control.EnableDomain(domain) == STATECODE.Successful)
+                if (control.EnableDomain(domain) == STATECODE.SUCCESS)
                     BindData();
             }
             else if (e.CommandName == "disabledomain")
             {
-                if (control.DisableDomain(domain) == STATECODE.Successful)
+                if (control.DisableDomain(domain) == STATECODE.SUCCESS)
                     BindData();
             }
         }

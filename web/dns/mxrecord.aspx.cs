@@ -110,16 +110,16 @@ public partial class dns_mxrecord : System.Web.UI.Page
 
 
 
-        RECORD_STATE_TYPE recordState = RECORD_STATE_TYPE.Ok;
+        RECORD_STATE_TYPE recordState = RECORD_STATE_TYPE.OK;
         if (!ctlStateCheckBox.Checked)
-            recordState = RECORD_STATE_TYPE.Pause;
+            recordState = RECORD_STATE_TYPE.DISABLE;
 
         using (var logicControl = new LogicControl())
         {
             if (add)
             {
                 var result = logicControl.CreateRecord(Alnedex.Text.Punycode.EncodingDomain(ctlHostTextBox.Text), domain, (DNS_TYPE)int.Parse(ctlTypeDropDownList.Text), ctlNetMarkDropDownList.Text, ctlValueTextBox.Text, int.Parse(ctlTTLTextBox.Text), recordState, new BsonDocument("mxlevel", int.Parse(ctlMXLevelTextBox.Text)));
-                if (result == STATECODE.Successful)
+                if (result == STATECODE.SUCCESS)
                 {
                     Alnedex.Web.UI.WebForms.MessageBox("添加记录成功！");
                     Alnedex.Web.UI.WebForms.RefreshParentWindow();
@@ -131,7 +131,7 @@ public partial class dns_mxrecord : System.Web.UI.Page
             else
             {
                 var result = logicControl.UpdateRecord(BsonObjectId.Create(Request.QueryString["_id"]), Alnedex.Text.Punycode.EncodingDomain(ctlHostTextBox.Text), domain, (DNS_TYPE)int.Parse(ctlTypeDropDownList.Text), ctlNetMarkDropDownList.Text, ctlValueTextBox.Text, int.Parse(ctlTTLTextBox.Text), recordState, new BsonDocument("mxlevel", int.Parse(ctlMXLevelTextBox.Text)));
-                if (result == STATECODE.Successful)
+                if (result == STATECODE.SUCCESS)
                 {
                     Alnedex.Web.UI.WebForms.MessageBox("修改记录成功！");
                     Alnedex.Web.UI.WebForms.RefreshParentWindow();

@@ -54,7 +54,7 @@ public partial class dns_record : System.Web.UI.Page, Alnedex.Web.ISmPage
                 // Records that carry an additiontype (the URL page stores -2) are routed by that
                 // value instead of their stored DNS type.
                 var type = (DNS_TYPE)recres[0]["additiontype", 0].AsInt32;
-                if(type == DNS_TYPE.None) type = (DNS_TYPE)recres[0]["type"].AsInt32;
+                if(type == DNS_TYPE.TYPE_UNDEFINED) type = (DNS_TYPE)recres[0]["type"].AsInt32;
 
                 // SOA, MX and URL records go to their own pages through a client-side script; this
                 // method still fills in the fields below.
@@ -83,11 +83,11 @@ public partial class dns_record : System.Web.UI.Page, Alnedex.Web.ISmPage
         if (this.ctlNetMarkDropDownList.Items.Count == 0)
             this.ctlNetMarkDropDownList.Items.Add(new ListItem("默认", "default"));
 
-        this.ctlTypeDropDownList.Items.Add(new ListItem("A (Address) - 主机记录", ((int)DNS_TYPE.A).ToString()));
-        this.ctlTypeDropDownList.Items.Add(new ListItem("CNAME (Canonical Name) - 别名记录", ((int)DNS_TYPE.CNAME).ToString()));
-        this.ctlTypeDropDownList.Items.Add(new ListItem("TXT (Text) - 文本记录", ((int)DNS_TYPE.TXT).ToString()));
-        this.ctlTypeDropDownList.Items.Add(new ListItem("AAAA (Address over IPv6) - IPv6主机记录", ((int)DNS_TYPE.AAAA).ToString()));
-        this.ctlTypeDropDownList.Items.Add(new ListItem("NS (Name Server) - 域服务器记录", ((int)DNS_TYPE.NS).ToString()));
+        this.ctlTypeDropDownList.Items.Add(new ListItem("A (Address) - 主机记录", ((int)DNS_TYPE.TYPE_A).ToString()));
+        this.ctlTypeDropDownList.Items.Add(new ListItem("CNAME (Canonical Name) - 别名记录", ((int)DNS_TYPE.TYPE_CNAME).ToString()));
+        this.ctlTypeDropDownList.Items.Add(new ListItem("TXT (Text) - 文本记录", ((int)DNS_TYPE.TYPE_TXT).ToString()));
+        this.ctlTypeDropDownList.Items.Add(new ListItem("AAAA (Address over IPv6) - IPv6主机记录", ((int)DNS_TYPE.TYPE_AAAA).ToString()));
+        this.ctlTypeDropDownList.Items.Add(new ListItem("NS (Name Server) - 域服务器记录", ((int)DNS_TYPE.TYPE_NS).ToString()));
 
         this.ctlHostTextBox.Attributes.Add("onkeyup", "return valuechange();");
 
@@ -138,18 +138,18 @@ public partial class dns_record : System.Web.UI.Page, Alnedex.Web.ISmPage
     }
     private void processTypeRecord(DNS_TYPE type)
     {
-        if (type == DNS_TYPE.SOA)
+        if (type == DNS_TYPE.TYPE_SOA)
         {
             Alnedex.Web.UI.WebForms.ScriptRedirect("SoARecord.aspx?_id=" + Request.QueryString["_id"]);
             return;
         }
 
-        if (type == DNS_TYPE.MX)
+        if (type == DNS_TYPE.TYPE_MX)
         {
             Alnedex.Web.UI.WebForms.ScriptRedirect("MXRecord.aspx?_id=" + Request.QueryString["_id"]);
             return;
         }
-        if (type == DNS_TYPE.URL)
+        if (type == DNS_TYPE.TYPE_URL)
         {
             Alnedex.Web.UI.WebForms.ScriptRedirect("UrlRecord.aspx?_id=" + Request.QueryString["_id"]);
             return;
@@ -169,16 +169,16 @@ public partial class dns_record : System.Web.UI.Page, Alnedex.Web.ISmPage
         {
             // For these types the target is a host name, so it is normalised with FQDNFormat; MX
             // never appears in this page's dropdown.
-            case DNS_TYPE.CNAME:
-            case DNS_TYPE.MX:
-            case DNS_TYPE.NS:
+            case DNS_TYPE.TYPE_CNAME:
+            case DNS_TYPE.TYPE_MX:
+            case DNS_TYPE.TYPE_NS:
                 this.ctlValueTextBox.Text = Alnedex.DNS.ControlCore.Helper.FQDNFormat(this.ctlValueTextBox.Text);
                 break;
             default:
                 break;
         }
 
-        if (type == DNS_TYPE.A)
+        if (type == DNS_TYPE.TYPE_A)
         {
             IPAddress parseiptmp = null;
             if (!IPAddress.TryParse(this.ctlValueTextBox.Text, out parseiptmp) || !(parseiptmp.AddressFamily == AddressFamily.InterNetwork))
@@ -190,7 +190,7 @@ public partial class dns_record : System.Web.UI.Page, Alnedex.Web.ISmPage
             // compressed by IPAddress.ToString.
             this.ctlValueTextBox.Text = parseiptmp.ToString();
         }
-        if (type == DNS_TYPE.AAAA)
+        if (type == DNS_TYPE.TYPE_AAAA)
         {
             IPAddress parseiptmp = null;
             if (!IPAddress.TryParse(this.ctlValueTextBox.Text, out parseiptmp) || !(parseiptmp.AddressFamily == AddressFamily.InterNetworkV6))
@@ -201,9 +201,9 @@ public partial class dns_record : System.Web.UI.Page, Alnedex.Web.ISmPage
             this.ctlValueTextBox.Text = parseiptmp.ToString();
         }
 
-        var rsType = RECORD_STATE_TYPE.normal;
+        var rsType = RECORD_STATE_TYPE.OK;
         if (ctlStateCheckBox.Checked == false)
-            rsType = RECORD_STATE_TYPE.disabled;
+            rsType = RECORD_STATE_TYPE.DISABLE;
 
         using (LogicControl dc = new LogicControl())
         {

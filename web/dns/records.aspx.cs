@@ -104,8 +104,8 @@ public class dns_records : System.Web.UI.Page, System.Web.SessionState.IRequires
 
                 ctlStatusLabel.Text = Helper.TextAndField.DOMAIN_STATE_TO_TEXT(state);
                 ctlStatusLabel.ForeColor = System.Drawing.Color.Green;
-                if (state == DOMAIN_STATE.STOP) ctlStatusLabel.ForeColor = System.Drawing.Color.Gray;
-                if (state == DOMAIN_STATE.NoValidate) ctlStatusLabel.ForeColor = System.Drawing.Color.Red;
+                if (state == DOMAIN_STATE.DISABLED) ctlStatusLabel.ForeColor = System.Drawing.Color.Gray;
+                if (state == DOMAIN_STATE.ADMIN_DISABLE) ctlStatusLabel.ForeColor = System.Drawing.Color.Red;
             }
             else
             {
@@ -127,7 +127,7 @@ public class dns_records : System.Web.UI.Page, System.Web.SessionState.IRequires
 
                     foreach (BsonDocument doc1 in recordcursor)
                     {
-                        if (int.Parse(doc1["type"].ToString()) == (int)DNS_TYPE.SOA && doc1["host"] == "@")
+                        if (int.Parse(doc1["type"].ToString()) == (int)DNS_TYPE.TYPE_SOA && doc1["host"] == "@")
                         {
                             ctlRecordMenu.Items[0].ChildItems[2].Enabled = false;
                         }
@@ -209,7 +209,7 @@ public class dns_records : System.Web.UI.Page, System.Web.SessionState.IRequires
                 continue;
             }
 
-            if (monitorType == MONITOR_TYPE.HTTP)
+            if (monitorType == MONITOR_TYPE.HTTPGET)
             {
                 if (monitorState == 200)
                 {
@@ -258,7 +258,7 @@ public class dns_records : System.Web.UI.Page, System.Web.SessionState.IRequires
                     DrawPage();
                     break;
                 case "setstatedisable":
-                    control.SetRecordState(_id, RECORD_STATE_TYPE.STOP);
+                    control.SetRecordState(_id, RECORD_STATE_TYPE.DISABLE);
                     DrawPage();
                     break;
             }

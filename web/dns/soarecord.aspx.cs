@@ -168,7 +168,7 @@ public class dns_soarecord : System.Web.UI.Page, System.Web.SessionState.IRequir
         ctlAuthorityTextBox.Text = Helper.FQDNFormat(ctlAuthorityTextBox.Text);
 
         RECORD_STATE_TYPE state = RECORD_STATE_TYPE.OK;
-        if (!ctlStateCheckBox.Checked) state = RECORD_STATE_TYPE.STOP;
+        if (!ctlStateCheckBox.Checked) state = RECORD_STATE_TYPE.DISABLE;
         using (LogicControl control = new LogicControl())
         {
             BsonDocument sOAData = new BsonDocument();

@@ -85,7 +85,7 @@ public partial class dns_urlrecord : System.Web.UI.Page
 
         // The only choice is stored with the CNAME type value; the -2 additiontype set on save is
         // what marks the record as a URL redirect.
-        this.ctlTypeDropDownList.Items.Add(new ListItem("URL (CNAME AND URL) - 定位转向记录", ((int)DNS_TYPE.CNAME).ToString()));
+        this.ctlTypeDropDownList.Items.Add(new ListItem("URL (CNAME AND URL) - 定位转向记录", ((int)DNS_TYPE.TYPE_CNAME).ToString()));
         if (!string.IsNullOrEmpty(Request.QueryString["paramsters"]))
         {
             var paramsters = Request.QueryString["paramsters"];
@@ -124,7 +124,7 @@ public partial class dns_urlrecord : System.Web.UI.Page
         // below 1.
         if(License.LimitLevel < 1)
         {
-            Response.Write(TextAndField.STATECODE_TO_STRING(STATECODE.LIMIT_OUT));
+            Response.Write(TextAndField.STATECODE_TO_STRING(STATECODE.SOFT_LIMIT));
             Response.End();
         }
         if (string.IsNullOrEmpty(Request.QueryString["_id"]) == true)
@@ -160,9 +160,9 @@ public partial class dns_urlrecord : System.Web.UI.Page
             return;
         }
 
-        var rsType = RECORD_STATE_TYPE.normal;
+        var rsType = RECORD_STATE_TYPE.OK;
         if (ctlStateCheckBox.Checked == false)
-            rsType = RECORD_STATE_TYPE.disabled;
+            rsType = RECORD_STATE_TYPE.DISABLE;
 
         using (LogicControl dc = new LogicControl())
         {

@@ -86,7 +86,7 @@ public partial class manage_netmarks : System.Web.UI.Page, Alnedex.Web.ISmPage
             }
             else
             {
-                if (lc.UpdateNetmark(markid, ctlNetmarkTextbox.Text, ctlNotenameTextBox.Text, 1, 1) == STATECODE.OK)
+                if (lc.UpdateNetmark(markid, ctlNetmarkTextbox.Text, ctlNotenameTextBox.Text, 1, 1) == STATECODE.SUCCESS)
                 {
                     WebForms.ScriptRedirect("?noaction");
                     WebForms.MessageBox("更新成功！");
@@ -106,7 +106,7 @@ public partial class manage_netmarks : System.Web.UI.Page, Alnedex.Web.ISmPage
         {
             using (LogicControl lc = new LogicControl())
             {
-                if (lc.RemoveNetmark(int.Parse(e.CommandArgument.ToString())) == STATECODE.OK)
+                if (lc.RemoveNetmark(int.Parse(e.CommandArgument.ToString())) == STATECODE.SUCCESS)
                 {
                     WebForms.MessageBox("删除成功！");
                 }

@@ -92,7 +92,7 @@ public partial class manage_permission : System.Web.UI.Page, ISmPage
         using (LogicControl logic = new LogicControl())
         {
             int newUserlevel = int.Parse(ctlUserlevelTextBox.Text);
-            if (logic.ChangeUserLevel(ctlUsernameTextbox.Text, newUserlevel) == STATECODE.OK)
+            if (logic.ChangeUserLevel(ctlUsernameTextbox.Text, newUserlevel) == STATECODE.SUCCESS)
             {
                 WebForms.MessageBox("用户（" + ctlUsernameTextbox.Text + "）的权限修改成功");
                 WebForms.RefreshPage();
@@ -108,7 +108,7 @@ public partial class manage_permission : System.Web.UI.Page, ISmPage
         using (LogicControl logic = new LogicControl())
         {
             int newUserGrade = int.Parse(ctlUserGradeTextBox.Text);
-            if (logic.ChangeUserGrade(ctlUsernameTextbox.Text, newUserGrade) == STATECODE.OK)
+            if (logic.ChangeUserGrade(ctlUsernameTextbox.Text, newUserGrade) == STATECODE.SUCCESS)
             {
                 WebForms.MessageBox("用户（" + ctlUsernameTextbox.Text + "）的等级修改成功");
                 WebForms.RefreshPage();
@@ -156,7 +156,7 @@ public partial class manage_permission : System.Web.UI.Page, ISmPage
         int grade = int.Parse(ctlDomainGradeTextBox.Text);
         using (LogicControl logic = new LogicControl())
         {
-            if (logic.ChangeDomainGrade(ctlDomainTextBox.Text, grade) == STATECODE.OK)
+            if (logic.ChangeDomainGrade(ctlDomainTextBox.Text, grade) == STATECODE.SUCCESS)
             {
                 WebForms.MessageBox("域名等级更改成功！");
             }
@@ -184,7 +184,7 @@ public partial class manage_permission : System.Web.UI.Page, ISmPage
                     state = logic.AdminDisableDomain(ctlDomainTextBox.Text);
                     break;
             }
-            if (state == STATECODE.OK)
+            if (state == STATECODE.SUCCESS)
             {
                 WebForms.MessageBox("操作成功！");
                 WebForms.RefreshPage();

@@ -128,7 +128,7 @@ namespace ASP
             {
                 // Anything other than succeed is reported as a failure, which may mean the monitor
                 // no longer exists.
-                if (logicControl.RemoveMonitor(_id) == STATECODE.succeed)
+                if (logicControl.RemoveMonitor(_id) == STATECODE.SUCCESS)
                 {
                     Alnedex.Web.UI.WebForms.MessageBox("删除成功！");
                     Alnedex.Web.UI.WebForms.RefreshParentWindow();

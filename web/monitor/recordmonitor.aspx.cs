@@ -152,7 +152,7 @@ using Alnedex.DNS.ControlCore.Data;
             // is read.
             if (License.LimitLevel < 1)
             {
-                Response.Write(TextAndField.STATECODE_TO_STRING(STATECODE.license_not_allow));
+                Response.Write(TextAndField.STATECODE_TO_STRING(STATECODE.SOFT_LIMIT));
                 Response.End();
             }
             string idStr = Request.QueryString["_id"];
@@ -214,7 +214,7 @@ using Alnedex.DNS.ControlCore.Data;
                 if (ctlSubmitButton.Text != "修改")
                 {
                     STATECODE state = logicControl.CreateMonitor(domain, ctlHostHideField.Value, HttpUtility.HtmlDecode(ctlFQDNLabel.Text), value, port, _id, ctlUrlPathTextBox.Text, type, ctlValueTextBox.Text, new string[1] { ctlBackValueTextBox.Text }, ctlSendDataTextBox.Text);
-                    if (state == STATECODE.succeed)
+                    if (state == STATECODE.SUCCESS)
                     {
                         Alnedex.Web.UI.WebForms.MessageBox("添加监视器数据成功！数据并非立即生效，可能需要等！");
                         Alnedex.Web.UI.WebForms.RefreshParentWindow();
@@ -226,7 +226,7 @@ using Alnedex.DNS.ControlCore.Data;
                 else
                 {
                     STATECODE state = logicControl.UpdateMonitor(_id, HttpUtility.HtmlDecode(ctlFQDNLabel.Text), domain, port, ctlUrlPathTextBox.Text, type, new string[1] { ctlBackValueTextBox.Text }, ctlSendDataTextBox.Text);
-                    if (state == STATECODE.succeed)
+                    if (state == STATECODE.SUCCESS)
                     {
                         Alnedex.Web.UI.WebForms.MessageBox("更新监视器数据成功！数据并非立即生效，可能需要等！");
                         Alnedex.Web.UI.WebForms.RefreshParentWindow();

@@ -29,13 +29,13 @@ public partial class user_domaintransmission : System.Web.UI.Page, ISmPage
             using (LogicControl lc = new LogicControl())
             {
                 STATECODE _code = lc.ValidateUserPassword(us.UserName, ctlPasswordTextBox.Text);
-                if (_code == STATECODE.OK)
+                if (_code == STATECODE.SUCCESS)
                 {
                     Alnedex.StateFlag f = SysHelper.PageUtilites.ValidateInputRecordOwner(_domain, null, this.us, true, false);
                     if (f.Success)
                     {
                         STATECODE _code2 = lc.ChangeDomainOwner(_domain, ctlToUsernameTextBox.Text);
-                        if (_code2 == STATECODE.OK)
+                        if (_code2 == STATECODE.SUCCESS)
                             ctlMsgLabel.Text = "转移成功！";
                         else ctlMsgLabel.Text = "转移失败！";
                     }

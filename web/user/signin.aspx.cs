@@ -26,7 +26,7 @@ public partial class user_signin : System.Web.UI.Page
     {
         using (LogicControl ccc = new LogicControl())
         {
-            if (ccc.ValidateUserPassword(ctlUsernameTextBox.Text, ctlPasswordTextBox.Text) == STATECODE.OK)
+            if (ccc.ValidateUserPassword(ctlUsernameTextBox.Text, ctlPasswordTextBox.Text) == STATECODE.SUCCESS)
             {
                 int level = ccc.GetUserlevel(ctlUsernameTextBox.Text);
                 if (level != 0)

@@ -44,7 +44,7 @@ public partial class user_signup : System.Web.UI.Page
         using (LogicControl lc = new LogicControl())
         {
             STATECODE _code = lc.CreateUser(ctlUsernameTextBox.Text, ctlPasswordTextBox.Text, ctlRealnameTextBox.Text, ctlEmailTextBox.Text, ctlHomePageTextBox.Text, ctlIDInfoTextBox.Text, "ok", int.Parse(Config.Set_NewUserGrade), 1);
-            if (_code == STATECODE.OK)
+            if (_code == STATECODE.SUCCESS)
             {
                 WebForms.MessageBox("注册成功！");
                 WebForms.ScriptRedirect("signin.aspx?ref=regok");

@@ -56,7 +56,7 @@ public partial class user_userinfo : System.Web.UI.Page, ISmPage
         using (LogicControl lc = new LogicControl())
         {
             STATECODE _code = lc.UpdateUserInfo(us.UserName,ctlRealNameTextBox.Text,ctlEmailTextBox.Text,ctlHomePageTextBox.Text,ctlIdInfoTextBox.Text);
-            if (_code == STATECODE.OK) ctlUserMsgLabel.Text = "信息修改成功！";
+            if (_code == STATECODE.SUCCESS) ctlUserMsgLabel.Text = "信息修改成功！";
             else ctlUserMsgLabel.Text = "信息修改失败";
         }
     }
@@ -70,7 +70,7 @@ public partial class user_userinfo : System.Web.UI.Page, ISmPage
         using (LogicControl lc = new LogicControl())
         {
             STATECODE _code = lc.ChangeUserPassword(us.UserName, ctlOldPasswordTextBox.Text, ctlNewPasswordTextBox.Text);
-            if (_code == STATECODE.OK) ctlPasswordMsgLabel.Text = "密码修改成功！";
+            if (_code == STATECODE.SUCCESS) ctlPasswordMsgLabel.Text = "密码修改成功！";
             else ctlPasswordMsgLabel.Text = "密码修改失败！";
         }
     }

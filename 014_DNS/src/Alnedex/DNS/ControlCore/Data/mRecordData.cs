@@ -18,20 +18,6 @@ namespace Alnedex.DNS.ControlCore.Data
             this.mongo = mongo;
         }
 
-        /// <summary>
-        /// 存储的状态文字（"ok"、"disable"、"undefined"）；枚举另有同值的名称，故按值取。
-        /// </summary>
-        static string StateText(RECORD_STATE_TYPE state)
-        {
-            switch (state)
-            {
-                case RECORD_STATE_TYPE.OK: return "ok";
-                case RECORD_STATE_TYPE.DISABLE: return "disable";
-                case RECORD_STATE_TYPE.UNDEFINED: return "undefined";
-            }
-            return state.ToString().ToLower();
-        }
-
         public bool AddRecord(string host,string domain,DNS_TYPE type,string netmark, string value, int ttl, RECORD_STATE_TYPE state, BsonDocument domainParams,BsonValue flag)
         {
             MongoDatabase md = mongo.GetDatabase();
@@ -44,7 +30,7 @@ namespace Alnedex.DNS.ControlCore.Data
             bdoc["value"] = value;
             bdoc["netmark"] = netmark;
             bdoc["ttl"] = ttl;
-            bdoc["state"] = StateText(state);
+            bdoc["state"] = state.ToString().ToLower();
             bdoc["flag"] = flag;
 
             if (domainParams != null)
@@ -73,7 +59,7 @@ namespace Alnedex.DNS.ControlCore.Data
             bdoc["value"] = value;
             bdoc["netmark"] = netmark;
             bdoc["ttl"] = ttl;
-            if(state!=RECORD_STATE_TYPE.UNDEFINED) bdoc["state"] = StateText(state);
+            if(state!=RECORD_STATE_TYPE.UNDEFINED) bdoc["state"] = state.ToString().ToLower();
 
             if (domainParams != null)
             {
@@ -101,7 +87,7 @@ namespace Alnedex.DNS.ControlCore.Data
             MongoDatabase md = mongo.GetDatabase();
             MongoCollection mc = md.GetCollection("records");
             QueryDocument qd = new QueryDocument("_id",_id);
-            UpdateDocument ud = new UpdateDocument("$set", new BsonDocument("state", StateText(state)));
+            UpdateDocument ud = new UpdateDocument("$set", new BsonDocument("state", state.ToString().ToLower()));
             SafeModeResult smr = mc.Update(qd,ud, SafeMode.True);
             return !(smr.DocumentsAffected == 0);
         }
