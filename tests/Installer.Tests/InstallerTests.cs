@@ -18,9 +18,13 @@ namespace SybetorDNS.Tests
     // to itself beside the shared stand-in, and what it leaves running or in /tmp ends with it.
     public class InstallerTests
     {
+        // A checkout under /tmp is mounted again on the child's own /tmp.
+        const string PrivateTmp = "R=$(cd ../../../../.. && pwd -P); case $R in /tmp/*) mkdir -p /run/oldtmp && mount --bind /tmp /run/oldtmp;; esac; "
+            + "mount -t tmpfs tmpfs /tmp && case $R in /tmp/*) mkdir -p $R && mount --bind /run/oldtmp/${R#/tmp/} $R;; esac";
+
         static void Run(string job)
         {
-            var start = new ProcessStartInfo("unshare", "-fpnm --mount-proc sh -c \"mount -t tmpfs tmpfs /tmp && ip link set lo up && xvfb-run env MONO_IOMAP=all mono Installer.Tests.dll " + job + " 2>&1\"");
+            var start = new ProcessStartInfo("unshare", "-fpnm --mount-proc sh -c \"" + PrivateTmp + " && ip link set lo up && xvfb-run env MONO_IOMAP=all mono Installer.Tests.dll " + job + " 2>&1\"");
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             start.WorkingDirectory = Jobs.Dir;
