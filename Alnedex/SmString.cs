@@ -24,11 +24,6 @@ namespace Alnedex
             return false;
         }
 
-        public static string FixNullString(string value)
-        {
-            return value == null ? "" : value;
-        }
-
         /// <summary>
         /// Whether the array holds the value (exact comparison).
         /// </summary>

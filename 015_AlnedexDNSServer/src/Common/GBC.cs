@@ -13,7 +13,7 @@ namespace Alnedex.DNS.Server.Common
     /// The server's central object: creates the parts in the order they need each other, starts
     /// and stops them, and carries text output and typed input between them and the host.
     /// </summary>
-    public class GBC : IRunningAble
+    public class GBC
     {
         public event OutputTextMessageHandler OnOutputTextMessage;
         public event OutputTextMessageHandler OnInputTextMessage;
@@ -77,7 +77,7 @@ namespace Alnedex.DNS.Server.Common
         }
         #endregion
 
-        #region IRunningAble
+        #region Start & Stop
         RunningState _runningState = RunningState.Stoped;
         public RunningState RunningState
         {
@@ -103,11 +103,6 @@ namespace Alnedex.DNS.Server.Common
             return true;
         }
 
-        public void StartA()
-        {
-            this.Start();
-        }
-
         public bool Stop()
         {
             if (RunningState == RunningState.Stoped) return false;
@@ -118,16 +113,6 @@ namespace Alnedex.DNS.Server.Common
             mongo.Dispose();
             RunningState = RunningState.Stoped;
             return true;
-        }
-
-        public bool Suspend()
-        {
-            return false;
-        }
-
-        public bool Resume()
-        {
-            return false;
         }
         #endregion
     }
