@@ -22,7 +22,7 @@
             dir = found;
             vpath += "/" + System.IO.Path.GetFileName(found);
         }
-        Context.RewritePath(vpath, Request.PathInfo, Request.QueryString.ToString());
+        Context.RewritePath(vpath, Request.PathInfo, Request.ServerVariables["QUERY_STRING"]);
     }
 
 </script>

@@ -24,7 +24,7 @@ namespace MongoDB.Driver
         public UpdateDocument(string name, BsonValue value) : base(name, value) { }
     }
 
-    public enum UpdateFlags { None = 0, Upsert = 1, Multi = 2 }
+    public enum UpdateFlags { None = 0, Upsert = 1 }
 
     public class SafeMode
     {

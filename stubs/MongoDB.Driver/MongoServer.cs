@@ -12,7 +12,7 @@ using MongoDB.Bson.Serialization;
 
 namespace MongoDB.Driver
 {
-    public enum MongoServerState { Disconnected, Connecting, Connected, ConnectedToSubset, Unknown, Disconnecting }
+    public enum MongoServerState { Disconnected, Connected, ConnectedToSubset, Disconnecting }
 
     public class MongoServerAddress
     {
@@ -98,7 +98,6 @@ namespace MongoDB.Driver
 
         void Open()
         {
-            State = MongoServerState.Connecting;
             try
             {
                 client = new TcpClient(host, port);

@@ -1,7 +1,7 @@
 // Stand-in for Alnedex.Service.ServiceControl, the maker's wrapper of the Windows service manager,
 // which Linux lacks. A service is the file <dir>/<name>.service that the MongoDB stand-in writes
 // on --install (dir: env ALNEDEX_SERVICE_DIR, else /tmp/alnedex-services): the program's path on
-// the first line, its arguments on the second.
+// the first line, its quoted arguments on the second.
 using System;
 using System.Diagnostics;
 using System.IO;

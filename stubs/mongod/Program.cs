@@ -52,13 +52,14 @@ static class Program
     }
 
     // Registers the service as the real mongod --install would: <dir>/<serviceName>.service holds
-    // the program's path and its arguments without --install.
+    // the program's path and its arguments without --install, each quoted so that Mono's split of
+    // the command line gives it back unchanged.
     static int Install(Dictionary<string, string> options, List<string> rest)
     {
         string dir = Environment.GetEnvironmentVariable("ALNEDEX_SERVICE_DIR") ?? "/tmp/alnedex-services", name;
         if (!options.TryGetValue("--serviceName", out name) || name == "") name = "MongoDB";
         Directory.CreateDirectory(dir);
-        var line = string.Join(" ", rest.Select(a => a.Contains(" ") ? "\"" + a + "\"" : a));
+        var line = string.Join(" ", rest.Select(a => "'" + a.Replace("'", "'\\''") + "'"));
         File.WriteAllText(Path.Combine(dir, name + ".service"), typeof(Program).Assembly.Location + "\n" + line + "\n");
         return 0;
     }
@@ -185,8 +186,7 @@ static class Program
 
     static int Update(string ns, List<BsonDocument> docs, BsonDocument q, BsonDocument u, int flags)
     {
-        var hits = docs.Where(d => Matches(d, q)).ToList();
-        if ((flags & 2) == 0 && hits.Count > 1) hits.RemoveRange(1, hits.Count - 1);
+        var hits = docs.Where(d => Matches(d, q)).Take(1).ToList();
         bool operators = u.Names.Any(n => n.StartsWith("$"));
         if (hits.Count == 0 && (flags & 1) != 0)
         {

@@ -42,7 +42,7 @@ namespace DnsServer.Tests
         }
 
         [Fact]
-        public void EmptyAnswerCarriesTheZoneSoa()
+        public void ZoneSoaAnswersItsQueryAndAnEmptyAnswer()
         {
             Reply reply = Udp("www.alpha.test.", MX);
             Assert.Equal(0, reply.RCode);
@@ -50,6 +50,8 @@ namespace DnsServer.Tests
             var soa = Assert.Single(reply.Authority);
             Assert.Equal("alpha.test.", soa.Name);
             Assert.StartsWith("ns1.alpha.test. admin.alpha.test. ", soa.Data);
+            var direct = Assert.Single(Udp("alpha.test.", SOA).Answers);
+            Assert.Equal(new object[] { "alpha.test.", SOA, soa.Data }, new object[] { direct.Name, direct.Type, direct.Data });
         }
 
         [Fact]
@@ -86,9 +88,10 @@ namespace DnsServer.Tests
         }
 
         [Fact]
-        public void DisabledZoneIsNotAnswered()
+        public void DisabledRecordAndZoneAreNotAnswered()
         {
             Assert.Single(Udp("www.delta.test.", A).Answers);
+            Assert.Empty(Udp("off.delta.test.", A).Answers);
             using (LogicControl lc = new LogicControl()) lc.DisableDomain("delta.test.");
             Reply reply = Udp("www.delta.test.", A);
             Assert.Equal(3, reply.RCode);

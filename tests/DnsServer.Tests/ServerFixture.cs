@@ -69,6 +69,7 @@ namespace DnsServer.Tests
                 Add(lc, "$hijack", "beta.test.", cc::DNS_TYPE.TYPE_A, "192.0.2.40");
                 Add(lc, "www", "gamma.test.", cc::DNS_TYPE.TYPE_A, "192.0.2.50");
                 Add(lc, "www", "delta.test.", cc::DNS_TYPE.TYPE_A, "192.0.2.60");
+                lc.CreateRecord("off", "delta.test.", cc::DNS_TYPE.TYPE_A, "default", "192.0.2.61", 600, cc::RECORD_STATE_TYPE.DISABLE, null);
                 lc.SetNetmarks(new cc::Netmark[] { new cc::Netmark { Mark = "lan", IP = IPAddress.Parse("127.0.0.2"), Mask = 32, Address = 0x7F000002, Offset = 0 } }, "lan");
                 lc.UpdateDNSIPs(new string[] { "127.0.0.1" });
                 lc.UpdateAPIUrl("http://127.0.0.1:18103/api.ashx");

@@ -24,7 +24,7 @@ namespace SybetorDNS.Tests
 
         static void Run(string job)
         {
-            var start = new ProcessStartInfo("unshare", "-fpnm --mount-proc sh -c \"" + PrivateTmp + " && ip link set lo up && xvfb-run env MONO_IOMAP=all mono Installer.Tests.dll " + job + " 2>&1\"");
+            var start = new ProcessStartInfo("unshare", "-fpnm --mount-proc sh -c \"" + PrivateTmp + " && ip link set lo up && xvfb-run env MONO_IOMAP=all MONO_PATH=$PWD mono Installer.Tests.dll " + job + " 2>&1\"");
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;
             start.WorkingDirectory = Jobs.Dir;
@@ -173,11 +173,16 @@ namespace SybetorDNS.Tests
             Assert.Equal(1, Page);
         }
 
+        // The wizard's own default paths, under its folder (SybetorDNS/MongoDB/bin links to this one).
         public static void PrimaryInstallOnAnEmptyFolder()
         {
             Prepare();
+            string data = Path.Combine(Dir, "SybetorDNS/MongoDB/data");
+            if (Directory.Exists(data)) Directory.Delete(data, true);
+            Directory.CreateDirectory(data);
             Open();
-            SetPaths();
+            Assert.Equal(Dir + "\\SybetorDNS\\MongoDB\\data", Get<TextBox>("ctlMongoDirPathTextBox").Text);
+            Click("ctlNextstepButton");
             TextBox password = Get<TextBox>("ctlMongoDBPasswordTextBox");
             password.GetType().GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(password, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0) });
@@ -188,11 +193,11 @@ namespace SybetorDNS.Tests
 
             Assert.Contains("--master", Service()[1]);
             Assert.Equal(new[] { "[mongodb]", "db_mongodb_server=127.0.0.1", "db_mongodb_username=zone", "db_mongodb_password=" + pw, "[server]", "server_setting_type=master" }, File.ReadAllLines(cookydns));
-            Assert.Equal(new[] { "[mongodb]", "mongod=" + mongod, "mongodir=" + dataDir, "username=zone", "password=" + pw, "source=", "master=True" }, File.ReadAllLines(installInfo));
-            // The service holds the users: the DNS server's credentials are let in, no others.
+            Assert.Equal(new[] { "[mongodb]", "mongod=" + Dir + "\\SybetorDNS\\MongoDB\\bin\\mongod.exe", "mongodir=" + Dir + "\\SybetorDNS\\MongoDB\\data", "username=zone", "password=" + pw, "source=", "master=True" }, File.ReadAllLines(installInfo));
+            // The service serves the accounts just made: the DNS server's credentials are let in, a wrong password is not.
             WaitForService();
             Assert.Equal(0, MongoServer.Create("server=127.0.0.1;username=zone;password=" + pw + ";database=zone").GetDatabase("zone").GetCollection("domains").Count());
-            Assert.Throws<InvalidOperationException>(() => MongoServer.Create("server=127.0.0.1").GetDatabase("zone").GetCollection("domains").Count());
+            Assert.Throws<InvalidOperationException>(() => MongoServer.Create("server=127.0.0.1;username=zone;password=wrong;database=zone").GetDatabase("zone").GetCollection("domains").Count());
             Assert.Empty(messages);
         }
 
@@ -208,9 +213,9 @@ namespace SybetorDNS.Tests
             Click("ctlNextstepButton");
             InstallAndFinish();
 
-            Assert.Single(messages);
+            Assert.Contains("以上文件可能是已经存在的数据库", Assert.Single(messages));
             Assert.False(File.Exists(Path.Combine(dataDir, "old.bson")));
-            Assert.Contains("--slave --source=127.0.0.2", Service()[1]);
+            Assert.Contains("'--slave' '--source=127.0.0.2'", Service()[1]);
             Assert.Contains("server_setting_type=slave", File.ReadAllLines(cookydns));
             Assert.Contains("source=127.0.0.2", File.ReadAllLines(installInfo));
             WaitForService();

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Xml;
 using Alnedex.DNS.ControlCore.Data;
@@ -59,6 +60,16 @@ namespace Web.Tests
             Assert.Equal("ok", Dns("getrecord", "&id=" + id).SelectSingleNode("//Record/State").InnerText);
             Assert.Equal("True remove record success.", State(Dns("removerecord", "&id=" + id)));
             Assert.Equal("False specified record does not exist.", State(Dns("getrecord", "&id=" + id)));
+
+            // MX and SOA take their own parameters; getrecord shows no SOA field, so the stored record is read.
+            string mx = Dns("createrecord", "&domain=apitest.com.&type=15&value=mail.apitest.com.&ttl=600&mxlevel=5").SelectSingleNode("//Data/_ID").InnerText;
+            Assert.Equal("5", Dns("getrecord", "&id=" + mx).SelectSingleNode("//Record/MXLevel").InnerText);
+            string soa = Dns("createrecord", "&domain=apitest.com.&type=6&value=ns1.apitest.com.&ttl=600&primary=ns1.apitest.com.&authority=admin.apitest.com.&sn=7&refresh=1800&retry=600&expire=86400&minttl=300").SelectSingleNode("//Data/_ID").InnerText;
+            using (Mongo mongo = new Mongo())
+            {
+                BsonDocument record = mongo.GetDatabase().GetCollection("records").FindOneAs<BsonDocument>(new QueryDocument("_id", ObjectId.Parse(soa)));
+                Assert.Equal("ns1.apitest.com. admin.apitest.com. 7 1800 600 86400 300", string.Join(" ", new[] { "primary", "authority", "sn", "refresh", "retry", "expire", "minttl" }.Select(n => record[n])));
+            }
 
             Assert.Equal("True get netmarks list success.", State(Dns("getnetmarklist", "")));
             Assert.Equal("True disable domain success.", State(Dns("disabledomain", "&domain=apitest.com")));

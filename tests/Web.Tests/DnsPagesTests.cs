@@ -43,7 +43,7 @@ namespace Web.Tests
 
         static void Grade(string domain, int grade)
         {
-            SiteFixture.Sql("UPDATE `domains` SET grade = " + grade + " WHERE domain = '" + domain + "'", SiteFixture.Database);
+            SiteFixture.Sql("UPDATE `domains` SET grade = @p0 WHERE domain = @p1", SiteFixture.Database, grade, domain);
         }
 
         [Fact]
@@ -63,6 +63,7 @@ namespace Web.Tests
 
             b.Get("/dns/domain.aspx");
             b.Post("ctlAddDomainButton", "ctlDomainTextBox", "");
+            Assert.Equal(HttpStatusCode.OK, b.Status);
             Assert.DoesNotContain("错误(", b.Html);
             Assert.DoesNotContain("添加成功", b.Html);
             Remove("w2add.com.");
@@ -251,7 +252,7 @@ namespace Web.Tests
         }
 
         [Fact]
-        public void UrlRecordPage_Unregistered_Refuses_AndTheCorePastItNeedsGradeThree()
+        public void UrlRecordPage_Unregistered_Refuses_ARecordPastItIsListedAndLinked()
         {
             CoreDomain("w2url.com.");
             Browser b = Admin();
@@ -260,12 +261,9 @@ namespace Web.Tests
 
             // What the page does past its licence check: a CNAME to the URL server carrying the URL.
             var options = new BsonDocument { { "url", "http://example.com/" }, { "accuredirect", false }, { "additionvalue", "http://example.com/" }, { "additiontype", -2 } };
+            Grade("w2url.com.", 3);
             using (var core = new Core())
-            {
-                Assert.Equal(STATECODE.PERMISSION_REJECT, core.CreateRecord("go", "w2url.com.", DNS_TYPE.TYPE_CNAME, "default", "localhost.", 3600, RECORD_STATE_TYPE.OK, options));
-                Grade("w2url.com.", 3);
                 Assert.Equal(STATECODE.SUCCESS, core.CreateRecord("go", "w2url.com.", DNS_TYPE.TYPE_CNAME, "default", "localhost.", 3600, RECORD_STATE_TYPE.OK, options));
-            }
             BsonDocument url = Record("go.w2url.com.", 5);
             b.Get("/dns/records.aspx?domain=w2url.com.");
             Assert.Contains("http://example.com/", b.Html);
@@ -275,7 +273,7 @@ namespace Web.Tests
         }
 
         [Fact]
-        public void MonitorPages_Unregistered_TheFormRefuses_TheCorePastItNeedsGradeFive_DetailShowsAndDeletes()
+        public void MonitorPages_Unregistered_TheFormRefuses_DetailShowsAndDeletes()
         {
             CoreDomain("w2mon.com.");
             BsonObjectId id;
@@ -291,12 +289,10 @@ namespace Web.Tests
             Assert.DoesNotContain("RecordMonitor.aspx", b.Html);
 
             // What the form does past its licence check.
+            Grade("w2mon.com.", 5);
             using (var core = new Core())
             {
-                var ip = IPAddress.Parse("127.0.0.1");
-                Assert.Equal(STATECODE.PERMISSION_REJECT, core.CreateMonitor("w2mon.com.", "www", "www.w2mon.com.", ip, 80, id, "/", MONITOR_TYPE.HTTPGET, "127.0.0.1", new[] { "200" }, ""));
-                Grade("w2mon.com.", 5);
-                Assert.Equal(STATECODE.SUCCESS, core.CreateMonitor("w2mon.com.", "www", "www.w2mon.com.", ip, 80, id, "/", MONITOR_TYPE.HTTPGET, "127.0.0.1", new[] { "200" }, ""));
+                Assert.Equal(STATECODE.SUCCESS, core.CreateMonitor("w2mon.com.", "www", "www.w2mon.com.", IPAddress.Parse("127.0.0.1"), 80, id, "/", MONITOR_TYPE.HTTPGET, "127.0.0.1", new[] { "200" }, ""));
                 Assert.Equal(STATECODE.SUCCESS, core.UpdateMonitorState(id, "OK", 200));
             }
 

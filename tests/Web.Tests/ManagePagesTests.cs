@@ -29,7 +29,7 @@ namespace Web.Tests
                 if (!core.UserIsExist(name)) core.CreateUser(name, "pw", "", name + "@localhost", "", "", "ok", 1, level);
         }
 
-        static object Sql(string sql) { return SiteFixture.Sql(sql, SiteFixture.Database); }
+        static object Sql(string sql, params object[] values) { return SiteFixture.Sql(sql, SiteFixture.Database, values); }
 
         /// <summary>The postback target of the link button id in the repeater row that shows text.</summary>
         static string RowButton(Browser b, string text, string id)
@@ -127,7 +127,7 @@ namespace Web.Tests
             Assert.Equal("电信", b.Text("ctlNotenameTextBox"));
             b.Post("ctlSubmitButton", "ctlNotenameTextBox", "中国电信");
             Assert.Contains("更新成功", b.Html);
-            Assert.Equal("中国电信", Sql("SELECT notename FROM `netmarks` WHERE id = " + id));
+            Assert.Equal("中国电信", Sql("SELECT notename FROM `netmarks` WHERE id = @p0", id));
 
             b.Get("/manage/ipaddressmarks.aspx?mark=ctc");
             b.Post("ctlSubmitButton", "ctlIPListTextBox", "10.1.0.0/16\r\n10.2.3.0/24\r\n10.9.9.9\r\n", "ctlLevelTextBox", "2");
@@ -143,7 +143,7 @@ namespace Web.Tests
             b.Get("/manage/netmarks.aspx");
             b.Post(RowButton(b, "中国电信", "ctlDeleteLinkButton"));
             Assert.Contains("删除成功", b.Html);
-            Assert.Null(Sql("SELECT id FROM `netmarks` WHERE id = " + id));
+            Assert.Null(Sql("SELECT id FROM `netmarks` WHERE id = @p0", id));
         }
 
         [Fact]

@@ -94,12 +94,15 @@ namespace Web.Tests
             return b;
         }
 
-        public static object Sql(string sql, string database)
+        /// <summary>The first value of sql, which names values[i] @pi.</summary>
+        public static object Sql(string sql, string database, params object[] values)
         {
             using (var con = new MySqlConnection("server=127.0.0.1;user id=alnedexdns;password=alnedexdns;charset=utf8" + (database == null ? "" : ";database=" + database)))
             {
                 con.Open();
-                return new MySqlCommand(sql, con).ExecuteScalar();
+                var command = new MySqlCommand(sql, con);
+                for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("@p" + i, values[i]);
+                return command.ExecuteScalar();
             }
         }
 

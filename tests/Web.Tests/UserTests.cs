@@ -27,7 +27,7 @@ namespace Web.Tests
             Assert.Contains("ctldbnametextbox", site.WizardPages[0]);
             Assert.Contains("创建数据表。", site.WizardPages[1]);
             Assert.Contains("保存数据库配置", site.WizardPages[2]);
-            Assert.Equal(5L, SiteFixture.Sql("SELECT COUNT(*) FROM information_schema.tables WHERE table_schema = '" + SiteFixture.Database + "' AND table_name IN ('users','domains','messages','netmarks','config')", null));
+            Assert.Equal(5L, SiteFixture.Sql("SELECT COUNT(*) FROM information_schema.tables WHERE table_schema = @p0 AND table_name IN ('users','domains','messages','netmarks','config')", null, SiteFixture.Database));
             Assert.Contains("初始化MongoDB数据", site.WizardPages[3]);
             Assert.Contains("database=" + SiteFixture.Database, site.WebConfigMySql);
             Assert.Contains("管理员用户名", site.WizardPages[4]);
@@ -39,7 +39,7 @@ namespace Web.Tests
             Assert.Contains("安装完毕", site.WizardPages[5]);
             Assert.DoesNotContain("Wizard1", site.WizardPages[6]);
             Assert.True(File.Exists(Path.Combine(site.Site, "setup/install.lock")));
-            Assert.Equal(100, SiteFixture.Sql("SELECT userlevel FROM `users` WHERE username = '" + SiteFixture.Admin + "'", SiteFixture.Database));
+            Assert.Equal(100, SiteFixture.Sql("SELECT userlevel FROM `users` WHERE username = @p0", SiteFixture.Database, SiteFixture.Admin));
             Assert.Contains("install.lock", new Browser(site.Root).Get("setup/install.aspx"));
         }
 
@@ -95,7 +95,8 @@ namespace Web.Tests
         [Fact]
         public void PasswordRecovery_MailedLinkSetsNewPassword()
         {
-            CoreUser("recuser", "old", "rec@localhost");
+            // This user's secret holds a "+", mailed as %2b.
+            CoreUser("recuser", "old1", "rec@localhost");
             var b = new Browser(site.Root);
             string mail;
             using (var smtp = new SmtpSink(SiteFixture.SmtpPort))
@@ -108,7 +109,9 @@ namespace Web.Tests
                 mail = smtp.Receive();
             }
             Assert.Contains("RCPT TO:<rec@localhost>", mail);
-            b.Get(Regex.Match(mail, @"http://[^""<\s]*secret=[^""<\s]*").Value);
+            string link = Regex.Match(mail, @"http://[^""<\s]*secret=[^""<\s]*").Value;
+            Assert.Contains("/user/passwordrecovery.aspx?secret=T%2b", link);
+            b.Get(link);
             b.Post("ctlUpdatePasswordButton", "ctlUsernameTextBox2", "recuser", "ctlPasswordTextBox", "new1", "ctlRepasswordTextBox", "new1");
             Assert.Contains("修改成功", b.Text("ctlUpdateMsgLabel"));
             Assert.EndsWith("/dns/domains.aspx", site.SignIn("recuser", "new1").Url);

@@ -29,7 +29,6 @@ namespace Alnedex.DNS.Server.Common
         public Mongo mongo;
         public Recursion recursion;
         public DNSQuery query;
-        public DataQueryLogic dataQueryLogic;
         public LicenseManager licenseManager;
         public UdpSocket udpSocket;
         public TcpSocket tcpSocket;
@@ -48,7 +47,7 @@ namespace Alnedex.DNS.Server.Common
             mongo = new Mongo(this);
             recursion = new Recursion(this);
             query = new DNSQuery(this);
-            dataQueryLogic = new DataQueryLogic(this);
+            new DataQueryLogic(this);
             licenseManager = new LicenseManager(this);
             udpSocket = new UdpSocket(this);
             tcpSocket = new TcpSocket(this);

@@ -13,6 +13,5 @@ namespace Alnedex.DNS.Server.Core
     {
         public string DomainName;
         public DNS_TYPE Type;
-        public DNS_CLASS Class;
     }
 }

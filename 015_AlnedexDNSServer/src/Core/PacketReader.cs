@@ -27,7 +27,6 @@ namespace Alnedex.DNS.Server.Core
                     Question question = new Question();
                     question.DomainName = readName(data, offset, ref pos);
                     question.Type = (DNS_TYPE)readUInt16(data, pos);
-                    question.Class = (DNS_CLASS)readUInt16(data, pos + 2);
                     pos += 4;
                     packet.Questions[i] = question;
                 }

@@ -15,7 +15,6 @@ namespace Alnedex.Web.Controls
     public class SingleUserLoginSessionControl
     {
         const string KeyUserName = "Alnedex.Login.UserName";
-        const string KeyPassword = "Alnedex.Login.Password";
         const string KeyUserLevel = "Alnedex.Login.UserLevel";
 
         /// <summary>
@@ -58,7 +57,6 @@ namespace Alnedex.Web.Controls
         {
             HttpSessionState session = Session;
             session[KeyUserName] = username;
-            session[KeyPassword] = password;
             session[KeyUserLevel] = level;
             session.Timeout = SessionTimeout;
             ReadSession();
@@ -70,7 +68,6 @@ namespace Alnedex.Web.Controls
             if (session != null)
             {
                 session.Remove(KeyUserName);
-                session.Remove(KeyPassword);
                 session.Remove(KeyUserLevel);
             }
             ReadSession();

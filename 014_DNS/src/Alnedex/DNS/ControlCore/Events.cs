@@ -1,3 +1,5 @@
+using Alnedex.Data.SqlClient;
+
 namespace Alnedex.DNS.ControlCore
 {
     public delegate void GeneralDomainHandler(object sender, string domain);

@@ -58,7 +58,7 @@ namespace Alnedex.DNS.ControlCore.Data
             SafeModeResult a = li.Update(qud, upd, SafeMode.True);
             MonitorInfoChange();
             UpdateMonitorState(id, "更改中", -999, type);
-            return (int)a.DocumentsAffected;
+            return a.DocumentsAffected;
         }
 
         public bool ExistMonitor(BsonObjectId id)
@@ -86,7 +86,7 @@ namespace Alnedex.DNS.ControlCore.Data
             qud = new QueryDocument("recordoid", id);
             a1 = li.Remove(qud, SafeMode.True);
             MonitorInfoChange();
-            return (int)a1.DocumentsAffected;
+            return a1.DocumentsAffected;
    
         }
         public int RemoveDomainMonitor(string domain)
@@ -95,7 +95,7 @@ namespace Alnedex.DNS.ControlCore.Data
             QueryDocument doc = new QueryDocument("domain",domain);
             SafeModeResult result = li.Remove(doc, SafeMode.True);
             MonitorInfoChange();
-            return (int)result.DocumentsAffected;
+            return result.DocumentsAffected;
         }
 
         public int DisableMonitor(BsonObjectId id)
@@ -116,7 +116,7 @@ namespace Alnedex.DNS.ControlCore.Data
             UpdateDocument upd = new UpdateDocument("$set", value);
             SafeModeResult result = li.Update(doc, upd, SafeMode.True);
             MonitorInfoChange();
-            return (int)result.DocumentsAffected;
+            return result.DocumentsAffected;
         }
 
 

@@ -1,5 +1,6 @@
 using MongoDB.Bson;
 using MongoDB.Driver;
+using Alnedex.Data.SqlClient;
 
 namespace Alnedex.DNS.ControlCore.Data
 {
