@@ -16,6 +16,7 @@ namespace SybetorDNS.Tests
     // network, pid and mount namespaces (with its own /tmp) under its own Xvfb: the installer's
     // folder (Application.StartupPath) is then this one, the mongod it starts has 127.0.0.1:27017
     // to itself beside the shared stand-in, and what it leaves running or in /tmp ends with it.
+    // MONO_PATH, as in the README's start: a mongod started by a backslashed path finds its dlls.
     public class InstallerTests
     {
         // A checkout under /tmp is mounted again on the child's own /tmp.
