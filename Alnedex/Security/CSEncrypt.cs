@@ -6,8 +6,8 @@ namespace Alnedex.Security
 {
     /// <summary>
     /// Symmetric text cipher (AES) keyed by a string. The same key and text always give the same
-    /// cipher text (Base64), so stored values can be compared. Made without a key it holds none and
-    /// can neither encrypt nor decrypt.
+    /// cipher text (Base64), so stored values can be compared. Text that is not its cipher text
+    /// decrypts to "". Made without a key it holds none and can neither encrypt nor decrypt.
     /// </summary>
     public class CSEncrypt : IDisposable
     {
@@ -39,9 +39,14 @@ namespace Alnedex.Security
         public string Decrypt(string secret)
         {
             if (aes == null) throw new InvalidOperationException("No key.");
-            byte[] data = Convert.FromBase64String(secret);
-            using (ICryptoTransform t = aes.CreateDecryptor())
-                return Encoding.UTF8.GetString(t.TransformFinalBlock(data, 0, data.Length));
+            try
+            {
+                byte[] data = Convert.FromBase64String(secret);
+                using (ICryptoTransform t = aes.CreateDecryptor())
+                    return Encoding.UTF8.GetString(t.TransformFinalBlock(data, 0, data.Length));
+            }
+            catch (FormatException) { return ""; }
+            catch (CryptographicException) { return ""; }
         }
 
         public void Dispose()

@@ -111,6 +111,10 @@ namespace Web.Tests
             Assert.Contains("RCPT TO:<rec@localhost>", mail);
             string link = Regex.Match(mail, @"http://[^""<\s]*secret=[^""<\s]*").Value;
             Assert.Contains("/user/passwordrecovery.aspx?secret=T%2b", link);
+            // A link cut short, as a mail program may wrap it, is not a secret.
+            b.Get(link.Substring(0, link.IndexOf("secret=") + 24));
+            Assert.Equal(System.Net.HttpStatusCode.OK, b.Status);
+            Assert.Contains("错误！", b.Text("ctlUpdateMsgLabel"));
             b.Get(link);
             b.Post("ctlUpdatePasswordButton", "ctlUsernameTextBox2", "recuser", "ctlPasswordTextBox", "new1", "ctlRepasswordTextBox", "new1");
             Assert.Contains("修改成功", b.Text("ctlUpdateMsgLabel"));
@@ -124,16 +128,16 @@ namespace Web.Tests
             using (var core = new Core()) core.CreateDomain("transfer.com.", SiteFixture.Admin);
             try
             {
-            Browser b = site.SignIn(SiteFixture.Admin, SiteFixture.AdminPassword);
-            b.Get("user/domaintransmission.aspx?domain=transfer.com.");
-            b.Post("ctlSubmitButton", "ctlToUsernameTextBox", "nobody");
-            Assert.Contains("转移的用户不存在", b.Text("ctlMsgLabel"));
-            b.Post("ctlSubmitButton", "ctlToUsernameTextBox", "touser");
-            b.Post("ctlSubmitButton", "ctlPasswordTextBox", "wrong");
-            Assert.Contains("密码错误", b.Text("ctlMsgLabel"));
-            b.Post("ctlSubmitButton", "ctlPasswordTextBox", SiteFixture.AdminPassword);
-            Assert.Contains("转移成功", b.Text("ctlMsgLabel"));
-            Assert.Equal("touser", SiteFixture.Sql("SELECT username FROM `domains` WHERE domain = 'transfer.com.'", SiteFixture.Database));
+                Browser b = site.SignIn(SiteFixture.Admin, SiteFixture.AdminPassword);
+                b.Get("user/domaintransmission.aspx?domain=transfer.com.");
+                b.Post("ctlSubmitButton", "ctlToUsernameTextBox", "nobody");
+                Assert.Contains("转移的用户不存在", b.Text("ctlMsgLabel"));
+                b.Post("ctlSubmitButton", "ctlToUsernameTextBox", "touser");
+                b.Post("ctlSubmitButton", "ctlPasswordTextBox", "wrong");
+                Assert.Contains("密码错误", b.Text("ctlMsgLabel"));
+                b.Post("ctlSubmitButton", "ctlPasswordTextBox", SiteFixture.AdminPassword);
+                Assert.Contains("转移成功", b.Text("ctlMsgLabel"));
+                Assert.Equal("touser", SiteFixture.Sql("SELECT username FROM `domains` WHERE domain = 'transfer.com.'", SiteFixture.Database));
             }
             finally { using (var core = new Core()) core.DeleteDomain("transfer.com."); }
         }
