@@ -93,11 +93,10 @@ namespace SybetorDNS
         private bool checkAccountInfo()
         {
             // When existing data is reused, no accounts are created, so the credential fields are
-            // not required.
-            if (ctlNotRemoveFileCheckBox.Checked) return true;
+            // not required; a secondary still needs its source address.
             string username = ctlMongoDBUsernameTextBox.Text;
             string password = ctlMongoDBPasswordTextBox.Text;
-            if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password))
+            if (!ctlNotRemoveFileCheckBox.Checked && (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password)))
             {
                 MessageBox.Show("错误，用户名密码不能为空。", "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
@@ -155,7 +154,7 @@ namespace SybetorDNS
         {
             // Tab indexes follow the order the pages were added: 0 paths, 1 accounts, 2 install, 3
             // check, 4 finish. Leaving page 1 disables Next, so the install page can only be left
-            // after a worker thread enables it again.
+            // forward after a worker thread enables it again; Previous enables it.
             switch (tabControl1.SelectedIndex)
             {
                 case 0:
@@ -187,6 +186,7 @@ namespace SybetorDNS
 
         private void ctlPervstepButton_Click(object sender, EventArgs e)
         {
+            ctlNextstepButton.Enabled = true;
             if (tabControl1.SelectedIndex != 0)
                 tabControl1.SelectedIndex -= 1;
         }
@@ -246,6 +246,7 @@ namespace SybetorDNS
 
         private void set_th_master()
         {
+            System.Diagnostics.Process started = null;
             try
             {
                 if (!ctlNotRemoveFileCheckBox.Checked)
@@ -261,6 +262,7 @@ namespace SybetorDNS
                     process_mongod.StartInfo.Arguments = "--dbpath=\"" + ctlMongoDirPathTextBox.Text + "\"" + " --auth";
                     process_mongod.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     process_mongod.Start();
+                    started = process_mongod;
                     w("数据库已经启动...等待5秒后连接");
                     // A fixed five-second wait stands in for a readiness check; Connect below
                     // throws if mongod is not listening by then, and the catch reports it.
@@ -349,12 +351,15 @@ namespace SybetorDNS
             }
             catch (Exception ex)
             {
+                // The temporary mongod would otherwise keep the port and the data folder.
+                if (started != null && !started.HasExited) started.Kill();
                 MessageBox.Show(this, "错误，\r\n" + ex.ToString(), "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
         private void set_th_slave()
         {
+            System.Diagnostics.Process started = null;
             try
             {
                 if (!ctlNotRemoveFileCheckBox.Checked)
@@ -365,6 +370,7 @@ namespace SybetorDNS
                     process_mongod.StartInfo.Arguments = "--dbpath=\"" + ctlMongoDirPathTextBox.Text + "\"" + " --auth";
                     process_mongod.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     process_mongod.Start();
+                    started = process_mongod;
                     w("数据库已经启动...等待5秒后连接");
                     System.Threading.Thread.Sleep(5000);
                     this.Invoke(new EventHandler((sender, args) =>
@@ -429,6 +435,8 @@ namespace SybetorDNS
             }
             catch (Exception ex)
             {
+                // The temporary mongod would otherwise keep the port and the data folder.
+                if (started != null && !started.HasExited) started.Kill();
                 MessageBox.Show(this, "错误，\r\n" + ex.ToString(), "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 

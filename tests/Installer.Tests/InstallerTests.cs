@@ -212,6 +212,10 @@ namespace SybetorDNS.Tests
             Get<CheckBox>("ctlIsMasterCheckBox").Checked = false;
             Get<TextBox>("ctlSourceMongoDBTextBox").Text = "127.0.0.2";
             Click("ctlNextstepButton");
+            // Back to the accounts page before the install, and on again.
+            Click("ctlPervstepButton");
+            Click("ctlNextstepButton");
+            Assert.Equal(2, Page);
             InstallAndFinish();
 
             Assert.Contains("以上文件可能是已经存在的数据库", Assert.Single(messages));
