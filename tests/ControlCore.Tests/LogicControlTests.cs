@@ -64,6 +64,13 @@ namespace ControlCore.Tests
                 Assert.Equal(STATECODE.SUCCESS, logic.DeleteDomain(domain));
                 Assert.Equal(STATECODE.ERROR, logic.DeleteDomain(domain));
             }
+            using (Mongo mongo = new Mongo())
+            {
+                var zones = new mDomainData();
+                zones.SetMongo(mongo);
+                zones.AddDomain("zone.cttest.", "ct_owner");
+                Assert.True(zones.DeleteDomain("zone.cttest."));
+            }
         }
 
         [Fact]
@@ -151,6 +158,11 @@ namespace ControlCore.Tests
                 Assert.Equal(new[] { "cttest.", "ctnew." }.OrderBy(t => t), logic.GetTopLevelDomains());
                 Assert.Equal(STATECODE.SUCCESS, logic.DeleteTopLevelDomain("ctnew."));
                 Assert.Equal(STATECODE.ERROR, logic.DeleteTopLevelDomain("ctnew."));
+
+                // A longer tld that the name cannot end in is not its tld.
+                logic.AddTopLevelDomain("co.ct.cttest");
+                NewDomain(logic, "ct_tld", "short.cttest");
+                Assert.Equal(STATECODE.SUCCESS, logic.DeleteTopLevelDomain("co.ct.cttest."));
             }
         }
 

@@ -63,6 +63,7 @@ namespace Alnedex.DNS.ControlCore
                     if (fqdn_parts.Length < _tld_parts.Length)
                     {
                         // 不可能是高级域名。
+                        isThis = false;
                     }
                     else if (fqdn_parts[fqdn_parts.Length - i - 1] != _tld_parts[_tld_parts.Length - i - 1])
                     {

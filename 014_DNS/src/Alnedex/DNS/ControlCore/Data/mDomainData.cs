@@ -96,7 +96,7 @@ namespace Alnedex.DNS.ControlCore.Data
                 QueryDocument doc = new QueryDocument("domain", domain);
                 MongoCollection domains = mongo.GetDatabase().GetCollection("domains");
                 SafeModeResult result = domains.Remove(doc, SafeMode.True);
-                return !result.Ok;
+                return result.Ok;
             
         }
         public bool DisableDomain(string domain)
