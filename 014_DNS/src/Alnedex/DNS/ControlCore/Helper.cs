@@ -87,7 +87,7 @@ namespace Alnedex.DNS.ControlCore
         /// <returns></returns>
         public static string getTopLevelDomain(string tld, string fqdn)
         {
-            if (fqdn.Length <= tld.Length) return "";
+            if (tld == "" || fqdn.Length <= tld.Length) return "";
             string[] holdlevel = fqdn.Substring(0, fqdn.Length - tld.Length).Split(new String[] { "." }, StringSplitOptions.RemoveEmptyEntries);
             string level = holdlevel[holdlevel.Length - 1] + "." + tld;
             return level;
@@ -182,12 +182,12 @@ namespace Alnedex.DNS.ControlCore
         {
             try
             {
-                SmtpClient smtp = new SmtpClient(Config.Smtp_Host);
+                using SmtpClient smtp = new SmtpClient(Config.Smtp_Host);
                 smtp.EnableSsl = Config.Smtp_EnableTls;
                 NetworkCredential NetworkCred = new NetworkCredential(Config.Smtp_User, Config.Smtp_Password);
                 smtp.Credentials = NetworkCred;
 
-                MailMessage mailMessage = new MailMessage(new MailAddress(Config.Smtp_From, Config.Smtp_Name), new MailAddress(to));
+                using MailMessage mailMessage = new MailMessage(new MailAddress(Config.Smtp_From, Config.Smtp_Name), new MailAddress(to));
                 mailMessage.Subject = subject;
                 mailMessage.Body = body;
                 mailMessage.IsBodyHtml = isHtml;
@@ -209,7 +209,7 @@ namespace Alnedex.DNS.ControlCore
         {
             foreach (Char c in domain)
             {
-                if (c > 256) return true;
+                if (c > 127) return true;
             }
             return false;
         }

@@ -179,9 +179,9 @@ namespace Alnedex.DNS.ControlCore
             int grade = GetDomainGrade(domain);
             if (grade < Web.PermissionList.PermissionOfMonitoring) return STATECODE.PERMISSION_REJECT;
 
-            // Only the first backup value is compared with the source value. A null backup array
-            // skips the check, and an empty array throws when indexed.
-            if (backvalue != null && sourcevalue == backvalue[0]) return STATECODE.PARAM_ERROR;
+            // Only the first backup value is compared with the source value. A null or empty
+            // backup array skips the check.
+            if (backvalue != null && backvalue.Length > 0 && sourcevalue == backvalue[0]) return STATECODE.PARAM_ERROR;
             if (md.CreateMonitor(domain, host, fqdn, ip, port, _id, param, type, sourcevalue, backvalue, senddata, state))
             {
                 // The queue write result is ignored. With queues disabled, the monitor is still

@@ -49,7 +49,7 @@ namespace Alnedex.DNS.ControlCore.Data
 
         public void Dispose()
         {
-            server.Disconnect();
+            if (server != null) server.Disconnect();
         }
     }
 }

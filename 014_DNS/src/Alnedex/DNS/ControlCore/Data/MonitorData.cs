@@ -36,7 +36,7 @@ namespace Alnedex.DNS.ControlCore.Data
             doc.Add("sourcevalue", sourcevalue);
             doc.Add("backvalue",BsonArray.Create(backvalue));
             doc.Add("senddata", senddata);
-            doc.Add("state",BsonInt32.Create(1));
+            doc.Add("state",BsonInt32.Create(state));
             SafeModeResult a = li.Insert(doc, SafeMode.True);
             MonitorInfoChange();
             UpdateMonitorState(id,"刷新中",-999,type);

@@ -35,6 +35,7 @@ namespace Alnedex.DNS.ControlCore.Data
                 nmark.Mask = doc["mask"].ToInt32();
                 nmark.Offset = (uint)doc["offset"].ToInt64();
                 nmark.Address = (uint)doc["address"].ToInt64();
+                nmark.Level = doc["level",0].ToInt32();
 
                 resultAry.Add(nmark);
             }
