@@ -437,7 +437,7 @@ using Alnedex.Web;
                     DNS_TYPE type = (DNS_TYPE)int.Parse(Request["type"]);
                     string netmark = Request["netmark"];
                     string value = Request["value"];
-                    int ttl = int.Parse(Request["ttl"]);
+                    int ttl = 0; int.TryParse(Request["ttl"], out ttl);
                     if (string.IsNullOrEmpty(host)) host = "@";
                     if (string.IsNullOrEmpty(netmark)) netmark = "default";
                     if (ttl == 0) ttl = 3600;
@@ -490,7 +490,7 @@ using Alnedex.Web;
                     DNS_TYPE type = (DNS_TYPE)int.Parse(Request["type"]);
                     string netmark = Request["netmark"];
                     string value = Request["value"];
-                    int ttl = int.Parse(Request["ttl"]);
+                    int ttl = 0; int.TryParse(Request["ttl"], out ttl);
 
                     if (string.IsNullOrEmpty(host)) host = "@";
                     if (string.IsNullOrEmpty(netmark)) netmark = "default";

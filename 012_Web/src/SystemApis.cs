@@ -116,13 +116,18 @@ public class SystemApis : IHttpHandler
 
     void changeRecordState()
     {
+        string reportIP = HttpHelper.GetClientIPAddress().ToString();
+        using (LogicControl lc = new LogicControl())
+            if (!lc.IsDNSIP(reportIP)) { Response.Write("#refused " + reportIP); return; }
+
         string _id = Request.QueryString["_id"];
-        var id_mongo = MongoDB.Bson.BsonObjectId.Create(_id);
-        if (id_mongo == null) Response.Write("#failed");
+        MongoDB.Bson.ObjectId oid;
+        var id_mongo = MongoDB.Bson.ObjectId.TryParse(_id, out oid) ? new MongoDB.Bson.BsonObjectId(oid) : null;
+        int statecode;
+        if (id_mongo == null || !int.TryParse(Request.QueryString["statecode"], out statecode)) Response.Write("#failed");
         else
         {
             string state = Request.QueryString["state"];
-            int statecode = int.Parse(Request.QueryString["statecode"]);
 
             bool b = false;
 

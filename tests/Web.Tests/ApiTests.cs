@@ -60,6 +60,10 @@ namespace Web.Tests
             Assert.Equal("ok", Dns("getrecord", "&id=" + id).SelectSingleNode("//Record/State").InnerText);
             Assert.Equal("True remove record success.", State(Dns("removerecord", "&id=" + id)));
             Assert.Equal("False specified record does not exist.", State(Dns("getrecord", "&id=" + id)));
+            // Without a ttl, a record takes the default.
+            string noTtl = Dns("createrecord", "&domain=apitest.com.&host=nottl&type=1&value=127.0.0.5").SelectSingleNode("//Data/_ID").InnerText;
+            Assert.Equal("True update record success.", State(Dns("updaterecord", "&id=" + noTtl + "&host=nottl&type=1&value=127.0.0.6")));
+            Assert.Equal("3600", Dns("getrecord", "&id=" + noTtl).SelectSingleNode("//Record/TTL").InnerText);
 
             // MX and SOA take their own parameters; getrecord shows no SOA field, so the stored record is read.
             string mx = Dns("createrecord", "&domain=apitest.com.&type=15&value=mail.apitest.com.&ttl=600&mxlevel=5").SelectSingleNode("//Data/_ID").InnerText;
@@ -114,6 +118,9 @@ namespace Web.Tests
             try
             {
                 Assert.Equal("#success", new Browser(site.Root).Get("API.ashx?apitype=system&action=changerecordstate&_id=" + id + "&state=down&statecode=-1"));
+                using (Mongo mongo = new Mongo())
+                    Assert.Equal("down", mongo.GetDatabase().GetCollection("records").FindOneAs<BsonDocument>(new QueryDocument("_id", id))["monitorstate"].AsString);
+                Assert.Equal("#refused 127.0.0.2", new Browser(site.Root).GetFrom(IPAddress.Parse("127.0.0.2"), "API.ashx?apitype=system&action=changerecordstate&_id=" + id + "&state=up&statecode=200"));
                 using (Mongo mongo = new Mongo())
                     Assert.Equal("down", mongo.GetDatabase().GetCollection("records").FindOneAs<BsonDocument>(new QueryDocument("_id", id))["monitorstate"].AsString);
                 Assert.Equal("#failed", new Browser(site.Root).Get("API.ashx?apitype=system&action=changerecordstate&_id=" + BsonObjectId.GenerateNewId() + "&state=down&statecode=-1"));

@@ -51,9 +51,10 @@ namespace Web.Tests
         {
             Browser b = Admin();
             b.Get("/dns/domain.aspx");
-            b.Post("ctlAddDomainButton", "ctlDomainTextBox", "w2add.com");
+            b.Post("ctlAddDomainButton", "ctlDomainTextBox", "w2add.com", "ctl00$ContentPlaceHolder1$ctlEnableAxfrCheckBox", "on");
             Assert.Contains("添加成功", b.Html);
             Assert.Equal(1, Find("domains", "domain", "w2add.com.")["state"].ToInt32());
+            Assert.Equal(new BsonArray { "0.0.0.0" }, Find("domains", "domain", "w2add.com.")["axfrips"]);
             Assert.Equal(SiteFixture.Admin, SiteFixture.Sql("SELECT username FROM `domains` WHERE domain = 'w2add.com.'", SiteFixture.Database));
 
             b.Get("/dns/domain.aspx");

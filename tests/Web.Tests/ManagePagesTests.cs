@@ -195,6 +195,8 @@ namespace Web.Tests
                 b.Get("/manage/diagnostic.aspx");
                 b.Post("ctlSendCollectIPButton", "ctlDomainTextBox", "example.com", "ctlSecoundTextBox", "601");
                 Assert.Contains("秒数不能小于1", b.Html);
+                b.Post("ctlSendCollectIPButton", "ctlDomainTextBox", "example.com", "ctlSecoundTextBox", "");
+                Assert.Contains("秒数不能小于1", b.Html);
                 b.Post("ctlSendCollectIPButton", "ctlDomainTextBox", "example.com", "ctlSecoundTextBox", "5", "ctlTotalTextBox", "3");
                 Assert.Contains("发送成功", b.Html);
                 Assert.Equal("collectip example.com 3 5", Command(dns));

@@ -41,6 +41,9 @@ namespace Web.Tests
             Assert.True(File.Exists(Path.Combine(site.Site, "setup/install.lock")));
             Assert.Equal(100, SiteFixture.Sql("SELECT userlevel FROM `users` WHERE username = @p0", SiteFixture.Database, SiteFixture.Admin));
             Assert.Contains("install.lock", new Browser(site.Root).Get("setup/install.aspx"));
+            // The wizard's first page, left open in a browser, is posted after the installation.
+            var open = new Browser(site.Root) { Html = site.WizardPages[0], Url = site.Root + "setup/install.aspx" };
+            Assert.Contains("install.lock", open.Post("StartNextButton", "ctldbnametextbox", SiteFixture.Database, "ctldbusernametextbox", "alnedexdns", "ctldbpasswordtextbox", "alnedexdns"));
         }
 
         [Fact]
@@ -67,9 +70,14 @@ namespace Web.Tests
             b.Get("user/signup.aspx");
             string[] fields = { "ctlUsernameTextBox", "newuser", "ctlPasswordTextBox", "pw", "ctlRepasswordTextBox", "pw", "ctlEmailTextBox", "new@localhost",
                 "ctlConfirm1RadioButtonList", "1", "ctlConfirm2RadioButtonList", "1", "ctlValidateCodeTextBox", "0" };
-            b.Post("ctlSubmitButton", fields);
-            // The page names the expected code when a wrong one is typed.
-            fields[fields.Length - 1] = Regex.Match(b.Html, @"\((\d+) != 0\)").Groups[1].Value;
+            string wrong = b.Post("ctlSubmitButton", fields);
+            // The code as the user reads it off the image: the session's value, by a handler of the test's own.
+            File.WriteAllText(Path.Combine(site.Site, "vcode.ashx"), "<%@ WebHandler Language=\"C#\" Class=\"VCode\" %>\npublic class VCode : System.Web.IHttpHandler, System.Web.SessionState.IRequiresSessionState"
+                + " { public void ProcessRequest(System.Web.HttpContext c) { c.Response.Write(c.Session[\"vcode\"]); } public bool IsReusable { get { return false; } } }");
+            fields[fields.Length - 1] = b.Get("vcode.ashx");
+            Assert.Contains("验证码错误", wrong);
+            Assert.DoesNotContain(fields[fields.Length - 1], wrong);
+            b.Get("user/signup.aspx");
             b.Post("ctlSubmitButton", fields);
             Assert.Contains("注册失败", b.Html);
             using (var core = new Core()) Assert.False(core.UserIsExist("newuser"));

@@ -46,9 +46,7 @@ public partial class dns_domain : System.Web.UI.Page, Alnedex.Web.ISmPage
 
             if (string.IsNullOrEmpty(domain) == true)
             {
-                // The zone-transfer setting is passed only to UpdateDomain, so CreateDomain never
-                // receives it.
-                var res = dc.CreateDomain(domainName, us.UserName);
+                var res = dc.CreateDomain(domainName, us.UserName, exaxf);
                 if (res == STATECODE.SUCCESS)
                 {
                     Alnedex.Web.UI.WebForms.MessageBox("添加成功");

@@ -23,8 +23,8 @@ public partial class manage_diagnostic : System.Web.UI.Page, Alnedex.Web.ISmPage
 
     protected void ctlSendCollectIPButton_Click(object sender, EventArgs e)
     {
-        int sec = int.Parse(ctlSecoundTextBox.Text);
-        int tatal = int.Parse(ctlTotalTextBox.Text);
+        int sec = 0; int.TryParse(ctlSecoundTextBox.Text, out sec);
+        int tatal = 0; int.TryParse(ctlTotalTextBox.Text, out tatal);
         string domain = ctlDomainTextBox.Text;
 
         if (string.IsNullOrEmpty(domain))

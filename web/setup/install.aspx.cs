@@ -246,11 +246,11 @@ public partial class setup_install : System.Web.UI.Page, Alnedex.Web.ISmPage
 
     public void InitPage()
     {
+        if (File.Exists(Server.MapPath(@"install.lock"))) { Response.Write("请删除Setup/install.lock之后再安装"); Response.End(); }
+
         if (!IsPostBack)
         {
             if (License.LimitLevel > 0) { Response.Write("请删除软件授权后再安装！"); Response.End(); }
-
-            if (File.Exists(Server.MapPath(@"install.lock"))) { Response.Write("请删除Setup/install.lock之后再安装"); Response.End(); }
 
             try
             {

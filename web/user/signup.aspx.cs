@@ -38,7 +38,7 @@ public partial class user_signup : System.Web.UI.Page
         }
         if (us.ReadSession("vcode") != ctlValidateCodeTextBox.Text)
         {
-            WebForms.MessageBox("验证码错误。(" + us.ReadSession("vcode") + " != " + ctlValidateCodeTextBox.Text + ")");
+            WebForms.MessageBox("验证码错误。");
             return;
         }
         using (LogicControl lc = new LogicControl())

@@ -1,3 +1,5 @@
+// Sign-in is real in every build: the loopback log-in below is compiled in only where this line is taken out.
+#define CODE_REDIRECT
 using Alnedex.Web;
 using Alnedex.Web.Controls;
 using System.Web;
