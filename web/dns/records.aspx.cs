@@ -201,7 +201,7 @@ public class dns_records : System.Web.UI.Page, System.Web.SessionState.IRequires
             int i = (int)monitorType;
             if (int.TryParse(dt.Rows[j]["monitortype"].ToString(), out i)) monitorType = (MONITOR_TYPE)i;
 
-            int.TryParse(dt.Rows[j]["monitorstatecode"].ToString(), out monitorState);
+            if (!int.TryParse(dt.Rows[j]["monitorstatecode"].ToString(), out monitorState)) monitorState = -999;
 
             if (monitorState == -999)
             {

@@ -63,6 +63,7 @@ public partial class user_domaintransmission : System.Web.UI.Page, ISmPage
             }
             ctlPasswordTextBox.Visible = true;
             Label1.Visible = true;
+            ctlToUsernameTextBox.ReadOnly = true;
         }
     }
 

@@ -52,7 +52,7 @@ namespace Alnedex.DNS.Web
         {
             // Matches only user agents holding "msie", so browsers that drop that token are not
             // counted.
-            return System.Web.HttpContext.Current.Request.UserAgent.ToLower().Contains("msie");
+            return (System.Web.HttpContext.Current.Request.UserAgent ?? "").ToLower().Contains("msie");
         }
         public static string GetWebRootUri()
         {
@@ -79,7 +79,8 @@ namespace Alnedex.DNS.Web
         {
             /// <summary>
             /// With notID the given domain name is checked; otherwise the domain is taken from the
-            /// record with this id. Admins pass without an owner check only when adminPass is set.
+            /// record with this id. Admins pass without an owner check only when adminPass is set
+            /// (by id, only when the record and its domain exist).
             /// On failure Message is replaced by the owner error, so earlier lookup errors are
             /// lost.
             /// </summary>
@@ -127,7 +128,7 @@ namespace Alnedex.DNS.Web
                     }
                 }
                 if (adminPass && IsAdmin(session))
-                    sf.Success = true;
+                    sf.Success = sf.StringFlag != ".";
                 else
                 {
                     using (MySQL mysql = new MySQL())
