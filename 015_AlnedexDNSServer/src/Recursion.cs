@@ -21,17 +21,27 @@ namespace Alnedex.DNS.Server
         int RecvTimeout = 10000;
         public byte[] RecursionQuery(byte[] rawData)
         {
-            for (int s = 0; s < RDNSs.Length; s++)
+            // One query at a time: the socket is shared, so concurrent queries would take each
+            // other's replies.
+            lock (this)
             {
-                EndPoint getEP = RDNSs[s];
-                socket.SendTo(rawData, getEP);
-                byte[] recvData = new byte[512];
-                int len = socket.ReceiveFrom(recvData, ref getEP);
-                byte[] result = new byte[len];
-                Array.Copy(recvData, result, len);
-                return result;
+                for (int s = 0; s < RDNSs.Length; s++)
+                {
+                    EndPoint getEP = RDNSs[s];
+                    socket.SendTo(rawData, getEP);
+                    // The largest UDP payload, so that a long reply (EDNS) is not cut.
+                    byte[] recvData = new byte[65535];
+                    // Only the forwarder's reply with this query's transaction ID is taken; any
+                    // other datagram (a late reply, another sender) is skipped.
+                    int len;
+                    do len = socket.ReceiveFrom(recvData, ref getEP);
+                    while (!getEP.Equals(RDNSs[s]) || len < 2 || recvData[0] != rawData[0] || recvData[1] != rawData[1]);
+                    byte[] result = new byte[len];
+                    Array.Copy(recvData, result, len);
+                    return result;
+                }
+                return null;
             }
-            return null;
         }
 
         RunningState _running = RunningState.Stoped;
@@ -68,6 +78,9 @@ namespace Alnedex.DNS.Server
             if (RunningState == RunningState.Stoped) return false;
             RunningState = RunningState.Stoped;
 
+            // A fresh unbound socket, so that a later Start can bind it.
+            socket.Close();
+            socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             return true;
         }
 

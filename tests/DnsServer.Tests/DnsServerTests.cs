@@ -153,23 +153,8 @@ namespace DnsServer.Tests
         [Fact]
         public void ForwardsUnknownZonesToTheConfiguredResolverWhileSwitchedOn()
         {
-            using (Socket resolver = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            using (Resolver(2, false))
             {
-                resolver.Bind(new IPEndPoint(IPAddress.Parse("127.0.0.77"), 53));
-                new Thread(() =>
-                {
-                    // Answers two queries with A 198.51.100.1 (the name by a pointer to the question).
-                    for (int i = 0; i < 2; i++)
-                    {
-                        byte[] buffer = new byte[512];
-                        EndPoint client = new IPEndPoint(IPAddress.Any, 0);
-                        int n = resolver.ReceiveFrom(buffer, ref client);
-                        byte[] answer = { 0xC0, 12, 0, 1, 0, 1, 0, 0, 0, 60, 0, 4, 198, 51, 100, 1 };
-                        byte[] reply = buffer.Take(n).Concat(answer).ToArray();
-                        reply[2] = 0x81; reply[3] = 0x80; reply[7] = 1;
-                        resolver.SendTo(reply, client);
-                    }
-                }).Start();
                 f.Server.Product.onInputText("start forward");
                 try
                 {
@@ -182,6 +167,52 @@ namespace DnsServer.Tests
                 }
                 Assert.Equal(3, Udp("www.example.org.", A).RCode);
             }
+        }
+
+        [Fact]
+        public void ForwardingTakesOnlyTheReplyToItsOwnQuery()
+        {
+            using (Resolver(1, true))
+            {
+                f.Server.Product.onInputText("start forward");
+                try
+                {
+                    Assert.Equal("198.51.100.1", Assert.Single(Udp("www.example.org.", A).Answers).Data);
+                }
+                finally
+                {
+                    f.Server.Product.onInputText("stop forward");
+                }
+            }
+        }
+
+        /// <summary>
+        /// A resolver on 127.0.0.77:53 that answers queries with A 198.51.100.1 (the name by a
+        /// pointer to the question); with late, a late reply to another query (another ID, A
+        /// 198.51.100.9) comes first.
+        /// </summary>
+        static Socket Resolver(int queries, bool late)
+        {
+            Socket resolver = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            resolver.Bind(new IPEndPoint(IPAddress.Parse("127.0.0.77"), 53));
+            new Thread(() =>
+            {
+                for (int i = 0; i < queries; i++)
+                {
+                    byte[] buffer = new byte[512];
+                    EndPoint client = new IPEndPoint(IPAddress.Any, 0);
+                    int n = resolver.ReceiveFrom(buffer, ref client);
+                    foreach (byte last in late ? new byte[] { 9, 1 } : new byte[] { 1 })
+                    {
+                        byte[] answer = { 0xC0, 12, 0, 1, 0, 1, 0, 0, 0, 60, 0, 4, 198, 51, 100, last };
+                        byte[] reply = buffer.Take(n).Concat(answer).ToArray();
+                        reply[2] = 0x81; reply[3] = 0x80; reply[7] = 1;
+                        if (last == 9) reply[1] ^= 0xFF;
+                        resolver.SendTo(reply, client);
+                    }
+                }
+            }).Start();
+            return resolver;
         }
 
         [Fact]
