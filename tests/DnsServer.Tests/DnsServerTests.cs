@@ -216,6 +216,28 @@ namespace DnsServer.Tests
         }
 
         [Fact]
+        public void TcpServesIPv4WhenTheIPv6PortIsTaken()
+        {
+            var tcp = f.Server.Product.tcpSocket;
+            Socket v6 = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
+            try
+            {
+                tcp.Stop();
+                v6.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.IPv6Only, true);
+                v6.Bind(new IPEndPoint(IPAddress.IPv6Any, 53));
+                v6.Listen(1);
+                tcp.Start();
+                Assert.Equal("192.0.2.10", Assert.Single(Assert.Single(Tcp("www.alpha.test.", A)).Answers).Data);
+            }
+            finally
+            {
+                v6.Close();
+                tcp.Stop();
+                tcp.Start();
+            }
+        }
+
+        [Fact]
         public void ReloadallLoadsAnAddedTld()
         {
             using (LogicControl lc = new LogicControl())

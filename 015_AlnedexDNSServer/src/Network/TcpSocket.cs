@@ -38,7 +38,8 @@ namespace Alnedex.DNS.Server.Network
             catch (Exception e)
             {
                 g.onOutputText("[tcp] tcp socket bind error..." + "(" + e.Message + ")", -1);
-                return;
+                socketv4.Close();
+                socketv4 = null;
             }
 
             socketv6 = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
@@ -54,10 +55,12 @@ namespace Alnedex.DNS.Server.Network
             catch (Exception e)
             {
                 g.onOutputText("[tcp] tcp socket bind error..." + "(" + e.Message + ")", -1);
-                return;
+                socketv6.Close();
+                socketv6 = null;
             }
 
-            try
+            // Each family that is bound listens, even when the other failed to bind.
+            if (socketv4 != null) try
             {
                 socketv4.Listen(100);
                 startSocketSyncAccept(socketv4);
@@ -67,7 +70,7 @@ namespace Alnedex.DNS.Server.Network
             {
                 g.onOutputText("[tcp] tcp socket(" + IPEP.ToString() + ") listen error..." + e.Message, -1);
             }
-            try
+            if (socketv6 != null) try
             {
                 socketv6.Listen(100);
                 startSocketSyncAccept(socketv6);
@@ -115,7 +118,9 @@ namespace Alnedex.DNS.Server.Network
                 int bytes = 0;
                 bytes += bytesExpected;
 
-                if (bytesExpected < 2)
+                // The first read must hold the 2-byte length prefix; a later read may bring a
+                // single byte.
+                if (bytesExpected == 0 || bytesExpected < 2 && socketObj.NeedRecv == 0)
                 {
                     socketObj.Socket.Close();
                     return;
@@ -131,7 +136,8 @@ namespace Alnedex.DNS.Server.Network
                 }
                 Memory.Memory.MemCat(ref socketObj.ReceivedData, ref socketObj.Buffer, 0, bytesExpected);
 
-                if (socketObj.ReceivedData.Count < socketObj.NeedRecv)
+                // The received data holds the length prefix as well as the message.
+                if (socketObj.ReceivedData.Count < socketObj.NeedRecv + 2)
                 {
                     socketObj.Socket.BeginReceive(socketObj.Buffer, 0, socketObj.Buffer.Length, SocketFlags.None, recvAsyncCallBack, socketObj);
                     return;
@@ -160,7 +166,7 @@ namespace Alnedex.DNS.Server.Network
                 }
                 socketObj.Socket.Close();
             }
-            catch { }
+            catch { socketObj.Socket.Close(); }
         }
 
         void sendAsyncCallBack(IAsyncResult ia)
