@@ -498,10 +498,10 @@ namespace Alnedex.DNS.Server
                 string[] tldEachOne = tld.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < tldEachOne.Length; i++)
                 {
-                    // When fqdn has fewer labels than the tld, the flag stays true, so shorter
-                    // names can still select a longer tld.
+                    // When fqdn has fewer labels than the tld, the tld cannot match.
                     if (temp.Length < tldEachOne.Length)
                     {
+                        flag = false;
                         break;
                     }
                     if (temp[temp.Length - i - 1] != tldEachOne[tldEachOne.Length - i - 1])

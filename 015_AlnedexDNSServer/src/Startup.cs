@@ -16,7 +16,7 @@ namespace Alnedex.DNS.Server
         public Startup(bool nooutput)
         {
             g = new GBC();
-            if (nooutput) g.OnOutputTextMessage += new OutputTextMessageHandler(g_OnOutputTextMessage);
+            if (!nooutput) g.OnOutputTextMessage += new OutputTextMessageHandler(g_OnOutputTextMessage);
         }
 
         void g_OnOutputTextMessage(string message, int flag)

@@ -34,8 +34,11 @@ namespace Alnedex.DNS.Server.Data
         public bool OpenMongoDB()
         {
             bool connectOk = true;
-            if (Connecting) return false;
-            Connecting = true;
+            lock (this)
+            {
+                if (Connecting) return false;
+                Connecting = true;
+            }
             while (connectOk)
             {
                 try
