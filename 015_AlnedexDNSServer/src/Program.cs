@@ -14,7 +14,9 @@ namespace Alnedex.DNS.Server
     {
         static void Main(string[] args)
         {
-            new Startup();
+            new Startup().Start();
+            // The server's threads run in the background, so the program waits for them.
+            System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
     }
 }
