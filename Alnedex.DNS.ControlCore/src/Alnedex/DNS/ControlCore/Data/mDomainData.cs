@@ -30,9 +30,6 @@ namespace Alnedex.DNS.ControlCore.Data
         }
         public STATECODE AddDomain(string domain, string username, string[] axfrIPs, int grade)
         {
-            StateSet stateSet = new StateSet();
-
-            
             MongoDatabase db = mongo.GetDatabase();
                 MongoCollection domains = db.GetCollection("domains");
                 QueryDocument doc = new QueryDocument("domain", domain);

@@ -1,6 +1,0 @@
-namespace Alnedex
-{
-    public class StateSet
-    {
-    }
-}
