@@ -89,8 +89,7 @@ namespace Alnedex.DNS.ControlCore
         {
             if (tld == "" || fqdn.Length <= tld.Length) return "";
             string[] holdlevel = fqdn.Substring(0, fqdn.Length - tld.Length).Split(new String[] { "." }, StringSplitOptions.RemoveEmptyEntries);
-            string level = holdlevel[holdlevel.Length - 1] + "." + tld;
-            return level;
+            return holdlevel[holdlevel.Length - 1] + "." + tld;
         }
 
         /// <summary>

@@ -108,8 +108,7 @@ namespace Alnedex.DNS.ControlCore
 
             // Counters, serial and listeners are touched only after the store reports success. A
             // failed insert returns ERROR with no side effects here.
-            bool b = mrd.AddRecord(host, domain, type, netmark, value, ttl, state, domainParams, flag);
-            if (b)
+            if (mrd.AddRecord(host, domain, type, netmark, value, ttl, state, domainParams, flag))
             {
                 onRecordAdd(type, host, domain, value, netmark);
                 return STATECODE.SUCCESS;
@@ -125,8 +124,7 @@ namespace Alnedex.DNS.ControlCore
             // re-checked on update.
             if (ExistRecord(host, domain, type, netmark, value, _id)) return STATECODE.CONFLICT; 
 
-            bool b = mrd.UpdateRecord(_id, host, domain, type, netmark, value, ttl, state, domainParams);
-            if (b)
+            if (mrd.UpdateRecord(_id, host, domain, type, netmark, value, ttl, state, domainParams))
             {
                 onRecordUpdate(_id, type, host, domain, value, netmark, ttl, state);
                 return STATECODE.SUCCESS;
@@ -139,8 +137,7 @@ namespace Alnedex.DNS.ControlCore
             // The domain argument is used only by the follow-up steps, which decrement the
             // domain's record count and bump that domain's serial. The deletion itself goes by id
             // alone.
-            bool b = mrd.DeleteRecord(_id); 
-            if (b)
+            if (mrd.DeleteRecord(_id))
             {
                 onRecordRemove(_id, domain);
                 return STATECODE.SUCCESS;
@@ -324,8 +321,7 @@ namespace Alnedex.DNS.ControlCore
 
             string user = dd.GetDomainUsername(domain);
 
-            bool b = dd.DeleteDomain(domain);
-            if (b)
+            if (dd.DeleteDomain(domain))
             {
                 // A domain with no recorded owner still deletes, but no user count is decremented.
                 // The listener then receives a null username.

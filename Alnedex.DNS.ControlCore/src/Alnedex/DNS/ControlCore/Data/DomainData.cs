@@ -63,8 +63,7 @@ namespace Alnedex.DNS.ControlCore.Data
 
         public bool ExistDomain(string domain)
         {
-            bool exist = base.ExistRecord("SELECT * FROM `domains` WHERE domain = '" + base.InjectFieldReplace(domain) + "'");
-            return exist;
+            return base.ExistRecord("SELECT * FROM `domains` WHERE domain = '" + base.InjectFieldReplace(domain) + "'");
         }
         public int GetDomainsTotal()
         { return GetRecordCount("SELECT * FROM `domains`"); }

@@ -25,8 +25,7 @@ namespace Alnedex.DNS.ControlCore.Data
                     AllowZeroDateTime = false,
                     CharacterSet = "utf8"
                 };
-                string cs = mysql.GetConnectionString(true);
-                return cs;
+                return mysql.GetConnectionString(true);
             }
         }
     }

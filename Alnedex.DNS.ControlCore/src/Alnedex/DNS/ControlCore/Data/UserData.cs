@@ -155,8 +155,7 @@ namespace Alnedex.DNS.ControlCore.Data
         public int ChangeUserDomainQuantity(int changes, string username)
         {
             
-            int result= base.ExecNonQuery("UPDATE `users` SET domains = domains + " + changes + " WHERE username = '" + base.InjectFieldReplace(username) + "'");
-            return result;
+            return base.ExecNonQuery("UPDATE `users` SET domains = domains + " + changes + " WHERE username = '" + base.InjectFieldReplace(username) + "'");
         }
 
         /// <summary>
@@ -164,8 +163,7 @@ namespace Alnedex.DNS.ControlCore.Data
         /// </summary>
         public int RemoveUser(string username)
         {
-            int result = base.ExecNonQuery("DELETE FROM `users` WHERE username = '" + base.InjectFieldReplace(username) + "'");
-            return result;
+            return base.ExecNonQuery("DELETE FROM `users` WHERE username = '" + base.InjectFieldReplace(username) + "'");
         }
 
         #endregion

@@ -45,7 +45,7 @@ namespace Alnedex.DNS.ControlCore.Data
                     bd.Add("username", username);
                     bd.Add("state", (int)DOMAIN_STATE.ENABLED);
                     bd.Add("grade", grade);
-                    SafeModeResult result = domains.Insert(bd);
+                    domains.Insert(bd);
                     return STATECODE.SUCCESS;
                 }
         }
