@@ -99,7 +99,7 @@ namespace Alnedex.DNS.ControlCore
                 // A missing "additiontype" key reads as 0, which skips the grade check. Only -2
                 // requires the domain grade to reach PermissionOfUrlRecord.
                 int additiontype = domainParams["additiontype", 0].AsInt32;
-                if (additiontype != 0 && additiontype == -2)
+                if (additiontype != 0 && additiontype == (int)DNS_TYPE.TYPE_URL)
                 {
                     int grade = GetDomainGrade(domain);
                     if (grade < Web.PermissionList.PermissionOfUrlRecord) return STATECODE.PERMISSION_REJECT;

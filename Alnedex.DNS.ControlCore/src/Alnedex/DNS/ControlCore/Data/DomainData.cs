@@ -32,7 +32,7 @@ namespace Alnedex.DNS.ControlCore.Data
             else if (this.ExistDomain(domain)) return STATECODE.CONFLICT;
             else
             {
-                int add = base.ExecNonQuery("INSERT INTO `domains` (username, domain, records, state, grade, created_on) VALUES ('" + base.InjectFieldReplace(username) + "', '" + base.InjectFieldReplace(domain) + "', '" + 0 + "', '" + 1 + "', '" + grade + "', '" + Helper.GetMySqlDateTime(DateTime.Now) + "')");
+                int add = base.ExecNonQuery("INSERT INTO `domains` (username, domain, records, state, grade, created_on) VALUES ('" + base.InjectFieldReplace(username) + "', '" + base.InjectFieldReplace(domain) + "', '" + 0 + "', '" + (int)DOMAIN_STATE.ENABLED + "', '" + grade + "', '" + Helper.GetMySqlDateTime(DateTime.Now) + "')");
                 if (add == 1) return STATECODE.SUCCESS;
                 else return STATECODE.ERROR;
             }
