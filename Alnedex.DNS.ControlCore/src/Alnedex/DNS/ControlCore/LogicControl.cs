@@ -28,7 +28,7 @@ namespace Alnedex.DNS.ControlCore
         protected internal Data.UserData ud = new Data.UserData();
         protected internal Data.NetData nd = new Data.NetData();
         protected internal Data.mConfigData mcd = new Data.mConfigData();
-        protected internal Data.MessageData mSd = new Data.MessageData();
+        protected internal Data.MessageData msgd = new Data.MessageData();
         protected internal Data.ConfigData cd = new Data.ConfigData();
 
         Data.MySQL sql = null;
@@ -69,7 +69,7 @@ namespace Alnedex.DNS.ControlCore
             dd.Connection = sql.Connection;
             ud.Connection = sql.Connection;
             nd.Connection = sql.Connection;
-            mSd.Connection = sql.Connection;
+            msgd.Connection = sql.Connection;
             cd.Connection = sql.Connection;
         }
         public void CloseDataConnection()
@@ -581,11 +581,11 @@ namespace Alnedex.DNS.ControlCore
 
         public void WriteServerMessage(string from, string title, string subtype, string content, int level)
         {
-            mSd.WriteDNSServerMessage(from, title, subtype, content, level);
+            msgd.WriteDNSServerMessage(from, title, subtype, content, level);
         }
         public int ClearMessages()
         {
-            return mSd.ClearMessages();
+            return msgd.ClearMessages();
         }
 
         public STATECODE WriteConfig(string key, string value)

@@ -43,8 +43,8 @@ namespace Alnedex.DNS.ControlCore.Data
             else if (string.IsNullOrEmpty(username)) return false;
             else
             {
-                int num = base.GetRecordCount("SELECT * FROM `domains` WHERE username = '" + base.InjectFieldReplace(username) + "' AND domain = '" + base.InjectFieldReplace(domain) + "'");
-                if (num == 0) return false;
+                int count = base.GetRecordCount("SELECT * FROM `domains` WHERE username = '" + base.InjectFieldReplace(username) + "' AND domain = '" + base.InjectFieldReplace(domain) + "'");
+                if (count == 0) return false;
                 else return true;
             }
         }

@@ -35,12 +35,12 @@ namespace Alnedex.DNS.ControlCore.Data
             BsonDocument document = collection.FindOneAs<BsonDocument>();
             if (document == null) return new string[0];
             BsonArray array = document["trustiplist", new BsonArray(new string[0])].AsBsonArray;
-            string[] strips = new string[array.Count];
-            for (int i = 0; i < strips.Length; i++)
+            string[] ipList = new string[array.Count];
+            for (int i = 0; i < ipList.Length; i++)
             {
-                strips[i] = array[i].ToString();
+                ipList[i] = array[i].ToString();
             }
-            return strips;
+            return ipList;
         }
 
         public bool UpdateDNSIPs(string[] ips)
@@ -59,12 +59,12 @@ namespace Alnedex.DNS.ControlCore.Data
             BsonDocument document = collection.FindOneAs<BsonDocument>();
             if (document == null) return new string[0];
             BsonArray array = document["dnsiplist", new BsonArray(new string[0])].AsBsonArray;
-            string[] strips = new string[array.Count];
-            for (int i = 0; i < strips.Length; i++)
+            string[] ipList = new string[array.Count];
+            for (int i = 0; i < ipList.Length; i++)
             {
-                strips[i] = array[i].ToString();
+                ipList[i] = array[i].ToString();
             }
-            return strips;
+            return ipList;
         }
 
         public bool UpdateParam(string key, BsonValue value)
