@@ -263,7 +263,7 @@ namespace SybetorDNS
                     process_mongod.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     process_mongod.Start();
                     started = process_mongod;
-                    w("数据库已经启动...等待5秒后连接");
+                    writeProgress("数据库已经启动...等待5秒后连接");
                     // A fixed five-second wait stands in for a readiness check; Connect below
                     // throws if mongod is not listening by then, and the catch reports it.
                     System.Threading.Thread.Sleep(5000);
@@ -277,7 +277,7 @@ namespace SybetorDNS
                     scsb.Server = new MongoServerAddress("127.0.0.1");
                     MongoServer server = MongoServer.Create(scsb);
                     server.Connect();
-                    w("已经连接上数据库...");
+                    writeProgress("已经连接上数据库...");
                     //local
                     server.GetDatabase("local").AddUser(new MongoCredentials("repl", ctlMongoDBPasswordTextBox.Text));
                     //zone
@@ -286,7 +286,7 @@ namespace SybetorDNS
                     server.GetDatabase("monitor").AddUser(new MongoCredentials(ctlMongoDBUsernameTextBox.Text, ctlMongoDBPasswordTextBox.Text));
                     //admin
                     server.GetDatabase("admin").AddUser(new MongoCredentials(ctlMongoDBUsernameTextBox.Text, ctlMongoDBPasswordTextBox.Text));
-                    w("账户设置完毕...");
+                    writeProgress("账户设置完毕...");
                     server.Disconnect();
                     // The connection is reopened with the new credentials because, once users
                     // exist under --auth, the shutdown command needs an authenticated connection.
@@ -294,7 +294,7 @@ namespace SybetorDNS
                     scsb.Password = ctlMongoDBPasswordTextBox.Text;
                     server = MongoServer.Create(scsb);
                     server.Connect();
-                    w("重新登录服务器成功...");
+                    writeProgress("重新登录服务器成功...");
                     //连接成功后开启线程,发送关闭数据库的命令
                     System.Threading.Thread th = new System.Threading.Thread(delegate()
                     {
@@ -312,7 +312,7 @@ namespace SybetorDNS
                     // the service is registered over the same --dbpath.
                     process_mongod.WaitForExit();
                     server.Disconnect();
-                    w("设置完毕，已经关闭数据库...");
+                    writeProgress("设置完毕，已经关闭数据库...");
                     th.Abort();
                     // This is only reached when new accounts were created, so cookydns.conf keeps
                     // its old credentials when existing data is reused.
@@ -332,15 +332,15 @@ namespace SybetorDNS
                     " --master";
                 process_mongod_install.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process_mongod_install.Start();
-                w("注册服务中...");
+                writeProgress("注册服务中...");
                 process_mongod_install.WaitForExit();
 
-                w("完成数据库服务的注册...");
+                writeProgress("完成数据库服务的注册...");
                 //--启动服务
                 ServiceControl sc = new ServiceControl();
                 sc.StartService("mongodb");
 
-                w("设置完毕，数据库已经启动...");
+                writeProgress("设置完毕，数据库已经启动...");
                 this.Invoke(new EventHandler((sender, args) =>
                 {
                     ctlInstallButton.Text = "完成。点击下一步";
@@ -371,7 +371,7 @@ namespace SybetorDNS
                     process_mongod.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     process_mongod.Start();
                     started = process_mongod;
-                    w("数据库已经启动...等待5秒后连接");
+                    writeProgress("数据库已经启动...等待5秒后连接");
                     System.Threading.Thread.Sleep(5000);
                     this.Invoke(new EventHandler((sender, args) =>
                     {
@@ -382,10 +382,10 @@ namespace SybetorDNS
                     scsb.Server = new MongoServerAddress("127.0.0.1");
                     MongoServer server = MongoServer.Create(scsb);
                     server.Connect();
-                    w("已经连接上数据库...");
+                    writeProgress("已经连接上数据库...");
                     //local
                     server.GetDatabase("local").AddUser(new MongoCredentials("repl", ctlMongoDBPasswordTextBox.Text));
-                    w("账户设置完毕...");
+                    writeProgress("账户设置完毕...");
                     //连接成功后开启线程,发送关闭数据库的命令
                     System.Threading.Thread th = new System.Threading.Thread(delegate()
                     {
@@ -401,7 +401,7 @@ namespace SybetorDNS
                     th.Start();
                     process_mongod.WaitForExit();
                     server.Disconnect();
-                    w("设置完毕，已经关闭数据库...");
+                    writeProgress("设置完毕，已经关闭数据库...");
                     th.Abort();
                     saveMongoUserToConfig();
                 }
@@ -418,15 +418,15 @@ namespace SybetorDNS
                     " --slave --source=\"" + ctlSourceMongoDBTextBox.Text.Replace("\"", "") + "\"";
                 process_mongod_install.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process_mongod_install.Start();
-                w("注册服务中...");
+                writeProgress("注册服务中...");
                 process_mongod_install.WaitForExit();
 
-                w("完成数据库服务的注册...");
+                writeProgress("完成数据库服务的注册...");
                 //--启动服务
                 ServiceControl sc = new ServiceControl();
                 sc.StartService("mongodb");
 
-                w("设置完毕，数据库已经启动...");
+                writeProgress("设置完毕，数据库已经启动...");
                 this.Invoke(new EventHandler((sender, args) =>
                 {
                     ctlInstallButton.Text = "完成。点击下一步";
@@ -446,7 +446,7 @@ namespace SybetorDNS
         /// Writes the progress text from a worker thread by marshalling it to the UI thread; it
         /// blocks until the label is updated.
         /// </summary>
-        private void w(string s)
+        private void writeProgress(string s)
         {
             this.Invoke(new EventHandler((sender, args) =>
             {
