@@ -478,9 +478,9 @@ namespace SybetorDNS
             if (!ServiceControl.IsExisted("mongodb"))
             {
                 //--设置默认的数据库路径
-                string single_path = Application.StartupPath;
-                ctlMongodPathTextBox.Text = single_path + "\\SybetorDNS\\MongoDB\\bin\\mongod.exe";
-                ctlMongoDirPathTextBox.Text = single_path + "\\SybetorDNS\\MongoDB\\data";
+                string startup_path = Application.StartupPath;
+                ctlMongodPathTextBox.Text = startup_path + "\\SybetorDNS\\MongoDB\\bin\\mongod.exe";
+                ctlMongoDirPathTextBox.Text = startup_path + "\\SybetorDNS\\MongoDB\\data";
                 // The built-in defaults under the startup folder apply only when InstallInfo.ini
                 // has no saved path.
                 string mongod = ini.ReadInivalue("mongodb", "mongod");
