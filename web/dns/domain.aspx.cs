@@ -33,8 +33,8 @@ public partial class dns_domain : System.Web.UI.Page, Alnedex.Web.ISmPage
     {
         if (ctlDomainTextBox.Text == "") return;
 
-        var exaxf = new string[] { };
-        if (ctlEnableAxfrCheckBox.Checked == true) exaxf = new string[] { "0.0.0.0" };
+        var axfrIPs = new string[] { };
+        if (ctlEnableAxfrCheckBox.Checked == true) axfrIPs = new string[] { "0.0.0.0" };
 
 
         ctlDomainTextBox.Text = Alnedex.DNS.ControlCore.Helper.GetFQDN(ctlDomainTextBox.Text);
@@ -46,7 +46,7 @@ public partial class dns_domain : System.Web.UI.Page, Alnedex.Web.ISmPage
 
             if (string.IsNullOrEmpty(domain) == true)
             {
-                var res = dc.CreateDomain(domainName, us.UserName, exaxf);
+                var res = dc.CreateDomain(domainName, us.UserName, axfrIPs);
                 if (res == STATECODE.SUCCESS)
                 {
                     Alnedex.Web.UI.WebForms.MessageBox("添加成功");
@@ -61,7 +61,7 @@ public partial class dns_domain : System.Web.UI.Page, Alnedex.Web.ISmPage
                 // The ownership check runs only for updates; creation is left to CreateDomain.
                 PageUtilites.ValidateInputRecordOwnerStop(domain, null, us, true, true);
 
-                var res = dc.UpdateDomain(domainName, us.UserName, exaxf);
+                var res = dc.UpdateDomain(domainName, us.UserName, axfrIPs);
                 if (res == STATECODE.SUCCESS)
                 {
                     Alnedex.Web.UI.WebForms.MessageBox("更新成功");

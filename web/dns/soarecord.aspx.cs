@@ -171,14 +171,14 @@ public class dns_soarecord : System.Web.UI.Page, System.Web.SessionState.IRequir
         if (!ctlStateCheckBox.Checked) state = RECORD_STATE_TYPE.DISABLE;
         using (LogicControl control = new LogicControl())
         {
-            BsonDocument sOAData = new BsonDocument();
-            sOAData["primary"] = BsonString.Create(ctlPrimaryTextBox.Text);
-            sOAData["authority"] = BsonString.Create(ctlAuthorityTextBox.Text);
-            sOAData["sn"] = BsonInt32.Create((object)ctlSNTextBox.Text);
-            sOAData["refresh"] = BsonInt32.Create((object)ctlRefreshTextBox.Text);
-            sOAData["retry"] = BsonInt32.Create((object)ctlRetryTextBox.Text);
-            sOAData["expire"] = BsonInt32.Create((object)ctlExpireTextBox.Text);
-            sOAData["minttl"] = BsonInt32.Create((object)ctlMinttlTextBox.Text);
+            BsonDocument soaData = new BsonDocument();
+            soaData["primary"] = BsonString.Create(ctlPrimaryTextBox.Text);
+            soaData["authority"] = BsonString.Create(ctlAuthorityTextBox.Text);
+            soaData["sn"] = BsonInt32.Create((object)ctlSNTextBox.Text);
+            soaData["refresh"] = BsonInt32.Create((object)ctlRefreshTextBox.Text);
+            soaData["retry"] = BsonInt32.Create((object)ctlRetryTextBox.Text);
+            soaData["expire"] = BsonInt32.Create((object)ctlExpireTextBox.Text);
+            soaData["minttl"] = BsonInt32.Create((object)ctlMinttlTextBox.Text);
             if (add)
             {
                 STATECODE status = control.CreateRecord(Punycode.EncodingDomain(ctlHostTextBox.Text),
@@ -187,7 +187,7 @@ public class dns_soarecord : System.Web.UI.Page, System.Web.SessionState.IRequir
                     ctlNetMarkDropDownList.Text,
                     ctlValueTextBox.Text,
                     int.Parse(ctlTTLTextBox.Text),
-                    state, sOAData);
+                    state, soaData);
 
                 if (status == STATECODE.SUCCESS)
                 {
@@ -210,7 +210,7 @@ public class dns_soarecord : System.Web.UI.Page, System.Web.SessionState.IRequir
                     ctlNetMarkDropDownList.Text,
                     ctlValueTextBox.Text,
                     int.Parse(ctlTTLTextBox.Text),
-                    state, sOAData);
+                    state, soaData);
 
                 if (status == STATECODE.SUCCESS)
                 {

@@ -24,7 +24,7 @@ public partial class manage_diagnostic : System.Web.UI.Page, Alnedex.Web.ISmPage
     protected void ctlSendCollectIPButton_Click(object sender, EventArgs e)
     {
         int sec = 0; int.TryParse(ctlSecoundTextBox.Text, out sec);
-        int tatal = 0; int.TryParse(ctlTotalTextBox.Text, out tatal);
+        int total = 0; int.TryParse(ctlTotalTextBox.Text, out total);
         string domain = ctlDomainTextBox.Text;
 
         if (string.IsNullOrEmpty(domain))
@@ -35,12 +35,12 @@ public partial class manage_diagnostic : System.Web.UI.Page, Alnedex.Web.ISmPage
         {
             WebForms.MessageBox("秒数不能小于1大约600！"); return;
         }
-        if (tatal < 1 || tatal > 100)
+        if (total < 1 || total > 100)
         {
             WebForms.MessageBox("数量不能小于1大约100！"); return;
         }
 
-        Helper.SendCommandToAllServer("collectip " + domain + " " + tatal + " " + sec);
+        Helper.SendCommandToAllServer("collectip " + domain + " " + total + " " + sec);
         WebForms.MessageBox("发送成功，会在指定的时间后所有的服务器会返回收集到的IP，可以到消息列表中查看\r\n部分没有列出在DNS服务器中的DNS服务器和因网络关系没有收到数据的服务器不会返回数据。");
         WebForms.RefreshPage();
     }

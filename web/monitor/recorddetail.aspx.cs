@@ -72,10 +72,10 @@ namespace ASP
                     MongoCollection records = mongo.GetDatabase().GetCollection("records");
                     QueryDocument query = new QueryDocument();
                     query.Add("_id", _id);
-                    MongoCursor owners = records.FindAs<BsonDocument>(query);
-                    if (owners.Count() == 1)
+                    MongoCursor recordCursor = records.FindAs<BsonDocument>(query);
+                    if (recordCursor.Count() == 1)
                     {
-                        foreach (BsonDocument record in owners)
+                        foreach (BsonDocument record in recordCursor)
                         {
                             // Host and domain are each decoded from Punycode and then HTML-encoded
                             // before the bold markup is added, so only the markup reaches the page

@@ -90,12 +90,12 @@ using Alnedex.DNS.ControlCore.Data;
                 {
                     MongoCollection records = mongo.GetDatabase().GetCollection("records");
                     QueryDocument query = new QueryDocument("_id", _id);
-                    MongoCursor owners = records.FindAs<BsonDocument>(query);
+                    MongoCursor recordCursor = records.FindAs<BsonDocument>(query);
                     // The fields are filled only when exactly one record matches the id; any other
                     // count leaves the form empty and shows a not-found message.
-                    if (owners.Count() == 1)
+                    if (recordCursor.Count() == 1)
                     {
-                        foreach (BsonDocument record in owners)
+                        foreach (BsonDocument record in recordCursor)
                         {
                             // The label holds the HTML-encoded FQDN, so every reader of it calls
                             // HtmlDecode to get the raw name back.

@@ -24,11 +24,11 @@ public partial class user_signin : System.Web.UI.Page
 
     protected void ctlLoginButton_Click(object sender, EventArgs e)
     {
-        using (LogicControl ccc = new LogicControl())
+        using (LogicControl lc = new LogicControl())
         {
-            if (ccc.ValidateUserPassword(ctlUsernameTextBox.Text, ctlPasswordTextBox.Text) == STATECODE.SUCCESS)
+            if (lc.ValidateUserPassword(ctlUsernameTextBox.Text, ctlPasswordTextBox.Text) == STATECODE.SUCCESS)
             {
-                int level = ccc.GetUserlevel(ctlUsernameTextBox.Text);
+                int level = lc.GetUserlevel(ctlUsernameTextBox.Text);
                 if (level != 0)
                 {
                     us.DoLogin(ctlUsernameTextBox.Text, ctlPasswordTextBox.Text, level);
