@@ -857,11 +857,11 @@ using Alnedex.Web;
                 case DNS_TYPE.TYPE_SOA:
                     document["primary"] = BsonString.Create(Request["primary"]);
                     document["authority"] = BsonString.Create(Request["authority"]);
-                    document["sn"] = BsonInt32.Create((object)Request["sn"]);
-                    document["refresh"] = BsonInt32.Create((object)Request["refresh"]);
-                    document["retry"] = BsonInt32.Create((object)Request["retry"]);
-                    document["expire"] = BsonInt32.Create((object)Request["expire"]);
-                    document["minttl"] = BsonInt32.Create((object)Request["minttl"]);
+                    document["sn"] = BsonInt32.Create(Request["sn"]);
+                    document["refresh"] = BsonInt32.Create(Request["refresh"]);
+                    document["retry"] = BsonInt32.Create(Request["retry"]);
+                    document["expire"] = BsonInt32.Create(Request["expire"]);
+                    document["minttl"] = BsonInt32.Create(Request["minttl"]);
                     break;
             }
         }

@@ -174,11 +174,11 @@ public class dns_soarecord : System.Web.UI.Page, System.Web.SessionState.IRequir
             BsonDocument soaData = new BsonDocument();
             soaData["primary"] = BsonString.Create(ctlPrimaryTextBox.Text);
             soaData["authority"] = BsonString.Create(ctlAuthorityTextBox.Text);
-            soaData["sn"] = BsonInt32.Create((object)ctlSNTextBox.Text);
-            soaData["refresh"] = BsonInt32.Create((object)ctlRefreshTextBox.Text);
-            soaData["retry"] = BsonInt32.Create((object)ctlRetryTextBox.Text);
-            soaData["expire"] = BsonInt32.Create((object)ctlExpireTextBox.Text);
-            soaData["minttl"] = BsonInt32.Create((object)ctlMinttlTextBox.Text);
+            soaData["sn"] = BsonInt32.Create(ctlSNTextBox.Text);
+            soaData["refresh"] = BsonInt32.Create(ctlRefreshTextBox.Text);
+            soaData["retry"] = BsonInt32.Create(ctlRetryTextBox.Text);
+            soaData["expire"] = BsonInt32.Create(ctlExpireTextBox.Text);
+            soaData["minttl"] = BsonInt32.Create(ctlMinttlTextBox.Text);
             if (add)
             {
                 STATECODE status = control.CreateRecord(Punycode.EncodingDomain(ctlHostTextBox.Text),
