@@ -40,7 +40,7 @@ public partial class dns_domains : System.Web.UI.Page, Alnedex.Web.ISmPage
             tableDomains.Columns.Add("state");
 
             foreach (DataRow drDomain in tableDomains.Rows)
-                drDomain["state"] = -2;
+                drDomain["state"] = (int)DOMAIN_STATE.NOT_EXIST;
 
             var results = new NameValueCollection();
             using (var mongo = new Alnedex.DNS.ControlCore.Data.Mongo())

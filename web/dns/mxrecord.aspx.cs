@@ -60,7 +60,7 @@ public partial class dns_mxrecord : System.Web.UI.Page
         if (ctlNetMarkDropDownList.Items.Count == 0)
             ctlNetMarkDropDownList.Items.Add(new ListItem("默认", "default"));
 
-        ctlTypeDropDownList.Items.Add(new ListItem("MX (Mail eXchange) - 邮件交互记录", "15"));
+        ctlTypeDropDownList.Items.Add(new ListItem("MX (Mail eXchange) - 邮件交互记录", ((int)DNS_TYPE.TYPE_MX).ToString()));
 
         if (!string.IsNullOrEmpty(Request.QueryString["paramsters"]))
         {

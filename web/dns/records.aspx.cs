@@ -196,7 +196,7 @@ public class dns_records : System.Web.UI.Page, System.Web.SessionState.IRequires
         for (int j = 0; j < dt.Rows.Count; j++)
         {
             int monitorState = -999;
-            MONITOR_TYPE monitorType = (MONITOR_TYPE)(-2);
+            MONITOR_TYPE monitorType = MONITOR_TYPE.UNDEFINE;
 
             int i = (int)monitorType;
             if (int.TryParse(dt.Rows[j]["monitortype"].ToString(), out i)) monitorType = (MONITOR_TYPE)i;

@@ -133,7 +133,7 @@ public class dns_soarecord : System.Web.UI.Page, System.Web.SessionState.IRequir
         }
         if (ctlNetMarkDropDownList.Items.Count == 0)ctlNetMarkDropDownList.Items.Add(new ListItem("默认", "default")); 
         
-        ctlTypeDropDownList.Items.Add(new ListItem("SoA (Start of Authority) - 起始授权机构", "6"));
+        ctlTypeDropDownList.Items.Add(new ListItem("SoA (Start of Authority) - 起始授权机构", ((int)DNS_TYPE.TYPE_SOA).ToString()));
 
         if (!string.IsNullOrEmpty(Request.QueryString["paramsters"]))
         {

@@ -182,7 +182,7 @@ public partial class dns_urlrecord : System.Web.UI.Page
             // The URL goes into both url and additionvalue, and additiontype -2 is what sends
             // dns_record's BindData to the URL page.
             options.Add("additionvalue", this.ctlUrlTextBox.Text);
-            options.Add("additiontype", BsonInt32.Create(-2));
+            options.Add("additiontype", BsonInt32.Create((int)DNS_TYPE.TYPE_URL));
 
             if (add == true)
             {

@@ -30,7 +30,7 @@ public partial class manage_domains : System.Web.UI.Page, Alnedex.Web.ISmPage
             dt.Columns.Add("state");
 
             foreach (DataRow item in dt.Rows)
-                item["state"] = -2;
+                item["state"] = (int)DOMAIN_STATE.NOT_EXIST;
 
 
             var map = new NameValueCollection();

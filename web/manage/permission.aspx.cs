@@ -142,7 +142,7 @@ public partial class manage_permission : System.Web.UI.Page, ISmPage
         using (LogicControl logic = new LogicControl())
         {
             int state = logic.GetDomainState(ctlDomainTextBox.Text);
-            if (state != -2)
+            if (state != (int)DOMAIN_STATE.NOT_EXIST)
             {
                 ctlDomainStateDropDownList.Text = state.ToString();
                 ctlDomainStateDropDownList.Enabled = true;
