@@ -104,10 +104,10 @@ public partial class dns_urlrecord : System.Web.UI.Page
 
         using (LogicControl dc = new LogicControl())
         {
-            var l = dc.GetDomainGrade(domain);
+            var grade = dc.GetDomainGrade(domain);
             // A domain grade below 3 disables saving, and the submit handler checks the grade
             // again.
-            if (l < 3)
+            if (grade < PermissionList.PermissionOfUrlRecord)
             {
                 ctlSubmitButton.CssClass = "button_red";
                 ctlSubmitButton.Text = "域名等级不够";
@@ -167,8 +167,8 @@ public partial class dns_urlrecord : System.Web.UI.Page
         using (LogicControl dc = new LogicControl())
         {
             // Checked again on submit because a disabled button only holds in the browser.
-            var l = dc.GetDomainGrade(domain);
-            if (l < 3)
+            var grade = dc.GetDomainGrade(domain);
+            if (grade < PermissionList.PermissionOfUrlRecord)
             {
                 ctlSubmitButton.Text = "域名等级不够";
                 ctlSubmitButton.Enabled = false;

@@ -71,7 +71,7 @@ namespace Alnedex.DNS.Web
             // Both conditions must hold: a license level of 3 or more and a domain grade of 5 or
             // more.
             if (License.LimitLevel < 3) return false;
-            else if (domainGrade < 5) return false;
+            else if (domainGrade < PermissionList.PermissionOfMonitoring) return false;
             else return true;
         }
 
