@@ -354,7 +354,6 @@ using Alnedex.Web;
                         XmlNode mainNode = this.mainNode["Data"];
 
 
-                        DataTable dt = new DataTable();
                         var recordsNode = xml.CreateElement("Records");
                         mainNode.AppendChild(recordsNode);
 
@@ -404,7 +403,6 @@ using Alnedex.Web;
                 XmlNode mainNode = this.mainNode["Data"];
 
 
-                DataTable dt = new DataTable();
                 var netmarksNode = xml.CreateElement("Netmarks");
                 mainNode.AppendChild(netmarksNode);
 
@@ -570,7 +568,6 @@ using Alnedex.Web;
                     XmlNode mainNode = this.mainNode["Data"];
 
 
-                    DataTable dt = new DataTable();
                     var recordsNode = xml.CreateElement("Record");
 
                     MongoDatabase _db = _mongo.GetDatabase();
