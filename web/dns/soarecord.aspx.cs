@@ -133,7 +133,7 @@ public class dns_soarecord : System.Web.UI.Page, System.Web.SessionState.IRequir
         }
         if (ctlNetMarkDropDownList.Items.Count == 0)ctlNetMarkDropDownList.Items.Add(new ListItem("默认", "default")); 
         
-        ctlTypeDropDownList.Items.Add(new ListItem("SoA (Start of Authority) - 起始授权机构", "6"));
+        ctlTypeDropDownList.Items.Add(new ListItem("SoA (Start of Authority) - 起始授权机构", ((int)DNS_TYPE.TYPE_SOA).ToString()));
 
         if (!string.IsNullOrEmpty(Request.QueryString["paramsters"]))
         {
@@ -171,14 +171,14 @@ public class dns_soarecord : System.Web.UI.Page, System.Web.SessionState.IRequir
         if (!ctlStateCheckBox.Checked) state = RECORD_STATE_TYPE.DISABLE;
         using (LogicControl control = new LogicControl())
         {
-            BsonDocument sOAData = new BsonDocument();
-            sOAData["primary"] = BsonString.Create(ctlPrimaryTextBox.Text);
-            sOAData["authority"] = BsonString.Create(ctlAuthorityTextBox.Text);
-            sOAData["sn"] = BsonInt32.Create((object)ctlSNTextBox.Text);
-            sOAData["refresh"] = BsonInt32.Create((object)ctlRefreshTextBox.Text);
-            sOAData["retry"] = BsonInt32.Create((object)ctlRetryTextBox.Text);
-            sOAData["expire"] = BsonInt32.Create((object)ctlExpireTextBox.Text);
-            sOAData["minttl"] = BsonInt32.Create((object)ctlMinttlTextBox.Text);
+            BsonDocument soaData = new BsonDocument();
+            soaData["primary"] = BsonString.Create(ctlPrimaryTextBox.Text);
+            soaData["authority"] = BsonString.Create(ctlAuthorityTextBox.Text);
+            soaData["sn"] = BsonInt32.Create(ctlSNTextBox.Text);
+            soaData["refresh"] = BsonInt32.Create(ctlRefreshTextBox.Text);
+            soaData["retry"] = BsonInt32.Create(ctlRetryTextBox.Text);
+            soaData["expire"] = BsonInt32.Create(ctlExpireTextBox.Text);
+            soaData["minttl"] = BsonInt32.Create(ctlMinttlTextBox.Text);
             if (add)
             {
                 STATECODE status = control.CreateRecord(Punycode.EncodingDomain(ctlHostTextBox.Text),
@@ -187,7 +187,7 @@ public class dns_soarecord : System.Web.UI.Page, System.Web.SessionState.IRequir
                     ctlNetMarkDropDownList.Text,
                     ctlValueTextBox.Text,
                     int.Parse(ctlTTLTextBox.Text),
-                    state, sOAData);
+                    state, soaData);
 
                 if (status == STATECODE.SUCCESS)
                 {
@@ -210,7 +210,7 @@ public class dns_soarecord : System.Web.UI.Page, System.Web.SessionState.IRequir
                     ctlNetMarkDropDownList.Text,
                     ctlValueTextBox.Text,
                     int.Parse(ctlTTLTextBox.Text),
-                    state, sOAData);
+                    state, soaData);
 
                 if (status == STATECODE.SUCCESS)
                 {

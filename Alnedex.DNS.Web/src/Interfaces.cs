@@ -354,7 +354,6 @@ using Alnedex.Web;
                         XmlNode mainNode = this.mainNode["Data"];
 
 
-                        DataTable dt = new DataTable();
                         var recordsNode = xml.CreateElement("Records");
                         mainNode.AppendChild(recordsNode);
 
@@ -404,7 +403,6 @@ using Alnedex.Web;
                 XmlNode mainNode = this.mainNode["Data"];
 
 
-                DataTable dt = new DataTable();
                 var netmarksNode = xml.CreateElement("Netmarks");
                 mainNode.AppendChild(netmarksNode);
 
@@ -570,7 +568,6 @@ using Alnedex.Web;
                     XmlNode mainNode = this.mainNode["Data"];
 
 
-                    DataTable dt = new DataTable();
                     var recordsNode = xml.CreateElement("Record");
 
                     MongoDatabase _db = _mongo.GetDatabase();
@@ -857,11 +854,11 @@ using Alnedex.Web;
                 case DNS_TYPE.TYPE_SOA:
                     document["primary"] = BsonString.Create(Request["primary"]);
                     document["authority"] = BsonString.Create(Request["authority"]);
-                    document["sn"] = BsonInt32.Create((object)Request["sn"]);
-                    document["refresh"] = BsonInt32.Create((object)Request["refresh"]);
-                    document["retry"] = BsonInt32.Create((object)Request["retry"]);
-                    document["expire"] = BsonInt32.Create((object)Request["expire"]);
-                    document["minttl"] = BsonInt32.Create((object)Request["minttl"]);
+                    document["sn"] = BsonInt32.Create(Request["sn"]);
+                    document["refresh"] = BsonInt32.Create(Request["refresh"]);
+                    document["retry"] = BsonInt32.Create(Request["retry"]);
+                    document["expire"] = BsonInt32.Create(Request["expire"]);
+                    document["minttl"] = BsonInt32.Create(Request["minttl"]);
                     break;
             }
         }
