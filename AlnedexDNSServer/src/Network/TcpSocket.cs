@@ -63,7 +63,7 @@ namespace Alnedex.DNS.Server.Network
             if (socketv4 != null) try
             {
                 socketv4.Listen(100);
-                startSocketSyncAccept(socketv4);
+                startSocketAsyncAccept(socketv4);
                 g.onOutputText("[tcp] tcp socket listen up..." + IPEP.ToString(), 1);
             }
             catch (Exception e)
@@ -73,7 +73,7 @@ namespace Alnedex.DNS.Server.Network
             if (socketv6 != null) try
             {
                 socketv6.Listen(100);
-                startSocketSyncAccept(socketv6);
+                startSocketAsyncAccept(socketv6);
                 g.onOutputText("[tcp] tcp socket listen up..." + IPEP6.ToString(), 1);
             }
             catch (Exception e)
@@ -81,7 +81,7 @@ namespace Alnedex.DNS.Server.Network
                 g.onOutputText("[tcp] tcp socket(" + IPEP6.ToString() + ") listen error..." + e.Message, -1);
             }
         }
-        void startSocketSyncAccept(Socket socket)
+        void startSocketAsyncAccept(Socket socket)
         {
             try
             {
@@ -95,7 +95,7 @@ namespace Alnedex.DNS.Server.Network
             try
             {
                 Socket acceptSocket = ia.AsyncState as Socket;
-                startSocketSyncAccept(acceptSocket);
+                startSocketAsyncAccept(acceptSocket);
 
                 try
                 {
@@ -114,13 +114,11 @@ namespace Alnedex.DNS.Server.Network
             SocketObject socketObj = ia.AsyncState as SocketObject;
             try
             {
-                int bytesExpected = socketObj.Socket.EndReceive(ia);
-                int bytes = 0;
-                bytes += bytesExpected;
+                int bytesReceived = socketObj.Socket.EndReceive(ia);
 
                 // The first read must hold the 2-byte length prefix; a later read may bring a
                 // single byte.
-                if (bytesExpected == 0 || bytesExpected < 2 && socketObj.NeedRecv == 0)
+                if (bytesReceived == 0 || bytesReceived < 2 && socketObj.NeedRecv == 0)
                 {
                     socketObj.Socket.Close();
                     return;
@@ -134,7 +132,7 @@ namespace Alnedex.DNS.Server.Network
                         return;
                     }
                 }
-                Memory.Memory.MemCat(ref socketObj.ReceivedData, ref socketObj.Buffer, 0, bytesExpected);
+                Memory.Memory.MemCat(ref socketObj.ReceivedData, ref socketObj.Buffer, 0, bytesReceived);
 
                 // The received data holds the length prefix as well as the message.
                 if (socketObj.ReceivedData.Count < socketObj.NeedRecv + 2)
@@ -145,7 +143,7 @@ namespace Alnedex.DNS.Server.Network
                 socketObj.Buffer = socketObj.ReceivedData.ToArray();
 
                 byte[] answerData = null;
-                if (bytesExpected != 0)
+                if (bytesReceived != 0)
                 {
                     try
                     {
