@@ -136,8 +136,8 @@ namespace Alnedex.DNS.Server.Network
             {
                 const uint IOC_VENDOR = 0x18000000;
                 const uint IOC_IN = 0x80000000;
-                const uint IOC_INOUT = 12 | IOC_VENDOR | IOC_IN;
-                socket.IOControl(unchecked((int)IOC_INOUT), new byte[] { Convert.ToByte(false) }, null);
+                const uint SIO_UDP_CONNRESET = 12 | IOC_VENDOR | IOC_IN;
+                socket.IOControl(unchecked((int)SIO_UDP_CONNRESET), new byte[] { Convert.ToByte(false) }, null);
             }
             catch { }
         }
