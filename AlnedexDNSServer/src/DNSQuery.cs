@@ -359,12 +359,12 @@ namespace Alnedex.DNS.Server
         private bool validateAxfrAccept(string domain, IPAddress ip)
         {
             #region Method2: By Zone Data
-            string[] axfrNetmarks = g.zoneData.GetAXFRIPs(domain);
-            if (axfrNetmarks == null || axfrNetmarks.Length == 0) return false;
+            string[] allowedIPs = g.zoneData.GetAXFRIPs(domain);
+            if (allowedIPs == null || allowedIPs.Length == 0) return false;
 
-            if (SmString.FindFormStringArray(axfrNetmarks, "0.0.0.0")) return true;
+            if (SmString.FindFormStringArray(allowedIPs, "0.0.0.0")) return true;
 
-            if (SmString.FindFormStringArray(axfrNetmarks, ip.ToString())) return true;
+            if (SmString.FindFormStringArray(allowedIPs, ip.ToString())) return true;
 
             return false;
 
@@ -389,7 +389,7 @@ namespace Alnedex.DNS.Server
                 answers = g.zoneData.QueryRawData(fqdn, netmark, DNS_TYPE.TYPE_CNAME);
             }
 
-            string topFqdn = getPercentDomain(fqdn);
+            string topFqdn = getParentDomain(fqdn);
             if (answers == null || answers.Length == 0)
             {
                 string perFqdn = "*." + topFqdn;
@@ -406,7 +406,7 @@ namespace Alnedex.DNS.Server
             }
             if (answers == null || answers.Length == 0)
             {
-                string perFqdn = "*." + getPercentDomain(topFqdn);
+                string perFqdn = "*." + getParentDomain(topFqdn);
 
                 answers = g.zoneData.QueryRawData(perFqdn, netmark, type);
                 if (answers != null && answers.Length != 0)
@@ -528,8 +528,8 @@ namespace Alnedex.DNS.Server
                 if (fqdn == null) return "";
                 if (tld == null) return "";
                 if (fqdn.Length <= tld.Length) return "";
-                string[] fround = fqdn.Substring(0, fqdn.Length - tld.Length).Split(new String[] { "." }, StringSplitOptions.RemoveEmptyEntries);
-                string froundOnly = fround[fround.Length - 1] + "." + tld;
+                string[] frontLabels = fqdn.Substring(0, fqdn.Length - tld.Length).Split(new String[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+                string froundOnly = frontLabels[frontLabels.Length - 1] + "." + tld;
                 return froundOnly;
             }
             catch (Exception err)
@@ -564,15 +564,15 @@ namespace Alnedex.DNS.Server
         /// </summary>
         /// <param name="fqdn">域名</param>
         /// <returns>上一级域名</returns>
-        public string getPercentDomain(string fqdn)
+        public string getParentDomain(string fqdn)
         {
             string[] temp = fqdn.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
-            string Return = "";
+            string parentDomain = "";
             for (int i = 0; i < temp.Length - 1; i++)
             {
-                Return += temp[i + 1] + ".";
+                parentDomain += temp[i + 1] + ".";
             }
-            return Return;
+            return parentDomain;
         }
         #endregion
 
