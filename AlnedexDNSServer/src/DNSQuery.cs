@@ -529,8 +529,7 @@ namespace Alnedex.DNS.Server
                 if (tld == null) return "";
                 if (fqdn.Length <= tld.Length) return "";
                 string[] frontLabels = fqdn.Substring(0, fqdn.Length - tld.Length).Split(new String[] { "." }, StringSplitOptions.RemoveEmptyEntries);
-                string froundOnly = frontLabels[frontLabels.Length - 1] + "." + tld;
-                return froundOnly;
+                return frontLabels[frontLabels.Length - 1] + "." + tld;
             }
             catch (Exception err)
             {
@@ -551,8 +550,7 @@ namespace Alnedex.DNS.Server
         }
         public string getTopLevelDomain(string[] tlds, string fqdn)
         {
-            string i = getTopLevel(tlds, fqdn);
-            return getTopLevelDomain(i, fqdn);
+            return getTopLevelDomain(getTopLevel(tlds, fqdn), fqdn);
         }
 
         #endregion
