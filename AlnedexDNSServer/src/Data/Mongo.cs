@@ -33,19 +33,19 @@ namespace Alnedex.DNS.Server.Data
         }
         public bool OpenMongoDB()
         {
-            bool connectOk = true;
+            bool notConnected = true;
             lock (this)
             {
                 if (Connecting) return false;
                 Connecting = true;
             }
-            while (connectOk)
+            while (notConnected)
             {
                 try
                 {
                     server.Connect();
                     database = server.GetDatabase(g.configure.db_mongodb_database);
-                    connectOk = false;
+                    notConnected = false;
                     Connecting = false;
 
                     g.onOutputText("connected to database.", 1);
