@@ -44,7 +44,7 @@ namespace Alnedex.DNS.Server
                     netMarkBuffer.Address = (uint)dom["address"].ToInt64();
                     netmarksListBuffer.Add(netMarkBuffer);
                 }
-                netMarksBuffer = new List<Netmark>(netmarksListBuffer).ToArray();
+                netMarksBuffer = netmarksListBuffer.ToArray();
                 g.onOutputText("load Netmarks success, " + netmarksListBuffer.Count + " Netmarks loaded.", 1);
                 return true;
             }
