@@ -70,12 +70,12 @@ namespace Alnedex.DNS.Server
         {
             if (enable)
             {
-                g.onOutputText("forward enable...", 1);
+                g.onOutputText("forward enable...", OutputType.OK);
                 EnableForward = g.configure.server_setting_forwarding = true;
             }
             else
             {
-                g.onOutputText("forward disable...", 1);
+                g.onOutputText("forward disable...", OutputType.OK);
                 EnableForward = g.configure.server_setting_forwarding = false;
             }
         }
@@ -523,8 +523,8 @@ namespace Alnedex.DNS.Server
         {
             try
             {
-                if (tld == null) g.onOutputText("getTopLevelDomain(): income tld is NULL.", 1);
-                if (fqdn == null) g.onOutputText("getTopLevelDomain(): income fqdn is NULL.", 1);
+                if (tld == null) g.onOutputText("getTopLevelDomain(): income tld is NULL.", OutputType.OK);
+                if (fqdn == null) g.onOutputText("getTopLevelDomain(): income fqdn is NULL.", OutputType.OK);
                 if (fqdn == null) return "";
                 if (tld == null) return "";
                 if (fqdn.Length <= tld.Length) return "";
@@ -538,7 +538,7 @@ namespace Alnedex.DNS.Server
                     g.onThreadException(this, new System.Threading.ThreadExceptionEventArgs(err));
                     if (tld == null) tld = "tld is null";
                     if (fqdn == null) fqdn = "fqdn is null";
-                    g.onOutputText(tld + ";" + fqdn, 1);
+                    g.onOutputText(tld + ";" + fqdn, OutputType.OK);
                 }
                 catch (Exception ex)
                 {

@@ -1,6 +1,7 @@
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Alnedex.DNS.Server.Common;
+using Alnedex.MyAlnedex;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +31,7 @@ namespace Alnedex.DNS.Server
                 if (!collectionNetmark.IndexExists("level"))
                 {
                     collectionNetmark.CreateIndex("level");
-                    g.onOutputText("create netmarks collection index.", 1);
+                    g.onOutputText("create netmarks collection index.", OutputType.OK);
                 }
                 MongoCursor<BsonDocument> query = collectionNetmark.FindAllAs<BsonDocument>().SetSortOrder("level");
                 List<Netmark> netmarksListBuffer = new List<Netmark> { };
@@ -45,7 +46,7 @@ namespace Alnedex.DNS.Server
                     netmarksListBuffer.Add(netMarkBuffer);
                 }
                 netMarksBuffer = netmarksListBuffer.ToArray();
-                g.onOutputText("load Netmarks success, " + netmarksListBuffer.Count + " Netmarks loaded.", 1);
+                g.onOutputText("load Netmarks success, " + netmarksListBuffer.Count + " Netmarks loaded.", OutputType.OK);
                 return true;
             }
             catch (Exception e)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using MongoDB.Bson;
+using Alnedex.MyAlnedex;
 
 namespace Alnedex.DNS.Server.Common
 {
@@ -68,7 +69,7 @@ namespace Alnedex.DNS.Server.Common
                 ForceTcp = doc["forcetcp", false].AsBoolean;
                 NoNXDOMAIN = doc["nonxdomain", false].AsBoolean;
                 ApiUrl = doc["apiurl", ""].ToString();
-                g.onOutputText("load sync config success, forcetcp:" + ForceTcp + ", nonxdomain:" + NoNXDOMAIN, 1);
+                g.onOutputText("load sync config success, forcetcp:" + ForceTcp + ", nonxdomain:" + NoNXDOMAIN, OutputType.OK);
                 return true;
             }
             catch (Exception e)

@@ -7,6 +7,7 @@ using Alnedex.DNS.Server.Core;
 using Alnedex.DNS.Server.Data.ZoneData;
 using Alnedex.DNS.Server.Network;
 using Alnedex.Threading;
+using Alnedex.MyAlnedex;
 
 namespace Alnedex.DNS.Server.Common
 {
@@ -83,7 +84,7 @@ namespace Alnedex.DNS.Server.Common
                 using (WebClient client = new WebClient())
                 {
                     client.Encoding = Encoding.UTF8;
-                    g.onOutputText("report message to " + apiUrl + "..." + client.DownloadString(url), 1);
+                    g.onOutputText("report message to " + apiUrl + "..." + client.DownloadString(url), OutputType.OK);
                 }
             }
             catch (Exception e)

@@ -2,6 +2,7 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using System;
 using System.Linq;
+using Alnedex.MyAlnedex;
 
 namespace Alnedex.DNS.Server.Data
 {
@@ -48,7 +49,7 @@ namespace Alnedex.DNS.Server.Data
                     notConnected = false;
                     Connecting = false;
 
-                    g.onOutputText("connected to database.", 1);
+                    g.onOutputText("connected to database.", OutputType.OK);
                     g.memoryData.loadTLDs();
                     g.netMarkQuery.LoadNetmark();
 
@@ -122,7 +123,7 @@ namespace Alnedex.DNS.Server.Data
         }
         public void Dispose()
         {
-            g.onOutputText("close database connection.", 1);
+            g.onOutputText("close database connection.", OutputType.OK);
             server.Disconnect();
         }
     }

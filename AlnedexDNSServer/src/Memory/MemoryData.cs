@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Alnedex.DNS.Server.Common;
+using Alnedex.MyAlnedex;
 using MongoDB.Bson;
 
 namespace Alnedex.DNS.Server.Memory
@@ -27,7 +28,7 @@ namespace Alnedex.DNS.Server.Memory
                 foreach (BsonDocument doc in g.mongo.database.GetCollection("tlds").FindAllAs<BsonDocument>())
                     tlds.Add(doc["tld", ""].ToString());
                 TopLevel = tlds.ToArray();
-                g.onOutputText("load TLDs success, " + TopLevel.Length + " TLDs loaded.", 1);
+                g.onOutputText("load TLDs success, " + TopLevel.Length + " TLDs loaded.", OutputType.OK);
                 return true;
             }
             catch (Exception e)

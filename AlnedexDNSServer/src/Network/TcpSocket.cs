@@ -24,13 +24,13 @@ namespace Alnedex.DNS.Server.Network
         {
             if (!g.configure.server_net_tcp.StringToBool())
             {
-                g.onOutputText("[tcp] dns tcp socket disabled...", 2);
+                g.onOutputText("[tcp] dns tcp socket disabled...", OutputType.Comment);
                 return;
             }
             socketv4 = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
             IPEndPoint IPEP = new IPEndPoint(IPAddress.Any, 53);
-            g.onOutputText("[tcp] tcp socket bind endpoint:" + IPEP.ToString(), 1);
+            g.onOutputText("[tcp] tcp socket bind endpoint:" + IPEP.ToString(), OutputType.OK);
             try
             {
                 socketv4.Bind(IPEP);
@@ -47,7 +47,7 @@ namespace Alnedex.DNS.Server.Network
             socketv6.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.IPv6Only, true);
 
             IPEndPoint IPEP6 = new IPEndPoint(IPAddress.IPv6Any, 53);
-            g.onOutputText("[tcp] tcp socket bind endpoint:" + IPEP6.ToString(), 1);
+            g.onOutputText("[tcp] tcp socket bind endpoint:" + IPEP6.ToString(), OutputType.OK);
             try
             {
                 socketv6.Bind(IPEP6);
@@ -64,7 +64,7 @@ namespace Alnedex.DNS.Server.Network
             {
                 socketv4.Listen(100);
                 startSocketAsyncAccept(socketv4);
-                g.onOutputText("[tcp] tcp socket listen up..." + IPEP.ToString(), 1);
+                g.onOutputText("[tcp] tcp socket listen up..." + IPEP.ToString(), OutputType.OK);
             }
             catch (Exception e)
             {
@@ -74,7 +74,7 @@ namespace Alnedex.DNS.Server.Network
             {
                 socketv6.Listen(100);
                 startSocketAsyncAccept(socketv6);
-                g.onOutputText("[tcp] tcp socket listen up..." + IPEP6.ToString(), 1);
+                g.onOutputText("[tcp] tcp socket listen up..." + IPEP6.ToString(), OutputType.OK);
             }
             catch (Exception e)
             {
@@ -178,7 +178,7 @@ namespace Alnedex.DNS.Server.Network
             {
                 if (socketv4 != null)
                 {
-                    g.onOutputText("shutdown TCP socket over IPv4...", 1);
+                    g.onOutputText("shutdown TCP socket over IPv4...", OutputType.OK);
                     socketv4.Close();
                     socketv4 = null;
                 }
@@ -188,7 +188,7 @@ namespace Alnedex.DNS.Server.Network
             {
                 if (socketv6 != null)
                 {
-                    g.onOutputText("shutdown TCP socket over IPv6...", 1);
+                    g.onOutputText("shutdown TCP socket over IPv6...", OutputType.OK);
                     socketv6.Close();
                     socketv6 = null;
                 }
