@@ -489,30 +489,30 @@ namespace Alnedex.DNS.Server
         {
             string selectedTld = "";
             if (String.IsNullOrEmpty(fqdn)) return "";
-            string[] temp = fqdn.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+            string[] fqdnLabels = fqdn.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
             int len = 0;
             foreach (string tld in tlds)
             {
                 if (tld == fqdn) return tld;
-                bool flag = true;
-                string[] tldEachOne = tld.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
-                for (int i = 0; i < tldEachOne.Length; i++)
+                bool matches = true;
+                string[] tldLabels = tld.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < tldLabels.Length; i++)
                 {
                     // When fqdn has fewer labels than the tld, the tld cannot match.
-                    if (temp.Length < tldEachOne.Length)
+                    if (fqdnLabels.Length < tldLabels.Length)
                     {
-                        flag = false;
+                        matches = false;
                         break;
                     }
-                    if (temp[temp.Length - i - 1] != tldEachOne[tldEachOne.Length - i - 1])
+                    if (fqdnLabels[fqdnLabels.Length - i - 1] != tldLabels[tldLabels.Length - i - 1])
                     {
-                        flag = false;
+                        matches = false;
                         break;
                     }
                 }
-                if (flag && len < tldEachOne.Length)
+                if (matches && len < tldLabels.Length)
                 {
-                    len = tldEachOne.Length;
+                    len = tldLabels.Length;
                     selectedTld = tld;
                 }
             }
@@ -564,11 +564,11 @@ namespace Alnedex.DNS.Server
         /// <returns>上一级域名</returns>
         public string getParentDomain(string fqdn)
         {
-            string[] temp = fqdn.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+            string[] labels = fqdn.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
             string parentDomain = "";
-            for (int i = 0; i < temp.Length - 1; i++)
+            for (int i = 0; i < labels.Length - 1; i++)
             {
-                parentDomain += temp[i + 1] + ".";
+                parentDomain += labels[i + 1] + ".";
             }
             return parentDomain;
         }
