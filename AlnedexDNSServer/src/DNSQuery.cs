@@ -389,12 +389,12 @@ namespace Alnedex.DNS.Server
                 answers = g.zoneData.QueryRawData(fqdn, netmark, DNS_TYPE.TYPE_CNAME);
             }
 
-            string topFqdn = getParentDomain(fqdn);
+            string parentFqdn = getParentDomain(fqdn);
             if (answers == null || answers.Length == 0)
             {
-                string perFqdn = "*." + topFqdn;
+                string lookupFqdn = "*." + parentFqdn;
 
-                answers = g.zoneData.QueryRawData(perFqdn, netmark, type);
+                answers = g.zoneData.QueryRawData(lookupFqdn, netmark, type);
                 if (answers != null && answers.Length != 0)
                 {
                     for (int i = 0; i < answers.Length; i++)
@@ -406,9 +406,9 @@ namespace Alnedex.DNS.Server
             }
             if (answers == null || answers.Length == 0)
             {
-                string perFqdn = "*." + getParentDomain(topFqdn);
+                string lookupFqdn = "*." + getParentDomain(parentFqdn);
 
-                answers = g.zoneData.QueryRawData(perFqdn, netmark, type);
+                answers = g.zoneData.QueryRawData(lookupFqdn, netmark, type);
                 if (answers != null && answers.Length != 0)
                 {
                     for (int i = 0; i < answers.Length; i++)
@@ -423,12 +423,12 @@ namespace Alnedex.DNS.Server
 
             if (answers == null || answers.Length == 0)
             {
-                string perFqdn = "$hijack." + topDomain;
-                answers = g.zoneData.QueryRawData(perFqdn, netmark, type);
+                string lookupFqdn = "$hijack." + topDomain;
+                answers = g.zoneData.QueryRawData(lookupFqdn, netmark, type);
                 // The CNAME fallback applies only to A and AAAA queries, and only when the lookup
                 // returned null rather than an empty array.
                 if (answers == null && (type == DNS_TYPE.TYPE_A || type == DNS_TYPE.TYPE_AAAA))
-                    answers = g.zoneData.QueryRawData(perFqdn, netmark, DNS_TYPE.TYPE_CNAME);
+                    answers = g.zoneData.QueryRawData(lookupFqdn, netmark, DNS_TYPE.TYPE_CNAME);
                 if (answers != null && answers.Length != 0)
                 {
                     for (int i = 0; i < answers.Length; i++)
