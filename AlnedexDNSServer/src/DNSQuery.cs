@@ -382,7 +382,7 @@ namespace Alnedex.DNS.Server
             answers = g.zoneData.QueryRawData(fqdn, netmark, type);
             // Records whether the first exact-type lookup returned an array, even an empty one.
             // That decides NXDOMAIN below.
-            bool hasAnswers = !(answers == null);
+            bool nameExists = !(answers == null);
 
             if (answers == null || answers.Length == 0)
             {
@@ -445,7 +445,7 @@ namespace Alnedex.DNS.Server
                 // NXDOMAIN is set only when both the first and the last lookup returned null and
                 // the NoNXDOMAIN option is off. If the name exists with other types, the reply is
                 // an empty NOERROR.
-                if (answers == null && hasAnswers == false && !g.configure.syncConfig.NoNXDOMAIN) packetMaker.ResponseCode = 3;
+                if (answers == null && nameExists == false && !g.configure.syncConfig.NoNXDOMAIN) packetMaker.ResponseCode = 3;
 
                 #region "Query Non-Exist" Listeners
                 onQueryRecordNonExist(ref rawData, ref answers, ref questions, ref packetMaker, ref truncation, ref queryAuthority, ref fqdn, ref netmark, ref type, ref isUDP, ref clientIP, ref topDomain);
