@@ -70,12 +70,12 @@ namespace Alnedex.DNS.Server
         {
             if (enable)
             {
-                g.onOutputText("forward enable...", 1);
+                g.onOutputText("forward enable...", OutputType.OK);
                 EnableForward = g.configure.server_setting_forwarding = true;
             }
             else
             {
-                g.onOutputText("forward disable...", 1);
+                g.onOutputText("forward disable...", OutputType.OK);
                 EnableForward = g.configure.server_setting_forwarding = false;
             }
         }
@@ -359,12 +359,12 @@ namespace Alnedex.DNS.Server
         private bool validateAxfrAccept(string domain, IPAddress ip)
         {
             #region Method2: By Zone Data
-            string[] axfrNetmarks = g.zoneData.GetAXFRIPs(domain);
-            if (axfrNetmarks == null || axfrNetmarks.Length == 0) return false;
+            string[] allowedIPs = g.zoneData.GetAXFRIPs(domain);
+            if (allowedIPs == null || allowedIPs.Length == 0) return false;
 
-            if (SmString.FindFormStringArray(axfrNetmarks, "0.0.0.0")) return true;
+            if (SmString.FindFormStringArray(allowedIPs, "0.0.0.0")) return true;
 
-            if (SmString.FindFormStringArray(axfrNetmarks, ip.ToString())) return true;
+            if (SmString.FindFormStringArray(allowedIPs, ip.ToString())) return true;
 
             return false;
 
@@ -382,19 +382,19 @@ namespace Alnedex.DNS.Server
             answers = g.zoneData.QueryRawData(fqdn, netmark, type);
             // Records whether the first exact-type lookup returned an array, even an empty one.
             // That decides NXDOMAIN below.
-            bool hasAnswers = !(answers == null);
+            bool nameExists = !(answers == null);
 
             if (answers == null || answers.Length == 0)
             {
                 answers = g.zoneData.QueryRawData(fqdn, netmark, DNS_TYPE.TYPE_CNAME);
             }
 
-            string topFqdn = getPercentDomain(fqdn);
+            string parentFqdn = getParentDomain(fqdn);
             if (answers == null || answers.Length == 0)
             {
-                string perFqdn = "*." + topFqdn;
+                string lookupFqdn = "*." + parentFqdn;
 
-                answers = g.zoneData.QueryRawData(perFqdn, netmark, type);
+                answers = g.zoneData.QueryRawData(lookupFqdn, netmark, type);
                 if (answers != null && answers.Length != 0)
                 {
                     for (int i = 0; i < answers.Length; i++)
@@ -406,9 +406,9 @@ namespace Alnedex.DNS.Server
             }
             if (answers == null || answers.Length == 0)
             {
-                string perFqdn = "*." + getPercentDomain(topFqdn);
+                string lookupFqdn = "*." + getParentDomain(parentFqdn);
 
-                answers = g.zoneData.QueryRawData(perFqdn, netmark, type);
+                answers = g.zoneData.QueryRawData(lookupFqdn, netmark, type);
                 if (answers != null && answers.Length != 0)
                 {
                     for (int i = 0; i < answers.Length; i++)
@@ -423,12 +423,12 @@ namespace Alnedex.DNS.Server
 
             if (answers == null || answers.Length == 0)
             {
-                string perFqdn = "$hijack." + topDomain;
-                answers = g.zoneData.QueryRawData(perFqdn, netmark, type);
+                string lookupFqdn = "$hijack." + topDomain;
+                answers = g.zoneData.QueryRawData(lookupFqdn, netmark, type);
                 // The CNAME fallback applies only to A and AAAA queries, and only when the lookup
                 // returned null rather than an empty array.
                 if (answers == null && (type == DNS_TYPE.TYPE_A || type == DNS_TYPE.TYPE_AAAA))
-                    answers = g.zoneData.QueryRawData(perFqdn, netmark, DNS_TYPE.TYPE_CNAME);
+                    answers = g.zoneData.QueryRawData(lookupFqdn, netmark, DNS_TYPE.TYPE_CNAME);
                 if (answers != null && answers.Length != 0)
                 {
                     for (int i = 0; i < answers.Length; i++)
@@ -445,7 +445,7 @@ namespace Alnedex.DNS.Server
                 // NXDOMAIN is set only when both the first and the last lookup returned null and
                 // the NoNXDOMAIN option is off. If the name exists with other types, the reply is
                 // an empty NOERROR.
-                if (answers == null && hasAnswers == false && !g.configure.syncConfig.NoNXDOMAIN) packetMaker.ResponseCode = 3;
+                if (answers == null && nameExists == false && !g.configure.syncConfig.NoNXDOMAIN) packetMaker.ResponseCode = 3;
 
                 #region "Query Non-Exist" Listeners
                 onQueryRecordNonExist(ref rawData, ref answers, ref questions, ref packetMaker, ref truncation, ref queryAuthority, ref fqdn, ref netmark, ref type, ref isUDP, ref clientIP, ref topDomain);
@@ -489,30 +489,30 @@ namespace Alnedex.DNS.Server
         {
             string selectedTld = "";
             if (String.IsNullOrEmpty(fqdn)) return "";
-            string[] temp = fqdn.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+            string[] fqdnLabels = fqdn.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
             int len = 0;
             foreach (string tld in tlds)
             {
                 if (tld == fqdn) return tld;
-                bool flag = true;
-                string[] tldEachOne = tld.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
-                for (int i = 0; i < tldEachOne.Length; i++)
+                bool matches = true;
+                string[] tldLabels = tld.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < tldLabels.Length; i++)
                 {
                     // When fqdn has fewer labels than the tld, the tld cannot match.
-                    if (temp.Length < tldEachOne.Length)
+                    if (fqdnLabels.Length < tldLabels.Length)
                     {
-                        flag = false;
+                        matches = false;
                         break;
                     }
-                    if (temp[temp.Length - i - 1] != tldEachOne[tldEachOne.Length - i - 1])
+                    if (fqdnLabels[fqdnLabels.Length - i - 1] != tldLabels[tldLabels.Length - i - 1])
                     {
-                        flag = false;
+                        matches = false;
                         break;
                     }
                 }
-                if (flag && len < tldEachOne.Length)
+                if (matches && len < tldLabels.Length)
                 {
-                    len = tldEachOne.Length;
+                    len = tldLabels.Length;
                     selectedTld = tld;
                 }
             }
@@ -523,14 +523,13 @@ namespace Alnedex.DNS.Server
         {
             try
             {
-                if (tld == null) g.onOutputText("getTopLevelDomain(): income tld is NULL.", 1);
-                if (fqdn == null) g.onOutputText("getTopLevelDomain(): income fqdn is NULL.", 1);
+                if (tld == null) g.onOutputText("getTopLevelDomain(): income tld is NULL.", OutputType.OK);
+                if (fqdn == null) g.onOutputText("getTopLevelDomain(): income fqdn is NULL.", OutputType.OK);
                 if (fqdn == null) return "";
                 if (tld == null) return "";
                 if (fqdn.Length <= tld.Length) return "";
-                string[] fround = fqdn.Substring(0, fqdn.Length - tld.Length).Split(new String[] { "." }, StringSplitOptions.RemoveEmptyEntries);
-                string froundOnly = fround[fround.Length - 1] + "." + tld;
-                return froundOnly;
+                string[] frontLabels = fqdn.Substring(0, fqdn.Length - tld.Length).Split(new String[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+                return frontLabels[frontLabels.Length - 1] + "." + tld;
             }
             catch (Exception err)
             {
@@ -539,7 +538,7 @@ namespace Alnedex.DNS.Server
                     g.onThreadException(this, new System.Threading.ThreadExceptionEventArgs(err));
                     if (tld == null) tld = "tld is null";
                     if (fqdn == null) fqdn = "fqdn is null";
-                    g.onOutputText(tld + ";" + fqdn, 1);
+                    g.onOutputText(tld + ";" + fqdn, OutputType.OK);
                 }
                 catch (Exception ex)
                 {
@@ -551,8 +550,7 @@ namespace Alnedex.DNS.Server
         }
         public string getTopLevelDomain(string[] tlds, string fqdn)
         {
-            string i = getTopLevel(tlds, fqdn);
-            return getTopLevelDomain(i, fqdn);
+            return getTopLevelDomain(getTopLevel(tlds, fqdn), fqdn);
         }
 
         #endregion
@@ -564,15 +562,15 @@ namespace Alnedex.DNS.Server
         /// </summary>
         /// <param name="fqdn">域名</param>
         /// <returns>上一级域名</returns>
-        public string getPercentDomain(string fqdn)
+        public string getParentDomain(string fqdn)
         {
-            string[] temp = fqdn.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
-            string Return = "";
-            for (int i = 0; i < temp.Length - 1; i++)
+            string[] labels = fqdn.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+            string parentDomain = "";
+            for (int i = 0; i < labels.Length - 1; i++)
             {
-                Return += temp[i + 1] + ".";
+                parentDomain += labels[i + 1] + ".";
             }
-            return Return;
+            return parentDomain;
         }
         #endregion
 

@@ -2,6 +2,7 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using System;
 using System.Linq;
+using Alnedex.MyAlnedex;
 
 namespace Alnedex.DNS.Server.Data
 {
@@ -33,22 +34,22 @@ namespace Alnedex.DNS.Server.Data
         }
         public bool OpenMongoDB()
         {
-            bool connectOk = true;
+            bool notConnected = true;
             lock (this)
             {
                 if (Connecting) return false;
                 Connecting = true;
             }
-            while (connectOk)
+            while (notConnected)
             {
                 try
                 {
                     server.Connect();
                     database = server.GetDatabase(g.configure.db_mongodb_database);
-                    connectOk = false;
+                    notConnected = false;
                     Connecting = false;
 
-                    g.onOutputText("connected to database.", 1);
+                    g.onOutputText("connected to database.", OutputType.OK);
                     g.memoryData.loadTLDs();
                     g.netMarkQuery.LoadNetmark();
 
@@ -122,7 +123,7 @@ namespace Alnedex.DNS.Server.Data
         }
         public void Dispose()
         {
-            g.onOutputText("close database connection.", 1);
+            g.onOutputText("close database connection.", OutputType.OK);
             server.Disconnect();
         }
     }

@@ -24,13 +24,13 @@ namespace Alnedex.DNS.Server.Network
         {
             if (!g.configure.server_net_tcp.StringToBool())
             {
-                g.onOutputText("[tcp] dns tcp socket disabled...", 2);
+                g.onOutputText("[tcp] dns tcp socket disabled...", OutputType.Comment);
                 return;
             }
             socketv4 = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
             IPEndPoint IPEP = new IPEndPoint(IPAddress.Any, 53);
-            g.onOutputText("[tcp] tcp socket bind endpoint:" + IPEP.ToString(), 1);
+            g.onOutputText("[tcp] tcp socket bind endpoint:" + IPEP.ToString(), OutputType.OK);
             try
             {
                 socketv4.Bind(IPEP);
@@ -47,7 +47,7 @@ namespace Alnedex.DNS.Server.Network
             socketv6.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.IPv6Only, true);
 
             IPEndPoint IPEP6 = new IPEndPoint(IPAddress.IPv6Any, 53);
-            g.onOutputText("[tcp] tcp socket bind endpoint:" + IPEP6.ToString(), 1);
+            g.onOutputText("[tcp] tcp socket bind endpoint:" + IPEP6.ToString(), OutputType.OK);
             try
             {
                 socketv6.Bind(IPEP6);
@@ -63,8 +63,8 @@ namespace Alnedex.DNS.Server.Network
             if (socketv4 != null) try
             {
                 socketv4.Listen(100);
-                startSocketSyncAccept(socketv4);
-                g.onOutputText("[tcp] tcp socket listen up..." + IPEP.ToString(), 1);
+                startSocketAsyncAccept(socketv4);
+                g.onOutputText("[tcp] tcp socket listen up..." + IPEP.ToString(), OutputType.OK);
             }
             catch (Exception e)
             {
@@ -73,15 +73,15 @@ namespace Alnedex.DNS.Server.Network
             if (socketv6 != null) try
             {
                 socketv6.Listen(100);
-                startSocketSyncAccept(socketv6);
-                g.onOutputText("[tcp] tcp socket listen up..." + IPEP6.ToString(), 1);
+                startSocketAsyncAccept(socketv6);
+                g.onOutputText("[tcp] tcp socket listen up..." + IPEP6.ToString(), OutputType.OK);
             }
             catch (Exception e)
             {
                 g.onOutputText("[tcp] tcp socket(" + IPEP6.ToString() + ") listen error..." + e.Message, -1);
             }
         }
-        void startSocketSyncAccept(Socket socket)
+        void startSocketAsyncAccept(Socket socket)
         {
             try
             {
@@ -95,7 +95,7 @@ namespace Alnedex.DNS.Server.Network
             try
             {
                 Socket acceptSocket = ia.AsyncState as Socket;
-                startSocketSyncAccept(acceptSocket);
+                startSocketAsyncAccept(acceptSocket);
 
                 try
                 {
@@ -114,13 +114,11 @@ namespace Alnedex.DNS.Server.Network
             SocketObject socketObj = ia.AsyncState as SocketObject;
             try
             {
-                int bytesExpected = socketObj.Socket.EndReceive(ia);
-                int bytes = 0;
-                bytes += bytesExpected;
+                int bytesReceived = socketObj.Socket.EndReceive(ia);
 
                 // The first read must hold the 2-byte length prefix; a later read may bring a
                 // single byte.
-                if (bytesExpected == 0 || bytesExpected < 2 && socketObj.NeedRecv == 0)
+                if (bytesReceived == 0 || bytesReceived < 2 && socketObj.NeedRecv == 0)
                 {
                     socketObj.Socket.Close();
                     return;
@@ -134,7 +132,7 @@ namespace Alnedex.DNS.Server.Network
                         return;
                     }
                 }
-                Memory.Memory.MemCat(ref socketObj.ReceivedData, ref socketObj.Buffer, 0, bytesExpected);
+                Memory.Memory.MemCat(ref socketObj.ReceivedData, ref socketObj.Buffer, 0, bytesReceived);
 
                 // The received data holds the length prefix as well as the message.
                 if (socketObj.ReceivedData.Count < socketObj.NeedRecv + 2)
@@ -145,7 +143,7 @@ namespace Alnedex.DNS.Server.Network
                 socketObj.Buffer = socketObj.ReceivedData.ToArray();
 
                 byte[] answerData = null;
-                if (bytesExpected != 0)
+                if (bytesReceived != 0)
                 {
                     try
                     {
@@ -180,7 +178,7 @@ namespace Alnedex.DNS.Server.Network
             {
                 if (socketv4 != null)
                 {
-                    g.onOutputText("shutdown TCP socket over IPv4...", 1);
+                    g.onOutputText("shutdown TCP socket over IPv4...", OutputType.OK);
                     socketv4.Close();
                     socketv4 = null;
                 }
@@ -190,7 +188,7 @@ namespace Alnedex.DNS.Server.Network
             {
                 if (socketv6 != null)
                 {
-                    g.onOutputText("shutdown TCP socket over IPv6...", 1);
+                    g.onOutputText("shutdown TCP socket over IPv6...", OutputType.OK);
                     socketv6.Close();
                     socketv6 = null;
                 }
